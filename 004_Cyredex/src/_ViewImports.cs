@@ -1,0 +1,10 @@
+ global using Cyredex.Application.DTOs;
+global using Cyredex.Domain.Entities;
+global using Cyredex.Domain.Interfaces;
+global using Cyredex.Domain.Enums;
+global using Cyredex.Infrastructure.Data;
+global using Cyredex.Infrastructure.Repositories;
+global using Cyredex.Infrastructure.Services;
+global using Cyredex.Infrastructure.Jobs;
+global using Cyredex.Web.Controllers;
+global using Cyredex.Web.ViewModels;
