@@ -268,7 +268,7 @@ public static class DependencyInjection
         return services;
     }
 
-    public static bool IsDesktop(IConfiguration configuration)
+    public static bool IsDesktop(this IConfiguration configuration)
     {
         // Only the literal "true", in any casing, enables desktop mode; a missing key means server
         // mode.

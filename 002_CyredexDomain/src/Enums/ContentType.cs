@@ -6,5 +6,6 @@ namespace Cyredex.Domain.Enums;
 public enum ContentType
 {
     Quran,
-    Hadith
+    Hadith,
+    BismillahTitle
 }

@@ -6,6 +6,7 @@ namespace Cyredex.Domain.Enums;
 /// </summary>
 public enum ReciterId
 {
+    None = 0,
     Alafasy = 1,
     Husary = 2,
     Minshawi = 3,
@@ -30,4 +31,5 @@ public enum ReciterId
     WadeeHammadi = 22,
     KhalifaTunaiji = 23,
     IdreesAbkar = 24,
+    AbdulSamad = 25,
 }

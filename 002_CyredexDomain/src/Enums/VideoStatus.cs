@@ -9,5 +9,6 @@ public enum VideoStatus
     Processing,
     Completed,
     Failed,
-    Cancelled
+    Cancelled,
+    AwaitingApproval
 }

@@ -33,8 +33,8 @@ public sealed class QuranFoundationTimingService : IQuranTimingService
             [ReciterId.Husary] = 4,
             [ReciterId.Sudais] = 7,
             [ReciterId.Minshawi] = 9,
-            [ReciterId.Shuraim] = 10,
-            [ReciterId.Huthaify] = 6,
+            [ReciterId.Shuraym] = 10,
+            [ReciterId.Hudhaify] = 6,
         };
 
     public QuranFoundationTimingService(HttpClient httpClient, ILogger<QuranFoundationTimingService> logger)

@@ -24,7 +24,7 @@ public class CleanupJob
         // stay regardless of age.
         var cutoff = DateTime.UtcNow.AddDays(-7);
         var old = await _dbContext.VideoRequests
-            .Where(v => v.CreatedAt < cutoff && v.Status == Domain.Enums.VideoStatus.Ready)
+            .Where(v => v.CreatedAt < cutoff && v.Status == Domain.Enums.VideoStatus.Completed)
             .ToListAsync();
 
         if (old.Count == 0)

@@ -80,7 +80,7 @@ public partial class MushafVideoJob
             Directory.CreateDirectory(workDir);
             Directory.CreateDirectory(outDir);
 
-            await ReportAsync(request, 2, "Duke filluar…", VideoStatus.Preparing);
+            await ReportAsync(request, 2, "Duke filluar…", VideoStatus.Processing);
 
             var reciter = await _db.Reciters.AsNoTracking().FirstOrDefaultAsync(r => (int)r.Code == (int)request.ReciterId, ct);
             var reciterName = reciter?.DisplayName ?? request.ReciterId.ToString();

@@ -18,6 +18,8 @@ using Cyredex.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using YoutubeExplode;
+using YoutubeExplode.Videos.Streams;
 
 namespace Cyredex.Infrastructure.Jobs;
 
@@ -90,14 +92,14 @@ public partial class PostGenerationJob
             Directory.CreateDirectory(generatedDir);
 
             // Any kind other than Card takes the subtitle path.
-            if (post.Kind == PostKind.Card)
+            if (post.Kind == PostKind.TextCard)
                 await GenerateCardAsync(post, postId, tempRoot, generatedDir);
             else
                 await GenerateSubtitledAsync(post, postId, tempRoot, generatedDir);
 
             // Reached only when the generator did not throw; this save also stores the
             // OutputFilePath and ThumbnailPath the generator set.
-            post.Status       = VideoStatus.Ready;
+            post.Status       = VideoStatus.Completed;
             post.ErrorMessage = null;
             post.UpdatedAt    = DateTime.UtcNow;
             await db.SaveChangesAsync();
@@ -386,8 +388,8 @@ public partial class PostGenerationJob
     /// </summary>
     private (int w, int h) DimsOf(TextPost post) => post.Aspect switch
     {
-        PostAspect.EnglishSquared  => (1080, 1080),
-        PostAspect.English4x5      => (1080, 1350),
+        PostAspect.Square1x1  => (1080, 1080),
+        PostAspect.Portrait4x5      => (1080, 1350),
         _                          => (EvenUp(Math.Clamp(post.OutputHeight, 1280, 1920) * 9 / 16),
                                        Math.Clamp(post.OutputHeight, 1280, 1920))
     };
@@ -421,6 +423,36 @@ public partial class PostGenerationJob
         // image.
         string ext = Path.GetExtension(path).ToLowerInvariant();
         return (path, ext is ".mp4" or ".webm" or ".mov");
+    }
+
+    /// <summary>
+    /// An upload post's stored file; a YouTube post's video is downloaded into tempRoot, with up to
+    /// MaxYoutubeFetchAttempts tries. An empty string means no source could be had.
+    /// </summary>
+    private async Task<string> ResolveSourceVideoAsync(TextPost post, string tempRoot)
+    {
+        if (post.SourceType != AudioSourceType.YouTube)
+            return ResolvePath(post.SourceVideoPath) ?? string.Empty;
+        if (string.IsNullOrWhiteSpace(post.YoutubeUrl))
+            return string.Empty;
+
+        Directory.CreateDirectory(tempRoot);
+        var youtube = new YoutubeClient();
+        for (int attempt = 1; ; attempt++)
+        {
+            try
+            {
+                var manifest = await youtube.Videos.Streams.GetManifestAsync(post.YoutubeUrl);
+                var stream = manifest.GetMuxedStreams().GetWithHighestVideoQuality();
+                string target = Path.Combine(tempRoot, $"source.{stream.Container.Name}");
+                await youtube.Videos.Streams.DownloadAsync(stream, target);
+                return target;
+            }
+            catch (Exception ex) when (attempt < MaxYoutubeFetchAttempts)
+            {
+                logger.LogWarning(ex, "YouTube fetch attempt {Attempt} failed for post {Id}", attempt, post.Id);
+            }
+        }
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public partial class VideoGenerationJob
     /// </summary>
     public async Task RunWhisperAutoSyncAsync(int requestId, string audioPath, string? reviewChunksJson = null)
     {
-        _autoSync.SetProcessing(requestId);
+        _autoSyncTracker.SetProcessing(requestId);
         try
         {
             if (!File.Exists(audioPath))
@@ -48,12 +48,12 @@ public partial class VideoGenerationJob
             var albanianByAyah = new Dictionary<int, string>();
             for (var ayah = startAyah; ayah <= endAyah; ayah++)
             {
-                var arabic = await _verseCache.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition, CancellationToken.None);
+                var arabic = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition, CancellationToken.None);
                 // Ayahs with no Arabic text are left out of both maps, so they are never aligned
                 // or translated.
                 if (!string.IsNullOrEmpty(arabic.Text))
                 {
-                    var albanian = await _verseCache.GetVerseAsync(request.SurahNumber, ayah, request.AlbanianEdition, CancellationToken.None);
+                    var albanian = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayah, request.AlbanianEdition, CancellationToken.None);
                     arabicByAyah[ayah] = arabic.Text;
                     // A custom translation keyed by ayah number replaces the edition text for that
                     // ayah only.
@@ -63,10 +63,10 @@ public partial class VideoGenerationJob
             if (arabicByAyah.Count == 0)
                 throw new InvalidOperationException("Asnjë ajet nuk u gjet për këtë interval.");
 
-            await _transcription.EnsureReadyAsync(CancellationToken.None);
-            if (!_transcription.IsAvailable)
+            await _transcriptionService.EnsureReadyAsync(CancellationToken.None);
+            if (!_transcriptionService.IsAvailable)
                 throw new InvalidOperationException("Whisper nuk është i disponueshëm në këtë makinë.");
-            var words = await _transcription.TranscribeWordsAsync(audioPath, CancellationToken.None);
+            var words = await _transcriptionService.TranscribeWordsAsync(audioPath, CancellationToken.None);
 
             var canonical = arabicByAyah
                 .OrderBy(kv => kv.Key)
@@ -139,7 +139,7 @@ public partial class VideoGenerationJob
                 };
             }
 
-            _autoSync.SetReady(requestId, JsonSerializer.Serialize(refined));
+            _autoSyncTracker.SetReady(requestId, JsonSerializer.Serialize(refined));
             _logger.LogInformation("AutoSync {Id}: ready — {N} chunks", requestId, refined.Count);
         }
         catch (Exception ex)
@@ -147,7 +147,7 @@ public partial class VideoGenerationJob
             // Every failure, including the hadith path's, is reported to the tracker with the
             // exception message instead of propagating.
             _logger.LogWarning(ex, "AutoSync {Id} failed: {Message}", requestId, ex.Message);
-            _autoSync.SetFailed(requestId, ex.Message);
+            _autoSyncTracker.SetFailed(requestId, ex.Message);
         }
     }
 
@@ -186,10 +186,10 @@ public partial class VideoGenerationJob
             throw new InvalidOperationException(
                 "Asnjë pjesë me tekst arabisht për t'u sinkronizuar — shto tekstin arab te pjesët para se ta nisësh auto-sync.");
 
-        await _transcription.EnsureReadyAsync(CancellationToken.None);
-        if (!_transcription.IsAvailable)
+        await _transcriptionService.EnsureReadyAsync(CancellationToken.None);
+        if (!_transcriptionService.IsAvailable)
             throw new InvalidOperationException("Whisper nuk është i disponueshëm në këtë makinë.");
-        var words = await _transcription.TranscribeWordsAsync(audioPath, CancellationToken.None);
+        var words = await _transcriptionService.TranscribeWordsAsync(audioPath, CancellationToken.None);
 
         // The segment's position stands in for the ayah number, so aligned chunks come back keyed
         // by index into current.
@@ -268,7 +268,7 @@ public partial class VideoGenerationJob
         refined.AddRange(untouched);
         refined = refined.OrderBy(c => c.StartSec).ToList();
 
-        _autoSync.SetReady(requestId, JsonSerializer.Serialize(refined));
+        _autoSyncTracker.SetReady(requestId, JsonSerializer.Serialize(refined));
         _logger.LogInformation("AutoSync(Hadith) {Id}: ready — {N} chunks", requestId, refined.Count);
     }
 

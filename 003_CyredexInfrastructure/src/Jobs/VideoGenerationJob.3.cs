@@ -4,7 +4,6 @@ using Cyredex.Application.Interfaces;
 using Cyredex.Domain.Entities;
 using System.Collections.Generic;
 using Cyredex.Domain.Enums;
-using Cyredex.Domain.ValueObjects;
 using Hangfire;
 using Cyredex.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
@@ -26,7 +25,7 @@ public partial class VideoGenerationJob
     {
         // The request is marked as processing before any check, so every path below ends in
         // SetReady or SetFailed.
-        _autoSync.SetProcessing(requestId);
+        _autoSyncTracker.SetProcessing(requestId);
         try
         {
             if (!IOFile.Exists(audioPath))
@@ -57,11 +56,11 @@ public partial class VideoGenerationJob
             if (syncable.Count == 0)
                 throw new InvalidOperationException("Asnjë pjesë me tekst arabisht për t'u sinkronizuar.");
 
-            await _transcription.EnsureReadyAsync();
-            if (!_transcription.IsAvailable)
+            await _transcriptionService.EnsureReadyAsync();
+            if (!_transcriptionService.IsAvailable)
                 throw new InvalidOperationException("Whisper nuk është i disponueshëm në këtë makinë.");
 
-            var recited = await _transcription.TranscribeWordsAsync(audioPath);
+            var recited = await _transcriptionService.TranscribeWordsAsync(audioPath);
 
             // Align each chunk's canonical words against the recited words, keyed by
             // the chunk's index, then take each key's min→max span.
@@ -149,12 +148,12 @@ public partial class VideoGenerationJob
 
             // The result is reported through the tracker. Every failure is logged and marked
             // failed there, and nothing is rethrown to the caller.
-            _autoSync.SetReady(requestId, JsonSerializer.Serialize(synced));
+            _autoSyncTracker.SetReady(requestId, JsonSerializer.Serialize(synced));
         }
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Retime {Id} failed: {Message}", requestId, ex.Message);
-            _autoSync.SetFailed(requestId, ex.Message);
+            _autoSyncTracker.SetFailed(requestId, ex.Message);
         }
     }
 
@@ -281,7 +280,7 @@ public partial class VideoGenerationJob
 
             var social = await BuildSocialOverlayPngAsync(request, requestId, tempDir, fontsRoot);
             // No title card for this content type; its title comes from the review chunks.
-            string? titleOverlayPng = request.ContentType == ContentType.UserUpload
+            string? titleOverlayPng = request.ContentType == ContentType.Hadith
                 ? null
                 : BuildTitleOverlayPngAsync(request, requestId, tempDir, fontsRoot);
             var reciterOverlayPng = BuildReciterOverlayPng(reciterIntroName, requestId, tempDir, fontsRoot, request.TextBackdrop);
@@ -289,13 +288,13 @@ public partial class VideoGenerationJob
 
             var arabicByAyah = new Dictionary<int, string>();
             var albanianByAyah = new Dictionary<int, string>();
-            if (request.ContentType == ContentType.QuranRecitation)
+            if (request.ContentType == ContentType.Quran)
             {
                 for (int ayah = ayahStart; ayah <= ayahEnd; ayah++)
                 {
                     // Verses with no Arabic text are skipped, so arabicByAyah can have gaps.
                     // Custom translations override the edition text per ayah.
-                    var arabic = await _verseCache.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition);
+                    var arabic = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition);
                     if (string.IsNullOrEmpty(arabic.Text))
                     {
                         _logger.LogWarning(
@@ -303,7 +302,7 @@ public partial class VideoGenerationJob
                             requestId, request.SurahNumber, ayah);
                         continue;
                     }
-                    var fallback = await _verseCache.GetVerseAsync(
+                    var fallback = await _verseCacheService.GetVerseAsync(
                         request.SurahNumber, ayah, request.AlbanianEdition);
                     arabicByAyah[ayah] = arabic.Text;
                     albanianByAyah[ayah] = customTranslations.TryGetValue(ayah, out var custom)
@@ -330,7 +329,7 @@ public partial class VideoGenerationJob
             // Title prep: after the audio preceding the title chunk, insert a silence
             // of the title chunk's duration, then the rest of the recitation. Chunks
             // at or after the title start move forward by that duration.
-            if (request.ContentType == ContentType.UserUpload
+            if (request.ContentType == ContentType.Hadith
                 && optimizedChunks.FirstOrDefault(c => c.IsTitle) is { } titleChunk
                 && !string.IsNullOrWhiteSpace(request.VideoTitle)
                 && request.TitleChunkSilence)
@@ -375,9 +374,9 @@ public partial class VideoGenerationJob
             // Whisper is made ready only when a Whisper pass may actually be needed.
             if (timedOverlays.Count == 0)
             {
-                await _transcription.EnsureReadyAsync();
+                await _transcriptionService.EnsureReadyAsync();
             }
-            if (timedOverlays.Count == 0 && _transcription.IsAvailable)
+            if (timedOverlays.Count == 0 && _transcriptionService.IsAvailable)
             {
                 try
                 {
@@ -421,7 +420,7 @@ public partial class VideoGenerationJob
             double introDuration = 0;
             // A title intro card is added only for types other than UserUpload, whose title is a
             // timed review chunk. It returns how long the card delays everything.
-            if (request.ContentType != ContentType.UserUpload)
+            if (request.ContentType != ContentType.Hadith)
             {
                 (timedOverlays, introDuration) = ApplyTitleIntro(timedOverlays, request, titleOverlayPng);
             }

@@ -16,8 +16,8 @@ public partial class VideoGenerationJob
         int ayahEnd,
         IReadOnlyDictionary<int, string> arabicByAyah)
     {
-        ala.LogInformation("Job {Id}: transcribing uploaded audio with Whisper", requestId);
-        var words = await akt.TranscribeWordsAsync(fullAudioPath, CancellationToken.None);
+        _logger.LogInformation("Job {Id}: transcribing uploaded audio with Whisper", requestId);
+        var words = await _transcriptionService.TranscribeWordsAsync(fullAudioPath, CancellationToken.None);
 
         var canonical = new List<CanonicalAyah>();
         // Splitting on single spaces with empty entries dropped must match the word indices the
@@ -26,14 +26,14 @@ public partial class VideoGenerationJob
             canonical.Add(new CanonicalAyah(ayah, arabicByAyah[ayah].Split(' ', StringSplitOptions.RemoveEmptyEntries)));
 
         var alignment = QuranWordAligner.Align(words, canonical);
-        ala.LogInformation(
+        _logger.LogInformation(
             "Job {Id}: Whisper aligned {Words} words → {Chunks} chunks, coverage {Cov:P0}",
             requestId, words.Count, alignment.Chunks.Count, alignment.Coverage);
 
         // A null return tells the caller to use energy or segment timing instead of Whisper.
         if (!IsWhisperAlignmentTrustworthy(alignment, canonical))
         {
-            ala.LogWarning(
+            _logger.LogWarning(
                 "Job {Id}: Whisper alignment rejected (coverage {Cov:P0}, chunks {Chunks})",
                 requestId, alignment.Coverage, alignment.Chunks.Count);
             return null;
@@ -46,7 +46,7 @@ public partial class VideoGenerationJob
             .ToArray();
         if (missingAyahs.Length > 0)
         {
-            ala.LogWarning(
+            _logger.LogWarning(
                 "Job {Id}: Whisper alignment rejected because ayahs are missing: {Ayahs}",
                 requestId, string.Join(", ", missingAyahs));
             return null;
@@ -72,7 +72,7 @@ public partial class VideoGenerationJob
         // caller use phrase sync. One image per word would be costly there.
         if (totalWords == 0 || totalWords > 60)
         {
-            ala.LogInformation(
+            _logger.LogInformation(
                 "Job {Id}: karaoke skipped ({Words} words — falls back to phrase sync)", requestId, totalWords);
             return new List<TimedOverlay>();
         }
@@ -110,7 +110,7 @@ public partial class VideoGenerationJob
                         HighlightColor = color
                     };
 
-                    var png = await akq.RenderOverlayAsync(
+                    var png = await _textRenderService.RenderOverlayAsync(
                         new[] { new AyahPair(arabicByAyah[ayah], albanian, ayah) },
                         stepOpts, CancellationToken.None);
                     // overlays.Count goes up with every image, so file names stay unique across
@@ -123,7 +123,7 @@ public partial class VideoGenerationJob
             }
         }
 
-        ala.LogInformation("Job {Id}: karaoke word overlays from Whisper ({N})", requestId, overlays.Count);
+        _logger.LogInformation("Job {Id}: karaoke word overlays from Whisper ({N})", requestId, overlays.Count);
         return ExtendOverlaysUntilNextStart(overlays);
     }
 
@@ -158,14 +158,14 @@ public partial class VideoGenerationJob
                 var albanian = albanianPhrases[Math.Min(i, albanianPhrases.Count - 1)]
                     .Replace(PhraseSeparator, " ", StringComparison.Ordinal)
                     .Trim();
-                var png = await akq.RenderOverlayAsync(
+                var png = await _textRenderService.RenderOverlayAsync(
                     new[] { new AyahPair(chunk.ArabicText, albanian, chunk.AyahNumber) },
                     renderOpts, CancellationToken.None);
                 var overlayPath = Path.Combine(tempDir, $"overlay_{requestId}_c{overlays.Count}.png");
                 await File.WriteAllBytesAsync(overlayPath, png);
 
                 overlays.Add(new TimedOverlay(overlayPath, chunk.StartSec, chunk.EndSec - chunk.StartSec));
-                ala.LogInformation(
+                _logger.LogInformation(
                     "Job {Id}: whisper chunk ayah {A} [{S:F2}-{E:F2}s] \"{T}\"",
                     requestId, chunk.AyahNumber, chunk.StartSec, chunk.EndSec, chunk.ArabicText);
             }
@@ -325,7 +325,7 @@ public partial class VideoGenerationJob
     {
         var ayahCount = ayahEnd - ayahStart + 1;
         var plannedDurations = await GetVerseWeightDurationsAsync(request, ayahStart, ayahEnd);
-        var segments = await aks.DetectAyahSegmentsAsync(
+        var segments = await _videoComposer.DetectAyahSegmentsAsync(
             fullAudioPath, ayahCount, plannedDurations, CancellationToken.None);
 
         var overlays = new List<TimedOverlay>();
@@ -346,7 +346,7 @@ public partial class VideoGenerationJob
             var albanianPhrases = SplitIntoPhraseChunks(albanian, phraseCount);
             var phraseWeights = arabicPhrases.Select(GetTextTimingWeight).ToList();
 
-            var phraseSegments = await aks.DetectPhraseSegmentsAsync(
+            var phraseSegments = await _videoComposer.DetectPhraseSegmentsAsync(
                 fullAudioPath, audioStart, audioDuration, phraseWeights, CancellationToken.None);
 
             // The loop follows the detected phrase segments, which may outnumber the text phrases;
@@ -357,7 +357,7 @@ public partial class VideoGenerationJob
                 var phraseAlbanian= albanianPhrases[Math.Min(phraseIndex, albanianPhrases.Count - 1)];
                 var (phraseStart, phraseDuration) = phraseSegments[phraseIndex];
 
-                var png = await akq.RenderOverlayAsync(
+                var png = await _textRenderService.RenderOverlayAsync(
                     new[] { new AyahPair(phraseArabic, phraseAlbanian, ayah) },
                     renderOpts, CancellationToken.None);
                 var overlayPath = Path.Combine(tempDir, $"overlay_{requestId}_{ayah}_phrase{phraseIndex + 1}.png");
@@ -397,7 +397,7 @@ public partial class VideoGenerationJob
             var arabicPhrases = SplitIntoPhraseChunks(arabic, phraseCount);
             var albanianPhrases = SplitIntoPhraseChunks(albanian, phraseCount);
             var phraseWeights = arabicPhrases.Select(GetTextTimingWeight).ToList();
-            var phraseSegments = await aks.DetectPhraseSegmentsAsync(
+            var phraseSegments = await _videoComposer.DetectPhraseSegmentsAsync(
                 fullAudioPath, audioStart, audioDuration, phraseWeights, CancellationToken.None);
 
             for (var phraseIndex = 0; phraseIndex < phraseSegments.Count; phraseIndex++)
@@ -406,7 +406,7 @@ public partial class VideoGenerationJob
                 var phraseAlbanian = albanianPhrases[Math.Min(phraseIndex, albanianPhrases.Count - 1)];
                 var (phraseStart, phraseDuration) = phraseSegments[phraseIndex];
 
-                var png = await akq.RenderOverlayAsync(
+                var png = await _textRenderService.RenderOverlayAsync(
                     new[] { new AyahPair(phraseArabic, phraseAlbanian, ayah) },
                     renderOpts, CancellationToken.None);
                 var overlayPath = Path.Combine(tempDir, $"overlay_{requestId}_{ayah}_everyayah_phrase{phraseIndex + 1}.png");

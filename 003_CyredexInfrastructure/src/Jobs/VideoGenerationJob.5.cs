@@ -1,5 +1,4 @@
 using System.Text.Json;
-using PDFtoImage;
 using Cyredex.Application.DTOs;
 using Cyredex.Application.Interfaces;
 using Cyredex.Domain.Constants;

@@ -34,7 +34,7 @@ namespace Cyredex.Infrastructure.Jobs
             if (string.IsNullOrWhiteSpace(request.UserId))
                 return null;
 
-            var profile = await ako.SocialProfiles.AsNoTracking()
+            var profile = await _db.SocialProfiles.AsNoTracking()
                 .FirstOrDefaultAsync(s => s.UserId == request.UserId);
             if (profile is null)
                 return null;
@@ -57,14 +57,14 @@ namespace Cyredex.Infrastructure.Jobs
 
                 var pngPath = Path.Combine(tempDir, $"social_{requestId}.png");
                 await File.WriteAllBytesAsync(pngPath, pngBytes);
-                ala.LogInformation("Job {Id}: social overlay PNG built ({Bytes} bytes, {N} entries)",
+                _logger.LogInformation("Job {Id}: social overlay PNG built ({Bytes} bytes, {N} entries)",
                     requestId, pngBytes.Length, entries.Count);
                 return pngPath;
             }
             catch (Exception ex)
             {
                 // Non-critical: a failed bar must never fail the whole video.
-                ala.LogWarning(ex, "Job {Id}: social overlay PNG build failed — skipping", requestId);
+                _logger.LogWarning(ex, "Job {Id}: social overlay PNG build failed — skipping", requestId);
                 return null;
             }
         }
@@ -81,13 +81,13 @@ namespace Cyredex.Infrastructure.Jobs
 
                 var pngPath = Path.Combine(tempDir, $"reciter_{requestId}.png");
                 File.WriteAllBytes(pngPath, pngBytes);
-                ala.LogInformation("Job {Id}: reciter overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
+                _logger.LogInformation("Job {Id}: reciter overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
                 return pngPath;
             }
             catch (Exception ex)
             {
                 // Non-critical: never fail the whole video because this optional line failed.
-                ala.LogWarning(ex, "Job {Id}: reciter overlay PNG build failed — skipping", requestId);
+                _logger.LogWarning(ex, "Job {Id}: reciter overlay PNG build failed — skipping", requestId);
                 return null;
             }
         }
@@ -100,13 +100,13 @@ namespace Cyredex.Infrastructure.Jobs
                 if (pngBytes.Length == 0) return null;
                 var pngPath = Path.Combine(tempDir, $"backdrop_{requestId}.png");
                 File.WriteAllBytes(pngPath, pngBytes);
-                ala.LogInformation("Job {Id}: backdrop overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
+                _logger.LogInformation("Job {Id}: backdrop overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
                 return pngPath;
             }
             catch (Exception ex)
             {
                 // Non-critical: never fail the whole video because this optional line failed.
-                ala.LogWarning(ex, "Job {Id}: backdrop overlay PNG build failed — skipping", requestId);
+                _logger.LogWarning(ex, "Job {Id}: backdrop overlay PNG build failed — skipping", requestId);
                 return null;
             }
         }
@@ -132,12 +132,12 @@ namespace Cyredex.Infrastructure.Jobs
 
                 var pngPath = Path.Combine(tempDir, $"title_{requestId}.png");
                 File.WriteAllBytes(pngPath, pngBytes);
-                ala.LogInformation("Job {Id}: title overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
+                _logger.LogInformation("Job {Id}: title overlay PNG built ({Bytes} bytes)", requestId, pngBytes.Length);
                 return pngPath;
             }
             catch (Exception ex)
             {
-                ala.LogWarning(ex, "Job {Id}: title overlay PNG build failed — skipping", requestId);
+                _logger.LogWarning(ex, "Job {Id}: title overlay PNG build failed — skipping", requestId);
                 return null;
             }
         }
@@ -159,7 +159,7 @@ namespace Cyredex.Infrastructure.Jobs
                 // overlays, so the silence returned is zero.
                 var shifted = new List<TimedOverlay>(ayahOverlays.Count + 1)
                 {
-                    new TimedOverlay(titlePngPath, tStart, tDur, IsManualWindow: true)
+                    new TimedOverlay(titlePngPath, tStart, tDur, IsTitle: true)
                 };
                 shifted.AddRange(ayahOverlays);
                 return (shifted, 0);
@@ -173,7 +173,7 @@ namespace Cyredex.Infrastructure.Jobs
 
             var result = new List<TimedOverlay>(ayahOverlays.Count + 1)
             {
-                new TimedOverlay(titlePngPath, 0, introSec, IsManualWindow: true)
+                new TimedOverlay(titlePngPath, 0, introSec, IsTitle: true)
             };
             // Shift all ayah overlays forward by introSec
             result.AddRange(ayahOverlays.Select(o => o with { StartSec = o.StartSec + introSec }));
@@ -283,7 +283,7 @@ namespace Cyredex.Infrastructure.Jobs
                 // failure discards the whole list and returns null, never a partial one.
                 for (var ayah = ayahStart; ayah <= ayahEnd; ayah++)
                 {
-                    var verse = await akp.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition, CancellationToken.None);
+                    var verse = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayah, ArabicEdition, CancellationToken.None);
                     // This uses the same formula as GetTextTimingWeight, written inline; both must
                     // change together to keep timing consistent.
                     var words = verse.Text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length;
@@ -295,7 +295,7 @@ namespace Cyredex.Infrastructure.Jobs
             }
             catch (Exception ex)
             {
-                ala.LogWarning(ex, "Could not build verse timing weights; using silence-only timing.");
+                _logger.LogWarning(ex, "Could not build verse timing weights; using silence-only timing.");
                 return null;
             }
         }
@@ -304,7 +304,7 @@ namespace Cyredex.Infrastructure.Jobs
 
         private void CleanupTempFiles(int requestId)
         {
-            var tempDir = Path.Combine(aky.ContentRootPath, "wwwroot", "temp");
+            var tempDir = Path.Combine(_env.ContentRootPath, "wwwroot", "temp");
             // Only files named with "_{requestId}_" in the middle are matched. Names ending in
             // "_{requestId}.png", such as the overlay PNGs, are not caught by this pattern.
             foreach (var file in Directory.EnumerateFiles(tempDir, $"*_{requestId}_*"))
@@ -312,7 +312,7 @@ namespace Cyredex.Infrastructure.Jobs
                 // Each delete failure is logged and skipped, so one locked file does not stop
                 // cleanup of the rest.
                 try { File.Delete(file); }
-                catch (Exception ex) { ala.LogWarning(ex, "Could not delete temp file: {File}", file); }
+                catch (Exception ex) { _logger.LogWarning(ex, "Could not delete temp file: {File}", file); }
             }
         }
         
@@ -320,22 +320,22 @@ namespace Cyredex.Infrastructure.Jobs
         {
             request.Status = status;
             request.UpdatedAt = DateTime.UtcNow;
-            await ako.SaveChangesAsync();
+            await _db.SaveChangesAsync();
         }
 
-        private async Task ReportProgressAsync(int requestId, int percent, string message, VideoStatus status)
+        private async Task ReportProgressAsync(int requestId, int percent, string message, VideoStatus status = VideoStatus.Processing)
         {
             try
             {
                 // The percent is clamped to 0–100 before sending. Progress failures are logged at
                 // debug level only, so reporting never breaks the job.
-                await akx.ReportAsync(
+                await _progressNotifier.ReportAsync(
                     new VideoProgressUpdate(requestId, Math.Clamp(percent, 0, 100), message, (int)status),
                     CancellationToken.None);
             }
             catch (Exception ex)
             {
-                ala.LogDebug(ex, "Progress report failed for {Id} ({Percent}%)", requestId, percent);
+                _logger.LogDebug(ex, "Progress report failed for {Id} ({Percent}%)", requestId, percent);
             }
         }
         
@@ -354,7 +354,7 @@ namespace Cyredex.Infrastructure.Jobs
             }
             catch (Exception ex)
             {
-                ala.LogWarning(ex, "Job {Id}: thumbnail extraction failed (non-critical)", requestId);
+                _logger.LogWarning(ex, "Job {Id}: thumbnail extraction failed (non-critical)", requestId);
             }
         }
         
@@ -365,7 +365,7 @@ namespace Cyredex.Infrastructure.Jobs
             // An inactive asset is treated like no asset. So is a file missing on disk, and the
             // render then proceeds without an end screen.
             if (asset is null || !asset.IsActive) return null;
-            var path = Path.Combine(aky.ContentRootPath, "wwwroot", "assets", "end-screens", asset.UserId, asset.FileName);
+            var path = Path.Combine(_env.ContentRootPath, "wwwroot", "assets", "end-screens", asset.UserId, asset.FileName);
             return File.Exists(path) ? path : null;
         }
 
@@ -381,10 +381,10 @@ namespace Cyredex.Infrastructure.Jobs
             if (request.Background2Asset is null || string.IsNullOrWhiteSpace(request.Background2Asset.FileName))
                 return bg1Path; // only 1 background — nothing to concat
 
-            var bg2Path = Path.Combine(aky.ContentRootPath, "wwwroot", "backgrounds", request.Background2Asset.FileName);
+            var bg2Path = Path.Combine(_env.ContentRootPath, "wwwroot", "backgrounds", request.Background2Asset.FileName);
             if (!File.Exists(bg2Path))
             {
-                ala.LogWarning("Job {Id}: bg2 file not found ({File}), using bg1 only", requestId, bg2Path);
+                _logger.LogWarning("Job {Id}: bg2 file not found ({File}), using bg1 only", requestId, bg2Path);
                 return bg1Path;
             }
 
@@ -401,7 +401,7 @@ namespace Cyredex.Infrastructure.Jobs
                 return bg1Path;
             }
             var combinedPath = Path.Combine(tempDir, $"bg_combined_{requestId}.mp4");
-            ala.LogInformation("Job {Id}: concat bg1 + bg2 → {Out}", requestId, combinedPath);
+            _logger.LogInformation("Job {Id}: concat bg1 + bg2 → {Out}", requestId, combinedPath);
 
             // Every clip is scaled down to fit 1080x1920, padded to exactly that size, forced to
             // 30 fps and square pixels, because the concat filter needs matching size, frame rate
@@ -451,7 +451,7 @@ namespace Cyredex.Infrastructure.Jobs
             // replaces bg1.
             if (proc.ExitCode != 0 || !File.Exists(combinedPath))
             {
-                ala.LogWarning("Job {Id}: bg concat failed (exit {Code}), falling back to bg1",
+                _logger.LogWarning("Job {Id}: bg concat failed (exit {Code}), falling back to bg1",
                     requestId, proc.ExitCode);
                 return bg1Path;
             }
@@ -469,9 +469,9 @@ namespace Cyredex.Infrastructure.Jobs
             // back to the raw id text.
             return request.AudioSource switch
             {
-                AudioSourceType.Upload or AudioSourceType.YouTube
+                AudioSourceType.UserUpload or AudioSourceType.YouTube
                     => request.UploadedReciterName ?? string.Empty,
-                _ => (await ako.Reciters.AsNoTracking()
+                _ => (await _db.Reciters.AsNoTracking()
                           .FirstOrDefaultAsync(r => r.Code == request.ReciterId))?
                           .DisplayName
                      ?? request.ReciterId.ToString()
@@ -513,7 +513,7 @@ namespace Cyredex.Infrastructure.Jobs
             var wm = request.WatermarkAsset;
             if (wm is null || !wm.IsActive)
                 return null;
-            var path = Path.Combine(aky.ContentRootPath, "wwwroot", "assets", "watermarks", wm.UserId, wm.FileName);
+            var path = Path.Combine(_env.ContentRootPath, "wwwroot", "assets", "watermarks", wm.UserId, wm.FileName);
             return File.Exists(path) ? path : null;
         }
         
@@ -541,7 +541,7 @@ namespace Cyredex.Infrastructure.Jobs
         // ──────── Render sidecar ────────
 
         private string GetSidecarPath(int requestId)
-            => Path.Combine(aky.ContentRootPath, "wwwroot", "generated", $"render_{requestId}.json");
+            => Path.Combine(_env.ContentRootPath, "wwwroot", "generated", $"render_{requestId}.json");
 
         /// <summary>
         /// Writes the render sidecar (see <see cref="RenderSidecar"/>) for renders
@@ -566,7 +566,7 @@ namespace Cyredex.Infrastructure.Jobs
                 }
 
                 var fingerprint = await ComputeRenderFingerprintAsync(request, socialOverlayPngPath, watermarkPath);
-                var encoder     = await aks.GetVideoEncoderNameAsync(CancellationToken.None);
+                var encoder     = await _videoComposer.GetVideoEncoderNameAsync(CancellationToken.None);
 
                 // The fingerprint and encoder name are saved with the chunks, so a later edit can
                 // tell whether the stored render still matches its inputs.
@@ -581,7 +581,7 @@ namespace Cyredex.Infrastructure.Jobs
             {
                 // Non-critical: a missing/stale sidecar only means the next
                 // review edit does a full render instead of a fast patch.
-                ala.LogWarning(ex, "Job {Id}: could not write render sidecar — next edit will do a full render", requestId);
+                _logger.LogWarning(ex, "Job {Id}: could not write render sidecar — next edit will do a full render", requestId);
             }
         }
 

@@ -29,7 +29,7 @@ public partial class VideoGenerationJob
         try
         {
             // Any value other than "false" (including a missing key) leaves the fast path enabled.
-            if (string.Equals(akz["FFmpeg:EnableFastPatch"], "false", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(_configuration["FFmpeg:EnableFastPatch"], "false", StringComparison.OrdinalIgnoreCase))
                 return false;
 
             // An end screen disqualifies patching, so such requests always take the full render.
@@ -40,7 +40,7 @@ public partial class VideoGenerationJob
             if (chunks.Count == 0)
                 return false;
 
-            var generatedDir = Path.Combine(aky.ContentRootPath, "wwwroot", "generated");
+            var generatedDir = Path.Combine(_env.ContentRootPath, "wwwroot", "generated");
             var oldVideoPath = Path.Combine(generatedDir, $"video_{requestId}.mp4");
             var sidecarPath  = GetSidecarPath(requestId);
             if (!File.Exists(oldVideoPath) || !File.Exists(sidecarPath))
@@ -80,15 +80,15 @@ public partial class VideoGenerationJob
             }
 
             // Encoder must be the same as in the last render.
-            var encoder = await aks.GetVideoEncoderNameAsync(CancellationToken.None);
+            var encoder = await _videoComposer.GetVideoEncoderNameAsync(CancellationToken.None);
             // Spliced clips must come from the same encoder as the rest of the file, otherwise the
             // joined MP4 could mix incompatible streams.
             if (!string.Equals(encoder, sidecar.Encoder, StringComparison.OrdinalIgnoreCase))
                 return false;
 
-            var tempDir  = Path.Combine(aky.ContentRootPath, "wwwroot", "temp");
+            var tempDir  = Path.Combine(_env.ContentRootPath, "wwwroot", "temp");
             Directory.CreateDirectory(tempDir);
-            var fontsRoot = Path.Combine(aky.ContentRootPath, "wwwroot", "fonts");
+            var fontsRoot = Path.Combine(_env.ContentRootPath, "wwwroot", "fonts");
             var watermarkPath      = ResolveActiveWatermarkPath(request);
             var reciterIntroName   = await ResolveReciterIntroNameAsync(request);
             var socialOverlayPng   = await BuildSocialOverlayPngAsync(request, requestId, tempDir, fontsRoot);
@@ -112,12 +112,12 @@ public partial class VideoGenerationJob
             {
                 // "Re-Build Timing" / status reset with nothing actually changed — reuse the video
                 // as-is instead of doing a pointless full render.
-                ala.LogInformation("Job {Id}: nothing changed since the last render — reusing the existing video", requestId);
+                _logger.LogInformation("Job {Id}: nothing changed since the last render — reusing the existing video", requestId);
                 await CompletePatchedAsync(request, requestId, oldVideoPath, refreshThumbnail: false);
                 return true;
             }
 
-            ala.LogInformation("Job {Id}: text-only edit detected ({Changed}/{Total} chunks) — patching instead of full render",
+            _logger.LogInformation("Job {Id}: text-only edit detected ({Changed}/{Total} chunks) — patching instead of full render",
                 requestId, changed.Count, chunks.Count);
 
             var renderOptions = BuildRenderOptions(request, fontsRoot);
@@ -136,7 +136,7 @@ public partial class VideoGenerationJob
             {
                 BackgroundPath           = await PrepareBackgroundPathAsync(
                     request,
-                    Path.Combine(aky.ContentRootPath, "wwwroot", "backgrounds", request.BackgroundAsset.FileName),
+                    Path.Combine(_env.ContentRootPath, "wwwroot", "backgrounds", request.BackgroundAsset.FileName),
                     tempDir,
                     requestId,
                     CancellationToken.None),
@@ -157,14 +157,14 @@ public partial class VideoGenerationJob
                 Height                   = OutputHeightOf(request),
             };
 
-            var patched = await aks.TryPatchTimedOverlaysAsync(
+            var patched = await _videoComposer.TryPatchTimedOverlaysAsync(
                 composition, oldVideoPath, changed, encoder, CancellationToken.None);
             if (!patched)
                 return false;
 
             // The sidecar is rewritten only after a successful patch, so it keeps describing the
             // file on disk.
-            await WriteRenderSidecarAsync(request, requestId, trimApplied: true, socialOverlayPng, watermarkPath);
+            await WriteRenderSidecarAsync(request, requestId, usedReviewChunks: true, socialOverlayPng, watermarkPath);
             await CompletePatchedAsync(request, requestId, oldVideoPath, refreshThumbnail: true);
             return true;
         }
@@ -172,7 +172,7 @@ public partial class VideoGenerationJob
         {
             // Every exception here is swallowed so that the caller falls back to a full render
             // instead of failing the job.
-            ala.LogWarning(ex, "Job {Id}: fast patch attempt failed — doing a full render", requestId);
+            _logger.LogWarning(ex, "Job {Id}: fast patch attempt failed — doing a full render", requestId);
             return false;
         }
     }
@@ -195,9 +195,9 @@ public partial class VideoGenerationJob
         request.Status         = VideoStatus.Completed;
         request.ErrorMessage   = null;
         request.UpdatedAt      = DateTime.UtcNow;
-        await ako.SaveChangesAsync();
+        await _db.SaveChangesAsync();
 
-        ala.LogInformation("Job {Id}: completed via fast patch → {Path}", requestId, request.OutputFilePath);
+        _logger.LogInformation("Job {Id}: completed via fast patch → {Path}", requestId, request.OutputFilePath);
     }
 
     private async Task<string> ComputeRenderFingerprintAsync(
@@ -208,7 +208,7 @@ public partial class VideoGenerationJob
         if (!string.IsNullOrEmpty(socialOverlayPngPath) && File.Exists(socialOverlayPngPath))
             socialHash = Convert.ToHexString(SHA256.HashData(await File.ReadAllBytesAsync(socialOverlayPngPath)));
 
-        var backgroundsDir  = Path.Combine(aky.ContentRootPath, "wwwroot", "backgrounds");
+        var backgroundsDir  = Path.Combine(_env.ContentRootPath, "wwwroot", "backgrounds");
         var backgroundPath  = Path.Combine(backgroundsDir, request.BackgroundAsset.FileName);
         var background2     = request.Background2Asset;
         var background2Path = background2 is not null && !string.IsNullOrWhiteSpace(background2.FileName)

@@ -110,7 +110,7 @@ public partial class VideoGenerationJob
                 return;
 
             // Route to alternative source types
-            if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.UserURL)
+            if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube)
             {
                 await RunUserUploadAsync(request, requestId);
                 return;
@@ -267,7 +267,7 @@ public partial class VideoGenerationJob
                     NormalizeChunksForRender(request.ReviewChunksJson),
                     renderOpts,
                     tempDir,
-                    outputPrefix: $"overlay_{requestId}_review",
+                    overlayFilePrefix: $"overlay_{requestId}_review",
                     request: request,
                     fontsRoot: fontsRoot);
             }
@@ -479,7 +479,7 @@ public partial class VideoGenerationJob
                 NormalizeChunksForRender(spec.ChunksJson),
                 renderOpts,
                 tempDir,
-                outputPrefix: $"draftov_{requestId}_");
+                overlayFilePrefix: $"draftov_{requestId}_");
 
             // An empty chunk list is treated as an error here because the draft path has none of
             // the production fallbacks.

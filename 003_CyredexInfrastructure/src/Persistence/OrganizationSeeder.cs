@@ -76,10 +76,10 @@ public static class OrganizationSeeder
             // Owner takes precedence, so an admin who also holds Collaborator becomes Owner, not
             // Editor.
             var orgRole = user.Id == adminUserId
-                ? OrgRole.Owner
+                ? OrgRole.OrgAdmin
                 : collaboratorIdSet.Contains(user.Id)
-                    ? OrgRole.Editor
-                    : OrgRole.Viewer;
+                    ? OrgRole.Translator
+                    : OrgRole.VideoCreator;
 
             dbContext.OrganizationMembers.Add(new OrganizationMember
             {

@@ -73,7 +73,7 @@ public class PostCardRenderer : IPostCardRenderer
         float sideMargin = 110f * s;
         float maxWidth = width - sideMargin * 2f;
 
-        bool leftAlign = style.Align == PostTextAlign.LeftBar;
+        bool leftAlign = style.Align == PostTextAlign.Left;
 
         string body = (opts.BodyText ?? string.Empty).Trim();
         if (style.Uppercase) body = body.ToUpperInvariant();
@@ -318,7 +318,7 @@ public class PostCardRenderer : IPostCardRenderer
 
         switch (scrim)
         {
-            case PostScrim.BottomFade:
+            case PostScrim.Bottom:
                 {
                     // The top 45% stays fully clear, and darkening ramps up only over the lower
                     // part.
@@ -329,7 +329,7 @@ public class PostCardRenderer : IPostCardRenderer
                     canvas.DrawRect(0, 0, w, h, p);
                     break;
                 }
-            case PostScrim.Overall:
+            case PostScrim.Full:
                 {
                     using var p = new SKPaint { Color = new SKColor(0, 0, 0, (byte)(120f * m)) };
                     canvas.DrawRect(0, 0, w, h, p);
@@ -435,9 +435,9 @@ public class PostCardRenderer : IPostCardRenderer
 
     private static float DecorationTopHeight(PostDecoration d, float s) => d switch
     {
-        PostDecoration.DoubleQuote => 90f * s,
-        PostDecoration.Rule => 10f * s,
-        PostDecoration.Diamonds => 40f * s,
+        PostDecoration.QuoteMarks => 90f * s,
+        PostDecoration.Divider => 10f * s,
+        PostDecoration.Ornament => 40f * s,
         _ => 0f
     };
 
@@ -446,7 +446,7 @@ public class PostCardRenderer : IPostCardRenderer
     {
         switch (d)
         {
-            case PostDecoration.DoubleQuote:
+            case PostDecoration.QuoteMarks:
                 {
                     using var qFont = new SKFont(typeface, 150f * s);
                     using var qPaint = new SKPaint { Color = accent.WithAlpha(210), IsAntialias = true };
@@ -457,7 +457,7 @@ public class PostCardRenderer : IPostCardRenderer
                     canvas.DrawText("“", qx, top + 120f * s, align, qFont, qPaint);
                     break;
                 }
-            case PostDecoration.Rule:
+            case PostDecoration.Divider:
                 {
                     using var p = new SKPaint { Color = accent, IsAntialias = true };
                     float rw = 92f * s;
@@ -466,7 +466,7 @@ public class PostCardRenderer : IPostCardRenderer
                     canvas.DrawRoundRect(rx, top, rw, rh, rh / 2f, rh / 2f, p);
                     break;
                 }
-            case PostDecoration.Diamonds:
+            case PostDecoration.Ornament:
                 {
                     using var p = new SKPaint { Color = accent, IsAntialias = true };
                     float cy = top + h / 2f;

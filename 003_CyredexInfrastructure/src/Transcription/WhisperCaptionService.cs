@@ -70,7 +70,7 @@ public sealed class WhisperCaptionService : ISpeechCaptionService, IAsyncDisposa
                     "WhisperCaption: downloading {Type} model → {Path}", _modelType, _modelPath);
                 // A cancelled or failed download can leave a partial file at _modelPath, and the
                 // next call sees it as present and tries to load it.
-                await using var stream = await WhisperGgmlDownloader.GetGgmlModelAsync(_modelType, cancellationToken: ct);
+                await using var stream = await WhisperGgmlDownloader.Default.GetGgmlModelAsync(_modelType, cancellationToken: ct);
                 await using var fs = File.Create(_modelPath);
                 await stream.CopyToAsync(fs, ct);
             }

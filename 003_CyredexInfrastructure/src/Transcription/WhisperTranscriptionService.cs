@@ -71,7 +71,7 @@ public sealed class WhisperTranscriptionService : ITranscriptionService, IAsyncD
                     _modelPath, _modelType);
                 // An interrupted download leaves a partial file that later calls treat as a
                 // complete model.
-                await using var stream = await WhisperGgmlDownloader.GetGgmlModelAsync(_modelType, cancellationToken: ct);
+                await using var stream = await WhisperGgmlDownloader.Default.GetGgmlModelAsync(_modelType, cancellationToken: ct);
                 await using var fs = File.Create(_modelPath);
                 await stream.CopyToAsync(fs, ct);
                 _logger.LogInformation("Whisper: model downloaded ({Mb} MB)", new FileInfo(_modelPath).Length / (1024 * 1024));

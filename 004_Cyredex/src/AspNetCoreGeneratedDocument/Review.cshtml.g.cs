@@ -149,8 +149,8 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral(" pjesë</strong>\n");
 #nullable restore
 #line 44 "/Users/talrofen/src/talrofen/Cyredex-v2/Cyredex.Web/Views/Video/Review.cshtml"
-             if (Model.AudioSource == Cyredex.Domain.Enums.AudioSourceType.Reciter ||
-                Model.AudioSource == Cyredex.Domain.Enums.AudioSourceType.UploadedMedia)
+             if (Model.AudioSource == Cyredex.Domain.Enums.AudioSourceType.EveryAyah ||
+                Model.AudioSource == Cyredex.Domain.Enums.AudioSourceType.UserUpload)
             {
 
 #line default

@@ -72,7 +72,7 @@ namespace AspNetCoreGeneratedDocument
             WriteLiteral("            <strong id=\"chunkCountLabel\">");
             Write(Model.PhraseTexts.Count);
             WriteLiteral(" pjesë</strong>\n");
-            if (Model.AudioSource is Cyredex.Domain.Enums.AudioSourceType.YouTube or Cyredex.Domain.Enums.AudioSourceType.QuranCom)
+            if (Model.AudioSource is Cyredex.Domain.Enums.AudioSourceType.YouTube or Cyredex.Domain.Enums.AudioSourceType.UserUpload)
             {
                 WriteLiteral("                <div class=\"reciter-edit-wrap mt-2\">\n                    <label class=\"review-side-label\">");
                 Write(isHadith ? "Emri i dijetarit" : "Emri recituesit / videos");

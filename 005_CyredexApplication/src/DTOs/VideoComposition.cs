@@ -78,8 +78,8 @@ namespace Cyredex.Application.DTOs
         public bool FastDraft { get; init; } = false;
 
         // Background loop & photo motion.
-        public BackgroundLoopStyle LoopStyle { get; init; } = BackgroundLoopStyle.ReverseFadePingPong;
-        public PhotoMotion PhotoMotion { get; init; } = PhotoMotion.KenBurns;
+        public BackgroundLoopStyle LoopStyle { get; init; } = BackgroundLoopStyle.Boomerang;
+        public PhotoMotion PhotoMotion { get; init; } = PhotoMotion.ZoomIn;
     }
 
     /// <summary>

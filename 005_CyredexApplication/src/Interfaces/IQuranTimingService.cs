@@ -8,5 +8,5 @@ public interface IQuranTimingService
     /// Results are keyed by an int, one timing entry per key.
     /// </summary>
     Task<IReadOnlyDictionary<int, QuranAyahTiming>> GetWordTimingsAsync(
-        QuranTimingRequest request, CancellationToken ct);
+        QuranTimingRequest request, CancellationToken ct = default);
 }

@@ -20,5 +20,5 @@ public interface ISpeechCaptionService
     Task<IReadOnlyList<SubtitleSegment>> TranscribeSegmentsAsync(
         string audioPath,
         string language,
-        CancellationToken ct);
+        CancellationToken ct = default);
 }

@@ -7,5 +7,5 @@ public interface ITextRenderService
     Task<byte[]> RenderOverlayAsync(
         IReadOnlyList<AyahPair> pairs,
         RenderOptions opts,
-        CancellationToken ct);
+        CancellationToken ct = default);
 }

@@ -13,5 +13,5 @@ public interface ITranscriptionService
 
     Task<IReadOnlyList<TranscribedWord>> TranscribeWordsAsync(
         string audioPath,
-        CancellationToken ct);
+        CancellationToken ct = default);
 }

@@ -7,5 +7,5 @@ public interface IVerseCacheService
     /// <summary>
     /// Null means no verse was found for this surah, ayah and edition.
     /// </summary>
-    Task<Verse?> GetVerseAsync(int surah, int ayah, string edition, CancellationToken ct);
+    Task<Verse?> GetVerseAsync(int surah, int ayah, string edition, CancellationToken ct = default);
 }

@@ -22,11 +22,11 @@ public interface IVideoComposerService
     /// <summary>
     /// These helpers return the output path they wrote, so calls can be chained.
     /// </summary>
-    Task<string> ConcatAudioAsync(IReadOnlyList<string> audioPaths, string outputPath, CancellationToken ct);
-    Task<string> GenerateSilentAudioAsync(double durationSec, string outputPath, CancellationToken ct);
+    Task<string> ConcatAudioAsync(IReadOnlyList<string> audioPaths, string outputPath, CancellationToken ct = default);
+    Task<string> GenerateSilentAudioAsync(double durationSec, string outputPath, CancellationToken ct = default);
     Task<string> ConcatVideosAsync(IReadOnlyList<string> videoPaths, string outputPath, CancellationToken ct);
-    Task<string> ExtractAudioAsync(string inputPath, string outputPath, CancellationToken ct);
-    Task<string> ExtractAudioSegmentAsync(string inputPath, string outputPath, double startSec, double durationSec, CancellationToken ct);
+    Task<string> ExtractAudioAsync(string inputPath, string outputPath, CancellationToken ct = default);
+    Task<string> ExtractAudioSegmentAsync(string inputPath, string outputPath, double startSec, double durationSec, CancellationToken ct = default);
     /// <summary>
     /// The reference durations guide where the ayah boundaries are placed; one segment is expected
     /// for each ayah.
@@ -35,7 +35,7 @@ public interface IVideoComposerService
         string audioPath,
         int ayahCount,
         IReadOnlyList<double> referenceDurationsSec,
-        CancellationToken ct);
+        CancellationToken ct = default);
     /// <summary>
     /// Splits a single ayah span into phrases in proportion to phraseWeights, so the weights give
     /// relative lengths rather than seconds.
@@ -45,11 +45,11 @@ public interface IVideoComposerService
         double ayahStartSec,
         double ayahDurationSec,
         IReadOnlyList<double> phraseWeights,
-        CancellationToken ct);
+        CancellationToken ct = default);
     /// <summary>
     /// Gives the start and length of the non-silent part of the audio.
     /// </summary>
-    Task<(double BeginSec, double DurationSec)> DetectSilenceBoundariesAsync(string audioPath, CancellationToken ct);
+    Task<(double BeginSec, double DurationSec)> DetectSilenceBoundariesAsync(string audioPath, CancellationToken ct = default);
     /// <summary>
     /// durationSec is an int, so only whole seconds are accepted.
     /// </summary>

@@ -15,10 +15,10 @@ public class TextPostConfiguration : IEntityTypeConfiguration<TextPost>
         builder.ToTable("TextPosts");
         builder.HasKey(p => p.Id);
 
-        builder.Property(p => p.Kind).HasDefaultValue(PostKind.Video);
-        builder.Property(p => p.Aspect).HasDefaultValue(PostAspect.Portrait);
-        builder.Property(p => p.OutputKind).HasDefaultValue(PostOutputKind.VideoPrompt);
-        builder.Property(p => p.SourceType).HasDefaultValue(AudioSourceType.Upload);
+        builder.Property(p => p.Kind).HasDefaultValue(PostKind.SubtitledVideo);
+        builder.Property(p => p.Aspect).HasDefaultValue(PostAspect.Vertical9x16);
+        builder.Property(p => p.OutputKind).HasDefaultValue(PostOutputKind.Video);
+        builder.Property(p => p.SourceType).HasDefaultValue(AudioSourceType.UserUpload);
         builder.Property(p => p.Status).HasDefaultValue(VideoStatus.Pending);
         // GETUTCDATE() stamps the UTC time on insert; UpdatedAt is not refreshed on update by this
         // mapping.

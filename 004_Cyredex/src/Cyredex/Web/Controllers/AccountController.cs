@@ -62,7 +62,7 @@ public class AccountController : Controller
                     .Select(m => (OrgRole?)m.Role)
                     .FirstOrDefaultAsync();
 
-                if (role == OrgRole.Collaborator)
+                if (role == OrgRole.Translator)
                     return RedirectToAction("Index", "Collaborate");
             }
             return RedirectToAction("Create", "Video");

@@ -483,7 +483,7 @@ public partial class BackgroundsController : Controller
         // Skip if already downloaded
         if (System.IO.File.Exists(destPath))
         {
-            await RegisterAsset(fileName, $"Pexels - {authorName}", BackgroundType.Video, userId, organizationId, query, ct);
+            await RegisterAsset(fileName, $"Pexels - {authorName}", BackgroundType.Custom, userId, organizationId, query, ct);
             message = $"U shtua në bibliotekë: Pexels - {authorName}";
         }
         else
@@ -513,7 +513,7 @@ public partial class BackgroundsController : Controller
                 // Optimize with FFmpeg
                 await _videoComposer.OptimizeBackgroundAsync(rawPath, destPath, ct);
 
-                await RegisterAsset(fileName, $"Pexels - {authorName}", BackgroundType.Video, userId, organizationId, query, ct);
+                await RegisterAsset(fileName, $"Pexels - {authorName}", BackgroundType.Custom, userId, organizationId, query, ct);
                 message = $"U shkarkua: Pexels - {authorName}";
             }
             catch (Exception ex)
@@ -725,7 +725,7 @@ public partial class BackgroundsController : Controller
             {
                 FileName = fileName,
                 DisplayName = displayName,
-                BackgroundType = BackgroundType.Upload,
+                BackgroundType = BackgroundType.Custom,
                 IsActive = true,
                 UserId = userId,
                 OrganizationId = organizationId,
@@ -843,7 +843,7 @@ public partial class BackgroundsController : Controller
 
         if (System.IO.File.Exists(destPath))
         {
-            await RegisterAsset(fileName, displayName, BackgroundType.Image, userId, organizationId, query, ct);
+            await RegisterAsset(fileName, displayName, BackgroundType.Custom, userId, organizationId, query, ct);
             message = $"U shtua në bibliotekë: {displayName}";
         }
         else
@@ -866,7 +866,7 @@ public partial class BackgroundsController : Controller
                 await DownloadRawFileAsync(sourceUrl, rawPath, ct);
                 await _videoComposer.OptimizeBackgroundPhotoAsync(rawPath, destPath, ct);
 
-                await RegisterAsset(fileName, displayName, BackgroundType.Image, userId, organizationId, query, ct);
+                await RegisterAsset(fileName, displayName, BackgroundType.Custom, userId, organizationId, query, ct);
                 message = $"U shkarkua: {displayName}";
             }
             catch (Exception ex)

@@ -80,7 +80,7 @@ public class CollaborateController : Controller
         {
             string reciterName = v.AudioSource switch
             {
-                AudioSourceType.UploadedAudio =>
+                AudioSourceType.UserUpload =>
                     string.IsNullOrWhiteSpace(v.UploadedReciterName) ? "Audio i ngarkuar" : v.UploadedReciterName,
                 AudioSourceType.YouTube =>
                     string.IsNullOrWhiteSpace(v.UploadedReciterName) ? "YouTube" : v.UploadedReciterName,
@@ -357,7 +357,7 @@ public class CollaborateController : Controller
 
     private async Task<string> ResolveReciterNameAsync(VideoRequest v, CancellationToken ct)
     {
-        if (v.AudioSource == AudioSourceType.UploadedAudio)
+        if (v.AudioSource == AudioSourceType.UserUpload)
             return v.UploadedReciterName ?? "Audio i ngarkuar";
         if (v.AudioSource == AudioSourceType.YouTube)
             return v.UploadedReciterName ?? "YouTube";

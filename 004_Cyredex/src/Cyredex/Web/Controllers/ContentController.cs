@@ -434,7 +434,7 @@ public class ContentController : Controller
         // completed with an output file.
         return await _db.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == id
-                && v.Status == ContentStatus.Completed
+                && v.Status == VideoStatus.Completed
                 && v.OutputFilePath != null
                 && (v.UserId == userId || v.OrganizationId == orgId));
     }
@@ -448,7 +448,7 @@ public class ContentController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
         return await _db.TextPosts.AsNoTracking()
             .FirstOrDefaultAsync(p => p.Id == id
-                && p.Status == ContentStatus.Completed
+                && p.Status == VideoStatus.Completed
                 && p.UserId == userId);
     }
 

@@ -31,11 +31,11 @@ public class DesktopSettingsController(IConfiguration configuration, IWebHostEnv
             return BadRequest();
 
         // A missing file falls back to its parent folder, which is opened instead of selected.
-        var dir = File.Exists(full) ? full : Path.GetDirectoryName(full);
+        var dir = System.IO.File.Exists(full) ? full : Path.GetDirectoryName(full);
         if (OperatingSystem.IsWindows())
-            Process.Start("explorer.exe", File.Exists(full) ? "/select,\"" + full + "\"" : "\"" + dir + "\"");
+            Process.Start("explorer.exe", System.IO.File.Exists(full) ? "/select,\"" + full + "\"" : "\"" + dir + "\"");
         else if (OperatingSystem.IsMacOS())
-            Process.Start("open", File.Exists(full) ? new[] { "-R", full } : new[] { dir! });
+            Process.Start("open", System.IO.File.Exists(full) ? new[] { "-R", full } : new[] { dir! });
         return NoContent();
     }
     /// <summary>Ruan Pexels API key direkt në Data/settings.json (vetëm desktop).</summary>
@@ -48,7 +48,7 @@ public class DesktopSettingsController(IConfiguration configuration, IWebHostEnv
         JsonObject root;
         // A file whose top-level value is not an object, or that fails to parse, is replaced by an
         // empty object.
-        try { root = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) as JsonObject ?? [] : []; }
+        try { root = System.IO.File.Exists(path) ? JsonNode.Parse(System.IO.File.ReadAllText(path)) as JsonObject ?? [] : []; }
         catch (JsonException) { root = []; } // skedar i korruptuar — fillo me një të ri
 
         // Each level is created if absent and reassigned, so existing sibling keys under the same
@@ -60,7 +60,7 @@ public class DesktopSettingsController(IConfiguration configuration, IWebHostEnv
         pex["ApiKey"] = (apiKey ?? "").Trim();
 
         // ruan të gjitha çelësat e tjerë pa i prekur
-        File.WriteAllText(path, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        System.IO.File.WriteAllText(path, root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         // An empty or whitespace key is stored as "" and reported as removed.
         TempData["Success"] = string.IsNullOrWhiteSpace(apiKey)
             ? "Çelësi i Pexels u hoq."

@@ -4,7 +4,6 @@ using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Jobs;
 using Cyredex.Infrastructure.Mushaf;
-using Cyredex.Infrastructure.Options;
 using Cyredex.Infrastructure.Persistence;
 using Cyredex.Web.Authorization;
 using Cyredex.Web.Helpers;
@@ -151,7 +150,7 @@ public class MushafController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
 
         var membership = await _orgContext.GetMembershipAsync(HttpContext.RequestAborted);
-        var isAdmin = membership?.Role == OrganizationRole.Admin;
+        var isAdmin = membership?.Role == OrgRole.OrgAdmin;
 
         // Admins skip the limit. The count and the insert below are separate steps, so two
         // requests posted together can both pass the check.
@@ -257,7 +256,7 @@ public class MushafController : Controller
         // and finished or failed videos keep their status.
         if (request.Status is VideoStatus.Pending or VideoStatus.Processing)
         {
-            request.Status = VideoStatus.Canceled;
+            request.Status = VideoStatus.Cancelled;
             request.ProgressMessage = "Anuluar";
             request.UpdatedAt = DateTime.UtcNow;
             await _dbContext.SaveChangesAsync();

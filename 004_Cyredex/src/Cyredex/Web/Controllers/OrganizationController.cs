@@ -121,7 +121,7 @@ public class OrganizationController : Controller
 
         // An Admin may be removed only while another Admin row exists in the same organization;
         // any other role is removed without the count.
-        if (target.Role == Domain.Enums.OrgRole.Admin && await IsLastOrgAdminAsync(membership.OrganizationId, target.Id))
+        if (target.Role == Domain.Enums.OrgRole.OrgAdmin && await IsLastOrgAdminAsync(membership.OrganizationId, target.Id))
         {
             TempData["Error"] = "Nuk mund të hiqet i vetmi Admin kryesor i organizatës.";
             return RedirectToAction(nameof(Members));
@@ -160,7 +160,7 @@ public class OrganizationController : Controller
 
         // The last-Admin check runs only when an Admin is being demoted. Keeping Admin, or
         // promoting someone to it, never leaves the organization without one.
-        if (target.Role == Domain.Enums.OrgRole.Admin && role != Domain.Enums.OrgRole.Admin &&
+        if (target.Role == Domain.Enums.OrgRole.OrgAdmin && role != Domain.Enums.OrgRole.OrgAdmin &&
             await IsLastOrgAdminAsync(membership.OrganizationId, target.Id))
         {
             TempData["Error"] = "Nuk mund t'i hiqet roli i vetmit Admin kryesor.";
@@ -222,7 +222,7 @@ public class OrganizationController : Controller
     {
         var otherAdminCount = await _db.OrganizationMembers.CountAsync(
             m => m.OrganizationId == organizationId &&
-                 m.Role == Domain.Enums.OrgRole.Admin &&
+                 m.Role == Domain.Enums.OrgRole.OrgAdmin &&
                  m.Id != excludingMembershipId);
         return otherAdminCount == 0;
     }
@@ -249,7 +249,7 @@ public class OrganizationController : Controller
                 .Select(m => new MemberRow(m.Id, m.UserId, emails.GetValueOrDefault(m.UserId, m.UserId), m.Role))
                 .ToList(),
             NewEmail = form?.NewEmail ?? string.Empty,
-            NewRole = form?.NewRole ?? Domain.Enums.OrgRole.Member
+            NewRole = form?.NewRole ?? Domain.Enums.OrgRole.VideoCreator
         };
     }
 }

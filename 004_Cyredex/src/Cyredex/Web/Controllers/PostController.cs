@@ -92,7 +92,7 @@ public class PostController : Controller
             post.BlurredPad = model.BlurredPad;
             post.SourceType = model.SourceType;
 
-            if (model.SourceType == Domain.Enums.AudioSourceType.Youtube)
+            if (model.SourceType == Domain.Enums.AudioSourceType.YouTube)
             {
                 if (string.IsNullOrWhiteSpace(model.YoutubeUrl) || !IsValidYoutubeUrl(model.YoutubeUrl))
                     ModelState.AddModelError(nameof(model.YoutubeUrl), "Vendos një link të vlefshëm YouTube.");
@@ -189,14 +189,14 @@ public class PostController : Controller
     /// An optional photo background and watermark are applied as in the final output.
     /// </summary>
     [HttpGet]
-    public async Task<IActionResult> Preview(string style, string text, string attr, string translator, Domain.Enums.PostAspect aspect = Domain.Enums.PostAspect.Portrait,
+    public async Task<IActionResult> Preview(string style, string text, string attr, string translator, Domain.Enums.PostAspect aspect = Domain.Enums.PostAspect.Vertical9x16,
         string? color = null, float scale = 1f, int? bg = null, string? backdrop = null, int? wm = null, CancellationToken ct = default)
     {
         var def = Cyredex.Application.PostStyles.PostStyleCatalog.Get(style);
         var fontPath = Path.Combine(_env.WebRootPath, "fonts", Cyredex.Infrastructure.Rendering.RenderAssetMap.FontFileName(def.FontFamily));
         // Preview canvas sizes are 720×720 for Square, 720×900 for Landscape, and 720×1280 for
         // anything else, which includes Portrait.
-        var (w, h) = aspect switch { Domain.Enums.PostAspect.Square => (720, 720), Domain.Enums.PostAspect.Landscape => (720, 900), _ => (720, 1280) };
+        var (w, h) = aspect switch { Domain.Enums.PostAspect.Square1x1 => (720, 720), Domain.Enums.PostAspect.Portrait4x5 => (720, 900), _ => (720, 1280) };
         var bgPath = await ResolvePhotoBackgroundAsync(bg);
 
         var png = await _cardRenderer.RenderAsync(new Cyredex.Application.DTOs.PostCardOptions

@@ -47,8 +47,8 @@ public class ShareController : Controller
         // given; otherwise the reciter is looked up by code, falling back to the raw id.
         string reciterLabel = request.AudioSource switch
         {
-            AudioSourceType.Body => request.UploadedReciterName ?? "Audio i ngarkuar",
-            AudioSourceType.Url => request.UploadedReciterName ?? "YouTube",
+            AudioSourceType.UserUpload => request.UploadedReciterName ?? "Audio i ngarkuar",
+            AudioSourceType.YouTube => request.UploadedReciterName ?? "YouTube",
             _ => await _db.Reciters.AsNoTracking()
                 .Where(r => r.Code == request.ReciterId)
                 .Select(r => r.DisplayName)

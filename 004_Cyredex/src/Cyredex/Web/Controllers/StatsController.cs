@@ -21,7 +21,7 @@ public class StatsController : Controller
         var thirtyDaysAgo = DateTime.UtcNow.AddDays(-30);
 
         var totalVideos = await _dbContext.VideoRequests.CountAsync(ct);
-        var completedVideos = await _dbContext.VideoRequests.CountAsync(v => v.Status == Domain.Enums.VideoRequestStatus.Completed, ct);
+        var completedVideos = await _dbContext.VideoRequests.CountAsync(v => v.Status == Domain.Enums.VideoStatus.Completed, ct);
         var totalUsers = await _dbContext.Users.CountAsync(ct);
         // This counts requests of every status created since UTC midnight, not only completed
         // ones.
@@ -29,7 +29,7 @@ public class StatsController : Controller
 
         // Surahs with equal counts have no defined order, so which ones make the top ten can vary.
         var topSurahsRaw = await _dbContext.VideoRequests
-            .Where(v => v.Status == Domain.Enums.VideoRequestStatus.Completed)
+            .Where(v => v.Status == Domain.Enums.VideoStatus.Completed)
             .GroupBy(v => v.SurahNumber)
             .Select(g => new { Surah = g.Key, Count = g.Count() })
             .OrderByDescending(x => x.Count)
@@ -37,7 +37,7 @@ public class StatsController : Controller
             .ToListAsync(ct);
 
         var topRecitersRaw = await _dbContext.VideoRequests
-            .Where(v => v.Status == Domain.Enums.VideoRequestStatus.Completed && v.AudioSource == Domain.Enums.AudioSourceType.BuiltInReciter)
+            .Where(v => v.Status == Domain.Enums.VideoStatus.Completed && v.AudioSource == Domain.Enums.AudioSourceType.EveryAyah)
             .GroupBy(v => v.ReciterId)
             .Select(g => new { Code = g.Key, Count = g.Count() })
             .OrderByDescending(x => x.Count)
@@ -48,7 +48,7 @@ public class StatsController : Controller
             .ToDictionaryAsync(r => r.Code, r => r.DisplayName, ct);
 
         var dailyRaw = await _dbContext.VideoRequests
-            .Where(v => v.Status == Domain.Enums.VideoRequestStatus.Completed && v.CreatedAt >= thirtyDaysAgo)
+            .Where(v => v.Status == Domain.Enums.VideoStatus.Completed && v.CreatedAt >= thirtyDaysAgo)
             .GroupBy(v => v.CreatedAt.Date)
             .Select(g => new { Date = g.Key, Count = g.Count() })
             .OrderBy(x => x.Date)

@@ -11,16 +11,16 @@ namespace Cyredex.Web.Controllers;
 
 public partial class VideoController : Controller
 {
-    public async Task<IActionResult> Index()
+    public async Task<IActionResult> MyVideos()
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var membership = await _org.GetMembershipAsync(HttpContext.RequestAborted);
-        var orgAdmin = membership?.Role == OrgRole.Admin;
+        var membership = await _orgContext.GetMembershipAsync(HttpContext.RequestAborted);
+        var orgAdmin = membership?.Role == OrgRole.OrgAdmin;
 
         // Only original requests are listed; rows pointing at another request through
         // TranslationOfRequestId are translations and stay hidden.
         IQueryable<Domain.Entities.VideoRequest> q =
-            _db.VideoRequests.AsNoTracking().Where(v => v.TranslationOfRequestId == null);
+            _context.VideoRequests.AsNoTracking().Where(v => v.TranslationOfRequestId == null);
 
         // Admins are scoped by organization, everyone else by owner; membership is non-null
         // whenever orgAdmin is true.
@@ -42,7 +42,7 @@ public partial class VideoController : Controller
             })
             .ToListAsync();
 
-        var reciterNames = await _db.Reciters.AsNoTracking()
+        var reciterNames = await _context.Reciters.AsNoTracking()
             .ToDictionaryAsync(r => r.Code, r => r.DisplayName);
 
         // Left empty for non-admins so the view model receives a dictionary either way.
@@ -53,7 +53,7 @@ public partial class VideoController : Controller
             // minimal; non-admins never get emails.
             var ownerIds = videos.Select(v => v.UserId)
                 .Where(id => id != null).Distinct().ToList();
-            ownerEmails = await _db.Users
+            ownerEmails = await _context.Users
                 .Where(u => ownerIds.Contains(u.Id))
                 .ToDictionaryAsync(u => u.Id!, u => u.Email!);
         }
@@ -67,6 +67,6 @@ public partial class VideoController : Controller
             v.ShareToken is not null)).ToList();
 
         // Only the presence of a share token reaches the view, not its value.
-        return View(new VideoListViewModel { Videos = viewModels });
+        return View("Index", new VideoListViewModel { Videos = viewModels });
     }
 }

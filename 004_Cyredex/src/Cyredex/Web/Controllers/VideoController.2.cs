@@ -6,7 +6,6 @@ using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Jobs;
 using Cyredex.Domain;
 using Cyredex.Infrastructure.Persistence;
-using Cyredex.Web.Security;
 using Cyredex.Web.ViewModels;
 using Hangfire;
 using Microsoft.AspNetCore.Authorization;
@@ -14,7 +13,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 
 using Cyredex.Application.Interfaces;
-using Cyredex.Application.Services;
 using Cyredex.Infrastructure.Services;
 
 namespace Cyredex.Web.Controllers;
@@ -27,7 +25,7 @@ public partial class VideoController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
         // Filtering on both id and owner makes another user's video id return NotFound, the same
         // as an id that does not exist.
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .AsNoTracking()
             .Include(v => v.BackgroundAsset)
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
@@ -37,13 +35,13 @@ public partial class VideoController : Controller
 
         // These credentials only drive the connected flags and account names on the page. A
         // missing row means that platform shows as not connected.
-        var ytCredential = await _db.YouTubeCredentials
+        var ytCredential = await _context.YouTubeCredentials
             .AsNoTracking().FirstOrDefaultAsync(c => c.UserId == userId);
-        var igCredential = await _db.InstagramCredentials
+        var igCredential = await _context.InstagramCredentials
             .AsNoTracking().FirstOrDefaultAsync(c => c.UserId == userId);
-        var ttCredential = await _db.TikTokCredentials
+        var ttCredential = await _context.TikTokCredentials
             .AsNoTracking().FirstOrDefaultAsync(c => c.UserId == userId);
-        var reciter = await _db.Reciters.AsNoTracking()
+        var reciter = await _context.Reciters.AsNoTracking()
             .FirstOrDefaultAsync(r => r.Code == request.ReciterId);
 
         // Determine ayah range
@@ -53,11 +51,11 @@ public partial class VideoController : Controller
 
         var ayahTexts = new List<AyahEditDto>();
 
-        if (request.ContentType == ContentType.Ayah)
+        if (request.ContentType == ContentType.Quran)
         {
             // This single query loads both the Arabic and the chosen translation edition for the
             // whole range. They are split by edition below.
-            var verses = await _db.Verses.AsNoTracking()
+            var verses = await _context.Verses.AsNoTracking()
                 .Where(v => v.SurahNumber == request.SurahNumber
                          && v.AyahNumber >= ayahStart
                          && v.AyahNumber <= ayahEnd
@@ -114,7 +112,7 @@ public partial class VideoController : Controller
             AyahNumberEnd = request.AyahNumberEnd,
             ReciterName = request.AudioSource switch
             {
-                AudioSourceType.Uploaded => request.UploadedReciterName ?? string.Empty,
+                AudioSourceType.UserUpload => request.UploadedReciterName ?? string.Empty,
                 AudioSourceType.YouTube => request.UploadedReciterName ?? "YouTube",
                 _ => reciter?.DisplayName ?? request.ReciterId.ToString()
             },
@@ -157,7 +155,7 @@ public partial class VideoController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
 
         // Load the original video request to get its settings
-        var original = await _db.VideoRequests
+        var original = await _context.VideoRequests
             .AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == model.OriginalId && v.UserId == userId);
 
@@ -189,7 +187,7 @@ public partial class VideoController : Controller
             UploadedAudioPath = original.UploadedAudioPath,
             UploadedReciterName = NormalizeOptionalText(
                 model.UploadedReciterName ?? original.UploadedReciterName, 120),
-            Status = VideoStatus.Queued,
+            Status = VideoStatus.Pending,
             UserId = userId,
             FontFamily = model.FontFamily,
             ArabicFontFamily = NormalizeArabicFontFamily(model.ArabicFontFamily),
@@ -200,7 +198,7 @@ public partial class VideoController : Controller
             ArabicFontColor = NormalizeHexColor(model.ArabicFontColor),
             FontColor = NormalizeHexColor(model.FontColor),
             TextBackdrop = NormalizeTextBackdrop(model.TextBackdrop),
-            ReferenceStyle = original.ContentType == ContentType.Custom
+            ReferenceStyle = original.ContentType == ContentType.Hadith
                 ? "Hidden"
                 : NormalizeReferenceStyle(model.ReferenceStyle),
             TextPositionY = model.TextPositionY,
@@ -215,8 +213,8 @@ public partial class VideoController : Controller
         };
 
         // The row is saved first so it has an Id before the editable source is prepared for it.
-        _db.VideoRequests.Add(request);
-        await _db.SaveChangesAsync();
+        _context.VideoRequests.Add(request);
+        await _context.SaveChangesAsync();
 
         var hasSourceForEdited = await EnsureEditableUploadSourceAsync(
             request, userId, original.OutputFilePath, HttpContext.RequestAborted);
@@ -225,8 +223,8 @@ public partial class VideoController : Controller
         // cannot be rendered.
         if (!hasSourceForEdited)
         {
-            _db.VideoRequests.Remove(request);
-            await _db.SaveChangesAsync();
+            _context.VideoRequests.Remove(request);
+            await _context.SaveChangesAsync();
 
             TempData["Error"] =
                 "Skedari origjinal i upload/YouTube nuk u gjet dhe nuk ka video finale prej nga mund te rikrijohet audio. Ngarko videon/audio edhe njehere.";
@@ -245,7 +243,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> SaveDraft(int id, [FromBody] SaveDraftRequest body)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
 
         if (request == null)
@@ -262,7 +260,7 @@ public partial class VideoController : Controller
             if (!string.IsNullOrWhiteSpace(body.ReciterName))
                 request.UploadedReciterName = NormalizeOptionalText(body.ReciterName, 120);
 
-            await _db.SaveChangesAsync();
+            await _context.SaveChangesAsync();
         }
 
         return Ok();
@@ -273,7 +271,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> ReEnqueue(int id)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
 
         if (request == null)
@@ -291,7 +289,7 @@ public partial class VideoController : Controller
         // the save.
         request.UpdatedAt = DateTime.UtcNow;
 
-        await _db.SaveChangesAsync();
+        await _context.SaveChangesAsync();
 
         BackgroundJob.Enqueue<VideoGenerationJob>(
             HangfireQueues.Local, j => j.ExecuteAsync(request.Id));
@@ -304,7 +302,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> Cancel(int id)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
 
         if (request == null)
@@ -312,7 +310,7 @@ public partial class VideoController : Controller
 
         // Only Pending or Queued requests can be cancelled. This just sets the status and removes
         // no job that is already enqueued.
-        if (request.Status is not (VideoStatus.Pending or VideoStatus.Queued))
+        if (request.Status is not (VideoStatus.Pending or VideoStatus.Pending))
         {
             TempData["LimitError"] = "Vetëm videot aktive mund të anulohen.";
             return RedirectToAction("MyVideos");
@@ -321,7 +319,7 @@ public partial class VideoController : Controller
         request.Status = VideoStatus.Cancelled;
         request.UpdatedAt = DateTime.UtcNow;
 
-        await _db.SaveChangesAsync();
+        await _context.SaveChangesAsync();
 
         TempData["Success"] = $"Video #{id} u anulua.";
         return RedirectToAction("MyVideos");
@@ -333,7 +331,7 @@ public partial class VideoController : Controller
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
         // The query tracks the entity so that Remove below can delete it.
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
 
         if (request == null)
@@ -348,13 +346,13 @@ public partial class VideoController : Controller
         DeleteFileIfExists(thumbPath);
 
         // Delete the audio file if uploaded
-        if (request.AudioSource is AudioSourceType.Uploaded or AudioSourceType.YouTube)
+        if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube)
             DeleteFileIfExists(request.UploadedAudioPath);
 
         // The files are deleted before the row. If this save fails, the row remains but its files
         // are already gone.
-        _db.VideoRequests.Remove(request);
-        await _db.SaveChangesAsync();
+        _context.VideoRequests.Remove(request);
+        await _context.SaveChangesAsync();
 
         // The log entry is written only after the row is removed. A null user id is logged as an
         // empty string.

@@ -27,7 +27,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> Batch(BatchCreateViewModel model)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var orgId = (await orgContext.GetMembershipAsync(HttpContext.RequestAborted))!.OrganizationId;
+        var orgId = (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted))!.OrganizationId;
 
         if (model.AyahEnd < model.AyahStart)
         {
@@ -38,7 +38,7 @@ public partial class VideoController : Controller
         // The template lookup is scoped to the organization, so a TemplateId from another
         // organization is treated as not found.
         var template = model.TemplateId is { } tId
-            ? await db.VideoTemplates.AsNoTracking()
+            ? await _context.VideoTemplates.AsNoTracking()
                 .FirstOrDefaultAsync(t => t.Id == tId && t.OrganizationId == orgId)
             : null;
         if (template == null)
@@ -52,9 +52,9 @@ public partial class VideoController : Controller
         var maxAllowed = MaxBatchVideos;
         if (!await IsAdminUserAsync())
         {
-            var maxActive = config.GetValue<int>("Limits:MaxActiveJobsPerUser", 3);
-            var active = await db.VideoRequests.CountAsync(v =>
-                v.UserId == userId && (v.Status == VideoStatus.Queued || v.Status == VideoStatus.Processing));
+            var maxActive = _config.GetValue<int>("Limits:MaxActiveJobsPerUser", 3);
+            var active = await _context.VideoRequests.CountAsync(v =>
+                v.UserId == userId && (v.Status == VideoStatus.Pending || v.Status == VideoStatus.Processing));
             // Non-admins get only the free slots left under their active-job cap, clamped at zero.
             // For example, a cap of 3 with 2 Queued or Processing jobs allows a 1-video series;
             // admins keep MaxBatchVideos.
@@ -83,7 +83,7 @@ public partial class VideoController : Controller
         var rotationBgIds = new List<int>();
         if (model.RandomFavoriteBackground)
         {
-            rotationBgIds = await db.BackgroundAssets.AsNoTracking()
+            rotationBgIds = await _context.BackgroundAssets.AsNoTracking()
                 .Where(b => b.IsActive && b.OrganizationId == orgId && b.IsFavorite)
                 .Select(b => b.Id)
                 .ToListAsync();
@@ -92,7 +92,7 @@ public partial class VideoController : Controller
             // background is used.
             if (rotationBgIds.Count == 0) // fallback: çdo fon aktiv i organizatës
             {
-                rotationBgIds = await db.BackgroundAssets.AsNoTracking()
+                rotationBgIds = await _context.BackgroundAssets.AsNoTracking()
                     .Where(b => b.IsActive && b.OrganizationId == orgId)
                     .Select(b => b.Id)
                     .ToListAsync();
@@ -115,13 +115,13 @@ public partial class VideoController : Controller
                 SurahNumber = model.SurahNumber,
                 AyahNumber = start,
                 AyahNumberEnd = end > start ? end : null,
-                ReciterId = (int)template!.ReciterId > 0 ? template.ReciterId : ReciterId.MaherAlMuaiqly,
+                ReciterId = (int)template!.ReciterId > 0 ? template.ReciterId : ReciterId.MaherMuaiqly,
                 BackgroundAssetId = 0,
                 Status = VideoStatus.Processing,
                 UserId = userId,
                 OrganizationId = orgId,
                 ShareToken = GenerateShareToken(),
-                AudioSource = AudioSourceType.Recitation,
+                AudioSource = AudioSourceType.EveryAyah,
                 CreatedAt = DateTime.UtcNow,
                 UpdatedAt = DateTime.UtcNow
             };
@@ -147,11 +147,11 @@ public partial class VideoController : Controller
             requests.Add(request);
         }
 
-        db.VideoRequests.AddRange(requests);
+        _context.VideoRequests.AddRange(requests);
         // Saving before enqueuing is needed because request.Id is only assigned by the database.
         // Enqueuing first would hand the job an id of 0.
-        await db.SaveChangesAsync();
-        await logger.LogAsync(userId ?? string.Empty, nameof(ActivityAction.VideoCreated),
+        await _context.SaveChangesAsync();
+        await _activityLogger.LogAsync(userId ?? string.Empty, nameof(ActivityActions.VideoCreated),
             $"Seri {requests.Count} video (Surja {model.SurahNumber})", HttpContext.RequestAborted);
 
         foreach (var request in requests)
@@ -168,10 +168,10 @@ public partial class VideoController : Controller
 
     private async Task<BatchCreateViewModel> BuildBatchViewModelAsync()
     {
-        var organizationId = (await orgContext.GetMembershipAsync(HttpContext.RequestAborted))!.OrganizationId;
+        var organizationId = (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted))!.OrganizationId;
         return new BatchCreateViewModel
         {
-            TemplateOptions = await db.VideoTemplates.AsNoTracking()
+            TemplateOptions = await _context.VideoTemplates.AsNoTracking()
                 .Where(t => t.OrganizationId == organizationId)
                 .OrderByDescending(t => t.UpdatedAt)
                 .Select(t => new SelectListItem(t.Name, t.Id.ToString()))
@@ -185,7 +185,7 @@ public partial class VideoController : Controller
     /// </summary>
     private async Task ApplyTemplateAsync(VideoRequest request, int templateId, int organizationId)
     {
-        var template = await db.VideoTemplates.AsNoTracking()
+        var template = await _context.VideoTemplates.AsNoTracking()
             .FirstOrDefaultAsync(t => t.Id == templateId && t.OrganizationId == organizationId);
         // A missing template leaves the request untouched. In Batch this makes the background zero
         // check fail, unless the rotation sets it.
@@ -197,19 +197,19 @@ public partial class VideoController : Controller
         // Each asset id is copied only if that asset still exists and is active. Otherwise the
         // request keeps its current value instead of pointing at a deactivated asset.
         if (template.BackgroundAssetId is { } bgId &&
-            await db.BackgroundAssets.AsNoTracking().AnyAsync(b => b.Id == bgId && b.IsActive))
+            await _context.BackgroundAssets.AsNoTracking().AnyAsync(b => b.Id == bgId && b.IsActive))
             request.BackgroundAssetId = bgId;
 
         if (template.Background2AssetId is { } bg2Id &&
-            await db.BackgroundAssets.AsNoTracking().AnyAsync(b => b.Id == bg2Id && b.IsActive))
+            await _context.BackgroundAssets.AsNoTracking().AnyAsync(b => b.Id == bg2Id && b.IsActive))
             request.Background2AssetId = bg2Id;
 
         if (template.WatermarkAssetId is { } wmId &&
-            await db.WatermarkAssets.AsNoTracking().AnyAsync(w => w.Id == wmId && w.IsActive))
+            await _context.WatermarkAssets.AsNoTracking().AnyAsync(w => w.Id == wmId && w.IsActive))
             request.WatermarkAssetId = wmId;
 
         if (template.EndScreenAssetId is { } esId &&
-            await db.EndScreenAssets.AsNoTracking().AnyAsync(e => e.Id == esId && e.IsActive))
+            await _context.EndScreenAssets.AsNoTracking().AnyAsync(e => e.Id == esId && e.IsActive))
             request.EndScreenAssetId = esId;
 
         request.WatermarkPosition = template.WatermarkPosition;
@@ -254,7 +254,7 @@ public partial class VideoController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
         // Filtering by UserId means another user's video returns 404 rather than revealing that it
         // exists.
-        var original = await db.VideoRequests.AsNoTracking()
+        var original = await _context.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
         if (original == null)
         {
@@ -275,7 +275,7 @@ public partial class VideoController : Controller
             WatermarkAssetId = original.WatermarkAssetId,
             EndScreenAssetId = original.EndScreenAssetId,
             WatermarkPosition = original.WatermarkPosition,
-            Status = VideoStatus.Queued,
+            Status = VideoStatus.Pending,
             UserId = userId!,
             FontFamily = original.FontFamily,
             ArabicFontFamily = original.ArabicFontFamily,
@@ -317,8 +317,8 @@ public partial class VideoController : Controller
             UpdatedAt = DateTime.UtcNow
         };
 
-        db.VideoRequests.Add(clone);
-        await db.SaveChangesAsync();
+        _context.VideoRequests.Add(clone);
+        await _context.SaveChangesAsync();
 
         TempData["Success"] = $"Videoja u dyfishua — po hapet editimi i kopjes #{clone.Id}.";
         return RedirectToAction(nameof(Review), new { id = clone.Id });
@@ -329,7 +329,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> ContinueNext(int id)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var original = await db.VideoRequests.AsNoTracking()
+        var original = await _context.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
         if (original == null)
         {
@@ -339,7 +339,7 @@ public partial class VideoController : Controller
         // Only Quran videos with recitation audio can continue, because the next range and its
         // audio are derived from surah and ayah numbers. Uploaded audio would not line up with
         // them.
-        if (original.ContentType != ContentType.Quran || original.AudioSource != AudioSourceType.Recitation)
+        if (original.ContentType != ContentType.Quran || original.AudioSource != AudioSourceType.EveryAyah)
         {
             TempData["Error"] = "\"Ajetet e radhës\" punon vetëm për videot e Kuranit me audio EveryAyah.";
             return RedirectToAction(nameof(Status), new { id });
@@ -365,7 +365,7 @@ public partial class VideoController : Controller
         // Falls back to the current membership when the original has no organization; the result
         // can still be null.
         var organizationId = original.OrganizationId
-            ?? (await orgContext.GetMembershipAsync(HttpContext.RequestAborted))?.OrganizationId;
+            ?? (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted))?.OrganizationId;
 
         var clone = new VideoRequest
         {
@@ -374,7 +374,7 @@ public partial class VideoController : Controller
             AyahNumber = next.Value.AyahStart,
             AyahNumberEnd = next.Value.AyahEnd,
             ReciterId = original.ReciterId,
-            AudioSource = AudioSourceType.Recitation,
+            AudioSource = AudioSourceType.EveryAyah,
             AlbanianEdition = original.AlbanianEdition,
             BackgroundAssetId = original.BackgroundAssetId,
             Background2AssetId = original.Background2AssetId,
@@ -420,10 +420,10 @@ public partial class VideoController : Controller
             UpdatedAt = DateTime.UtcNow
         };
 
-        db.VideoRequests.Add(clone);
+        _context.VideoRequests.Add(clone);
         // Saved before enqueuing so clone.Id is the database-assigned id the job loads.
-        await db.SaveChangesAsync();
-        await logger.LogAsync(userId ?? string.Empty, nameof(ActivityAction.VideoGenerated),
+        await _context.SaveChangesAsync();
+        await _activityLogger.LogAsync(userId ?? string.Empty, nameof(ActivityActions.VideoGenerated),
             $"Video #{clone.Id} (vazhdim i #{original.Id})", HttpContext.RequestAborted);
 
         BackgroundJob.Enqueue<VideoGenerationJob>(

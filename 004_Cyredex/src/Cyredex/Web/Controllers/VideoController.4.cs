@@ -5,8 +5,6 @@ using Cyredex.Application.DTOs;
 using Cyredex.Application.Interfaces;
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
-using Cyredex.Infrastructure.Auth;
-using Cyredex.Infrastructure.ExternalServices;
 using Cyredex.Infrastructure.Jobs;
 using Cyredex.Infrastructure.Persistence;
 using Hangfire;
@@ -25,12 +23,12 @@ public partial class VideoController : Controller
     public async Task<IActionResult> ToggleShare(int id)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var request = await _db.VideoRequests.FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
+        var request = await _context.VideoRequests.FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
         if (request == null) return NotFound();
         // The flag flips on each call, so posting twice restores the original state.
         request.SharedWithCollaborators = !request.SharedWithCollaborators;
         request.UpdatedAt = DateTime.UtcNow;
-        await _db.SaveChangesAsync();
+        await _context.SaveChangesAsync();
         TempData["Success"] = request.SharedWithCollaborators
             ? "Videoja u bë e disponueshme për përkthyesit."
             : "Videoja nuk ndahet më me përkthyesit.";
@@ -63,7 +61,7 @@ public partial class VideoController : Controller
         CancellationToken ct = default)
     {
         // EveryAyah audio is fetched per ayah, so it needs no stored file to stay editable.
-        if (request.AudioSource is not (AudioSourceType.Uploaded or AudioSourceType.YoutubeUrl))
+        if (request.AudioSource is not (AudioSourceType.UserUpload or AudioSourceType.YouTube))
             return true;
 
         // An existing upload is already usable, so nothing is copied.
@@ -93,7 +91,7 @@ public partial class VideoController : Controller
 
         request.UploadedAudioPath = destination;
         request.UpdatedAt = DateTime.UtcNow;
-        await _db.SaveChangesAsync(ct);
+        await _context.SaveChangesAsync(ct);
         return true;
     }
 
@@ -133,10 +131,10 @@ public partial class VideoController : Controller
         [FromForm] string? chunksJson)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var request = await _db.VideoRequests.FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
+        var request = await _context.VideoRequests.FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
         if (request == null) return NotFound();
         // Swapping audio while a render is running is refused.
-        if (request.Status == VideoStatus.Generating)
+        if (request.Status == VideoStatus.Processing)
             return Json(new { ok = false, message = "Videoja po gjenerohet — prit sa të përfundojë." });
 
         // Prefer chunks sent from the page (live wizard/preview). Fall back to stored chunks.
@@ -156,7 +154,7 @@ public partial class VideoController : Controller
                 if (request.ContentType != ContentType.Quran)
                     return Json(new { ok = false, message = "Recituesit e EveryAyah janë vetëm për Kuranin." });
                 // Reciters are matched by their numeric Code, and only active ones are accepted.
-                if (reciterId is null || !await _db.Reciters.AnyAsync(r => (int)r.Code == reciterId && r.IsActive))
+                if (reciterId is null || !await _context.Reciters.AnyAsync(r => (int)r.Code == reciterId && r.IsActive))
                     return Json(new { ok = false, message = "Zgjidh recituesin." });
                 request.AudioSource = AudioSourceType.EveryAyah;
                 request.ReciterId = (ReciterId)reciterId.Value;
@@ -170,7 +168,7 @@ public partial class VideoController : Controller
                 if (!AllowedAudioVideoExts.Contains(ext)) return Json(new { ok = false, message = "Format i palejuar — lejohen mp3, wav, m4a, ogg, mp4, mov…" });
                 var path = NewUploadPath(request.Id, userId, ext);
                 await using (var fs = System.IO.File.Create(path)) await file.CopyToAsync(fs);
-                request.AudioSource       = AudioSourceType.Uploaded;
+                request.AudioSource       = AudioSourceType.UserUpload;
                 request.UploadedAudioPath = path;
                 resync = true;
                 break;
@@ -180,7 +178,7 @@ public partial class VideoController : Controller
                 var ydlPath = NewUploadPath(request.Id, userId, ".m4a");
                 try
                 {
-                    await DownloadYoutubeAudioAsync(youtubeUrl.Trim(), ydlPath);
+                    await DownloadYoutubeAudioAsync(youtubeUrl.Trim(), ydlPath, TempData);
                     // A missing or empty file after download counts as a failed download.
                     if (!System.IO.File.Exists(ydlPath) || new FileInfo(ydlPath).Length == 0)
                         throw new InvalidOperationException("Audio nuk u ruajt.");
@@ -197,7 +195,7 @@ public partial class VideoController : Controller
                             : "Shkarkimi nga YouTube dështoi: " + ex.Message[..Math.Min(ex.Message.Length, 160)],
                     });
                 }
-                request.AudioSource       = AudioSourceType.YoutubeUrl;
+                request.AudioSource       = AudioSourceType.YouTube;
                 request.UploadedAudioPath = ydlPath;
                 resync = true;
                 break;
@@ -244,7 +242,7 @@ public partial class VideoController : Controller
             request.ReviewChunksJson = JsonSerializer.Serialize(chunks);
         }
         request.UpdatedAt            = DateTime.UtcNow;
-        await _db.SaveChangesAsync();
+        await _context.SaveChangesAsync();
 
         // The old file is removed only after the new path is saved, so the stored path never
         // points at a deleted file. The inequality check keeps a path that was reused from being
@@ -267,7 +265,7 @@ public partial class VideoController : Controller
         [FromServices] AutoSyncTracker tracker)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var exists = await _db.VideoRequests.AnyAsync(v => v.Id == id && v.UserId == userId);
+        var exists = await _context.VideoRequests.AnyAsync(v => v.Id == id && v.UserId == userId);
         if (!exists) return NotFound();
 
         // A missing draft audio file stops the request before any job is queued.
@@ -305,7 +303,7 @@ public partial class VideoController : Controller
         var cumulative = 0.0;
         for (var ayah = ayahStart; ayah <= ayahEnd; ayah++)
         {
-            var filePath = await _everyAyah.GetAudioPathAsync(request.ReciterId, request.SurahNumber, ayah);
+            var filePath = await _everyAyahClient.GetAudioPathAsync(request.ReciterId, request.SurahNumber, ayah);
             var media = await FFMpegCore.FFProbe.AnalyseAsync(filePath);
             // Starts accumulate across ayah files. For example, ayahs lasting 4.2s and 6.0s start
             // at 0 and 4.2 on the joined stream.
@@ -317,7 +315,7 @@ public partial class VideoController : Controller
             new Dictionary<int, QuranAyahTiming>();
         try
         {
-            timings = await _timing.GetWordTimingsAsync(
+            timings = await _quranTimingService.GetWordTimingsAsync(
                 new QuranTimingRequest(request.ReciterId, request.SurahNumber, ayahStart, ayahEnd));
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
@@ -437,7 +435,7 @@ public partial class VideoController : Controller
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
         // This is read without tracking because the preview never saves changes.
-        var request = await _db.VideoRequests.AsNoTracking()
+        var request = await _context.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId, ct);
         if (request == null) return NotFound();
 
@@ -459,7 +457,7 @@ public partial class VideoController : Controller
         // There is one preview file per request, and each preview overwrites the last one.
         var tempOut = System.IO.Path.Combine(tempDir, $"review_trim_{id}.m4a");
 
-        await _videoComposer.ExtractAudioSegmentAsync(audioPath, tempOut, trimStart, durSec, ct);
+        await _ffmpegService.ExtractAudioSegmentAsync(audioPath, tempOut, trimStart, durSec, ct);
 
         // The changing query value makes the browser fetch the new preview instead of a cached
         // copy at the same name.

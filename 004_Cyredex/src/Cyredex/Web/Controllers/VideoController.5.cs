@@ -34,7 +34,7 @@ public partial class VideoController : Controller
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
         // Filtering on both the id and the user id makes another user's request look the same as a
         // missing one (404).
-        var request = await _db.VideoRequests.AsNoTracking()
+        var request = await _context.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == model.RequestId && v.UserId == userId);
         if (request is null)
             return NotFound();
@@ -60,7 +60,7 @@ public partial class VideoController : Controller
             AlbanianTextSizePreset: NormalizeTextSizePreset(model.AlbanianTextSizePreset),
             VideoStylePreset: NormalizeVideoStylePreset(model.VideoStylePreset),
             ArabicFontColor: NormalizeHexColor(model.ArabicFontColor),
-            AlbanianFontColor: NormalizeHexColor(model.FontColor),
+            FontColor: NormalizeHexColor(model.FontColor),
             TextBackdrop: NormalizeTextBackdrop(model.TextBackdrop),
             ReferenceStyle: NormalizeReferenceStyle(model.ReferenceStyle),
             TextPositionY: model.TextPositionY,
@@ -82,7 +82,7 @@ public partial class VideoController : Controller
         [FromServices] AutoSyncTracker tracker)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var request = await _db.VideoRequests.AsNoTracking()
+        var request = await _context.VideoRequests.AsNoTracking()
             .FirstOrDefaultAsync(v => v.Id == id && v.UserId == userId);
         if (request is null)
             return NotFound();
@@ -100,7 +100,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> AutoSyncStatus(int id, [FromServices] AutoSyncTracker tracker)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var exists = await _db.VideoRequests.AsNoTracking()
+        var exists = await _context.VideoRequests.AsNoTracking()
             .AnyAsync(v => v.Id == id && v.UserId == userId);
         if (!exists)
             return NotFound();
@@ -115,7 +115,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> DraftStatus(int id, [FromServices] DraftPreviewTracker tracker)
     {
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier)!;
-        var exists = await _db.VideoRequests.AsNoTracking()
+        var exists = await _context.VideoRequests.AsNoTracking()
             .AnyAsync(v => v.Id == id && v.UserId == userId);
         if (!exists)
             return NotFound();
@@ -171,19 +171,19 @@ public partial class VideoController : Controller
         IReadOnlyDictionary<int, QuranAyahTiming> knownTimings = new Dictionary<int, QuranAyahTiming>();
         string? phraseAudioPath = null;
 
-        if (request.AudioSource is AudioSourceType.Upload or AudioSourceType.Youtube &&
+        if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube &&
             !string.IsNullOrWhiteSpace(request.UploadedAudioPath) &&
             System.IO.File.Exists(request.UploadedAudioPath))
         {
-            await _composer.ExtractAudioAsync(request.UploadedAudioPath, reviewAudioPath);
+            await _ffmpegService.ExtractAudioAsync(request.UploadedAudioPath, reviewAudioPath);
             phraseAudioPath = reviewAudioPath;
-            if (request.ContentType == ContentType.Ayah)
+            if (request.ContentType == ContentType.Quran)
             {
                 var weights = await GetVerseWeightDurationsAsync(request, ayahStart, ayahEnd);
-                detectedSegments = await _composer.DetectAyahSegmentsAsync(reviewAudioPath, ayahCount, weights);
+                detectedSegments = await _ffmpegService.DetectAyahSegmentsAsync(reviewAudioPath, ayahCount, weights);
             }
         }
-        else if (request.AudioSource == AudioSourceType.Recitation)
+        else if (request.AudioSource == AudioSourceType.EveryAyah)
         {
             // Reciter ayahs are concatenated, so each segment starts at the sum of the earlier
             // durations. For example, ayahs of 3.2s and 5.0s give (0, 3.2) and (3.2, 5.0).
@@ -192,7 +192,7 @@ public partial class VideoController : Controller
             var audioPaths = new List<string>();
             for (var ayah = ayahStart; ayah <= ayahEnd; ayah++)
             {
-                var audioPath = await _audioClient.GetAudioPathAsync(request.ReciterId, request.SurahNumber, ayah);
+                var audioPath = await _everyAyahClient.GetAudioPathAsync(request.ReciterId, request.SurahNumber, ayah);
                 audioPaths.Add(audioPath);
                 var audioInfo = await FFProbe.AnalyseAsync(audioPath);
                 var segmentDuration = audioInfo.Duration.TotalSeconds;
@@ -200,10 +200,10 @@ public partial class VideoController : Controller
                 cumulative += segmentDuration;
             }
 
-            await _composer.ConcatAudioAsync(audioPaths, reviewAudioPath);
+            await _ffmpegService.ConcatAudioAsync(audioPaths, reviewAudioPath);
             phraseAudioPath = reviewAudioPath;
             detectedSegments = segments;
-            knownTimings = await _timing.GetWordTimingsAsync(new(
+            knownTimings = await _quranTimingService.GetWordTimingsAsync(new(
                 request.ReciterId,
                 request.SurahNumber,
                 ayahStart,
@@ -235,12 +235,12 @@ public partial class VideoController : Controller
         // begin and end. Only done for uploaded or YouTube audio.
         var autoTrimStart = 0d;
         var autoTrimEnd = 0d;
-        if (request.AudioSource is AudioSourceType.Upload or AudioSourceType.Youtube &&
+        if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube &&
             System.IO.File.Exists(reviewAudioPath))
         {
             try
             {
-                var (silenceStart, silenceEnd) = await _composer.DetectSilenceBoundariesAsync(reviewAudioPath);
+                var (silenceStart, silenceEnd) = await _ffmpegService.DetectSilenceBoundariesAsync(reviewAudioPath);
                 autoTrimStart = silenceStart;
                 autoTrimEnd = silenceEnd;
             }
@@ -290,11 +290,11 @@ public partial class VideoController : Controller
         for (var ayah = 0; ayah < ayahCount; ayah++)
         {
             var ayahNumber = ayahStart + ayah;
-            var arabic = await _verseCache.GetVerseAsync(request.SurahNumber, ayahNumber, ArabicEdition);
+            var arabic = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayahNumber, ArabicEdition);
             // CustomTranslationsJson, when set, is what will actually be shown on the
             // rendered video — mirror that here so review matches instead of silently
             // previewing the edition's own translation.
-            var edition = await _verseCache.GetVerseAsync(request.SurahNumber, ayahNumber, request.AlbanianEdition);
+            var edition = await _verseCacheService.GetVerseAsync(request.SurahNumber, ayahNumber, request.AlbanianEdition);
             var translationText = customTranslations.TryGetValue(ayahNumber, out var custom) ? custom : edition.Text;
             // Known word timings are used only when per-ayah segments exist to anchor and scale
             // them against.
@@ -311,7 +311,7 @@ public partial class VideoController : Controller
             // starting at 0.
             IReadOnlyList<(double Start, double Length)> phraseSegments = ayahKnownTimings ?? (detectedSegments is null || phraseAudioPath is null
                 ? BuildEqualPhraseSegments(0, 4, arabicPhrases.Count)
-                : await _composer.DetectPhraseSegmentsAsync(
+                : await _ffmpegService.DetectPhraseSegmentsAsync(
                     phraseAudioPath,
                     detectedSegments[ayah].Start,
                     detectedSegments[ayah].Length,

@@ -57,7 +57,7 @@ public partial class VideoController : Controller
     {
         var userId = User.GetUserId();
         if (string.IsNullOrEmpty(userId)) return false;
-        var orgId = await GetCurrentOrgIdAsync();
+        var orgId = (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted))?.OrganizationId;
         // Org super-admin is checked against the current org. The global Admin role passes
         // whatever org is current.
         return User.IsOrgSuperAdmin(orgId) || User.IsInRole(AppRoles.Admin);
@@ -76,7 +76,7 @@ public partial class VideoController : Controller
     /// Returns outputPath on success. On any failure it returns null and leaves the message in
     /// TempData["Error"] for the next request.
     /// </summary>
-    private async Task<string?> DownloadYoutubeAudioAsync(string url, string outputPath)
+    internal static async Task<string?> DownloadYoutubeAudioAsync(string url, string outputPath, Microsoft.AspNetCore.Mvc.ViewFeatures.ITempDataDictionary? tempData = null)
     {
         try
         {
@@ -91,7 +91,7 @@ public partial class VideoController : Controller
 
             if (audioStreamInfo == null)
             {
-                TempData["Error"] = "Nuk u gjet audio stream në këtë video YouTube.";
+                tempData?["Error"] = "Nuk u gjet audio stream në këtë video YouTube.";
                 return null;
             }
 
@@ -124,7 +124,7 @@ public partial class VideoController : Controller
         }
         catch (Exception ex)
         {
-            TempData["Error"] = $"Gabim gjatë shkarkimit: {ex.Message}";
+            tempData?["Error"] = $"Gabim gjatë shkarkimit: {ex.Message}";
             return null;
         }
     }
@@ -138,7 +138,7 @@ public partial class VideoController : Controller
 
     private async Task EnsureBackgroundsSeededAsync()
     {
-        if (bfo.IsDesktop())
+        if (_config.IsDesktop())
         {
             await EnsureDesktopBuiltInBackgroundsAsync();
         }
@@ -151,15 +151,15 @@ public partial class VideoController : Controller
     /// <summary>Desktop: sigurohu që desktop built-in (oriental) bgs ekzistojnë për org-in.</summary>
     private async Task EnsureDesktopBuiltInBackgroundsAsync()
     {
-        var membership = await bfp.GetMembershipAsync(HttpContext.RequestAborted);
+        var membership = await _orgContext.GetMembershipAsync(HttpContext.RequestAborted);
         if (membership is null) return;
         var orgId = membership.OrganizationId;
 
-        var bgDir = System.IO.Path.Combine(bfj.WebRootPath, "backgrounds");
+        var bgDir = System.IO.Path.Combine(_env.WebRootPath, "backgrounds");
         var names = DesktopBuiltInBackgrounds.Select(o => o.FileName).ToList();
         // Only names from the built-in list are looked up. An org gets each missing file once, and
         // a file absent from wwwroot is skipped until it appears.
-        var existing = await bfi.BackgroundAssets
+        var existing = await _context.BackgroundAssets
             .Where(b => b.OrganizationId == orgId && names.Contains(b.FileName))
             .Select(b => b.FileName)
             .ToListAsync();
@@ -170,13 +170,13 @@ public partial class VideoController : Controller
             if (existing.Contains(fileName)) continue;
             if (!System.IO.File.Exists(System.IO.Path.Combine(bgDir, fileName))) continue;
 
-            bfi.BackgroundAssets.Add(new BackgroundAsset
+            _context.BackgroundAssets.Add(new BackgroundAsset
             {
                 FileName = fileName,
                 DisplayName = displayName,
                 BackgroundType = fileName.Contains("oriental")
-                        ? BackgroundType.Oriental
-                        : BackgroundType.Gradient,
+                        ? BackgroundType.Islamic
+                        : BackgroundType.Abstract,
                 IsActive = true,
                 UserId = null,                // sistem: i gjithë organizata
                 OrganizationId = orgId,
@@ -186,7 +186,7 @@ public partial class VideoController : Controller
         }
 
         // The save runs only when something was added, which avoids an empty round trip.
-        if (seeded) await bfi.SaveChangesAsync();
+        if (seeded) await _context.SaveChangesAsync();
     }
 
     /// <summary>Shton si background sistemi çdo .mp4 nga wwwroot/backgrounds nëse nuk ka ende asnjë aktiv.</summary>
@@ -194,10 +194,10 @@ public partial class VideoController : Controller
     {
         // Seeding runs only when no active system background exists in any org. These rows get no
         // OrganizationId.
-        var hasAny = await bfi.BackgroundAssets.AnyAsync(b => b.IsActive && b.UserId == null);
+        var hasAny = await _context.BackgroundAssets.AnyAsync(b => b.IsActive && b.UserId == null);
         if (hasAny) return;
 
-        var root = System.IO.Path.Combine(bfj.WebRootPath, "backgrounds");
+        var root = System.IO.Path.Combine(_env.WebRootPath, "backgrounds");
         if (!System.IO.Directory.Exists(root)) return;
 
         var files = System.IO.Directory.EnumerateFiles(root, "*.mp4").ToList();
@@ -206,17 +206,17 @@ public partial class VideoController : Controller
         foreach (var path in files)
         {
             var name = System.IO.Path.GetFileNameWithoutExtension(path);
-            bfi.BackgroundAssets.Add(new BackgroundAsset
+            _context.BackgroundAssets.Add(new BackgroundAsset
             {
                 FileName = System.IO.Path.GetFileName(path),
                 DisplayName = name.Replace('_', ' '),
-                BackgroundType = BackgroundType.Gradient,
+                BackgroundType = BackgroundType.Abstract,
                 IsActive = true,
                 UserId = null
             });
         }
 
-        await bfi.SaveChangesAsync();
+        await _context.SaveChangesAsync();
     }
 
     private static string? BuildCustomTranslationsFromChunks(IReadOnlyList<ReviewChunk> chunks)
@@ -265,7 +265,7 @@ public partial class VideoController : Controller
             var weights = new List<double>();
             for (var ayah = ayahStart; ayah <= ayahEnd; ayah++)
             {
-                var verse = await bfk.GetVerseAsync(
+                var verse = await _verseCacheService.GetVerseAsync(
                     request.SurahNumber,
                     ayah,
                     ArabicEdition,

@@ -22,7 +22,7 @@ public partial class VideoController
         // An asset already chosen on the request is kept as is.
         if (request.WatermarkAssetId.HasValue) return;
 
-        var assets = await db.WatermarkAssets
+        var assets = await _context.WatermarkAssets
             .AsNoTracking()
             .Where(w => w.OrganizationId == organizationId && w.IsActive)
             .Select(w => new { w.Id, w.IsDefault, w.DefaultPosition })

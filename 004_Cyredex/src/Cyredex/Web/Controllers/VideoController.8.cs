@@ -1,6 +1,5 @@
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
-using Cyredex.Infrastructure.Data;
 using Cyredex.Infrastructure.Services;
 using Cyredex.Web.Authorization;
 using Cyredex.Web.Helpers;
@@ -17,19 +16,19 @@ namespace Cyredex.Web.Controllers
     {
         internal async Task<CreateVideoViewModel> BuildFormAsync()
         {
-            var organizationId = (await membership.GetMembershipAsync(HttpContext.RequestAborted)).OrganizationId;
-            var reciters = await db.Reciters.AsNoTracking().Where(r => r.IsActive)
+            var organizationId = (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted)).OrganizationId;
+            var reciters = await _context.Reciters.AsNoTracking().Where(r => r.IsActive)
                 .OrderBy(r => r.DisplayName)
                 .Select(r => new SelectListItem(r.DisplayName, ((int)r.Code).ToString()))
                 .ToListAsync();
 
             // Zgjidhet sfondi aktiv i organizatës; në mungesë, ai global.
-            var backgroundAssetId = await db.BackgroundAssets.AsNoTracking()
+            var backgroundAssetId = await _context.BackgroundAssets.AsNoTracking()
                 .Where(b => b.IsActive && b.OrganizationId == organizationId)
                 .OrderByDescending(b => b.Id)
                 .Select(b => (int?)b.Id)
                 .FirstOrDefaultAsync()
-                ?? await db.BackgroundAssets.AsNoTracking()
+                ?? await _context.BackgroundAssets.AsNoTracking()
                     .Where(b => b.IsActive && b.UserId == null)
                     .OrderBy(b => b.Id)
                     .Select(b => (int?)b.Id)
@@ -38,7 +37,7 @@ namespace Cyredex.Web.Controllers
 
             // Default templates sort first, then the most recently updated, so the option list
             // opens with the default template.
-            var templates = await db.VideoTemplates.AsNoTracking()
+            var templates = await _context.VideoTemplates.AsNoTracking()
                 .Where(t => t.OrganizationId == organizationId)
                 .OrderByDescending(t => t.IsDefault).ThenByDescending(t => t.UpdatedAt)
                 .Select(t => new { t.Id, t.Name, t.IsDefault })
@@ -62,7 +61,7 @@ namespace Cyredex.Web.Controllers
 
             // Translation requests are left out, so suggestions follow only the user's own Quran
             // requests. At most 40 are read.
-            var recent = await db.VideoRequests.AsNoTracking()
+            var recent = await _context.VideoRequests.AsNoTracking()
                 .Where(v => v.UserId == userId && v.ContentType == ContentType.Quran && v.TranslationOfRequestId == null)
                 .OrderByDescending(v => v.CreatedAt)
                 .Take(40)
@@ -77,7 +76,7 @@ namespace Cyredex.Web.Controllers
 
             // The reciter comes from the newest human-direct request, which may be older than
             // recent[0]. A zero or negative reciter id leaves the form default.
-            var recentDirect = recent.FirstOrDefault(v => v.AudioSource == AudioSourceType.HumanDirect);
+            var recentDirect = recent.FirstOrDefault(v => v.AudioSource == AudioSourceType.EveryAyah);
             if (recentDirect != null && recentDirect.ReciterId > 0)
                 vm.ReciterId = recentDirect.ReciterId;
 
@@ -89,7 +88,7 @@ namespace Cyredex.Web.Controllers
             // audio source.
             var next = QuranSurahs.NextRange(last.SurahNumber, last.AyahNumber, last.AyahNumberEnd);
             if (next.HasValue)
-                vm.ContinueSuggestion = new RecentRangeViewModel(next.Value.surah, next.Value.ayah, next.Value.end);
+                vm.ContinueSuggestion = new RecentRangeViewModel(next.Value.Surah, next.Value.AyahStart, next.Value.AyahEnd);
 
             // The end is dropped unless it exceeds the start, so a single verse stored with end
             // equal to start matches a single verse stored without an end. Distinct relies on

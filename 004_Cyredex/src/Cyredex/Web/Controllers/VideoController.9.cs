@@ -7,16 +7,14 @@ namespace Cyredex.Web.Controllers;
 
 public partial class VideoController : Controller
 {
-    private sealed record ReviewChoicesData(List<BackgroundChoiceViewModel> Backgrounds, List<WatermarkChoiceViewModel> Watermarks, List<EndScreenChoiceViewModel> EndScreens);
-
     /// <summary>
     /// Returns false when the user has no membership, since a null membership gives a null role
     /// that never equals Admin.
     /// </summary>
     private async Task<bool> IsCurrentUserOrgAdminAsync()
     {
-        var membership = await organizationAuthorization.GetMembershipAsync(HttpContext.RequestAborted);
-        return membership?.Role == Cyredex.Domain.Enums.OrgRole.Admin;
+        var membership = await _orgContext.GetMembershipAsync(HttpContext.RequestAborted);
+        return membership?.Role == Cyredex.Domain.Enums.OrgRole.OrgAdmin;
     }
 
     /// <summary>
@@ -24,7 +22,7 @@ public partial class VideoController : Controller
     /// </summary>
     private async Task<ReviewChoicesData> LoadReviewChoicesAsync(int organizationId)
     {
-        var backgrounds = await db.BackgroundAssets
+        var backgrounds = await _context.BackgroundAssets
             .AsNoTracking()
             .Where(b => b.IsActive && b.OrganizationId == organizationId)
             .OrderByDescending(b => b.Id)
@@ -43,7 +41,7 @@ public partial class VideoController : Controller
             Tag = b.Tag
         }).OrderByDescending(b => b.Id).ToList();
 
-        var watermarkChoices = await db.WatermarkAssets
+        var watermarkChoices = await _context.WatermarkAssets
             .AsNoTracking()
             .Where(w => w.OrganizationId == organizationId && w.IsActive)
             .OrderByDescending(w => w.CreatedAt)
@@ -56,7 +54,7 @@ public partial class VideoController : Controller
             })
             .ToListAsync();
 
-        var endScreenChoices = await db.EndScreenAssets
+        var endScreenChoices = await _context.EndScreenAssets
             .AsNoTracking()
             .Where(e => e.OrganizationId == organizationId && e.IsActive)
             .OrderByDescending(e => e.CreatedAt)

@@ -70,10 +70,10 @@ public partial class VideoController : Controller
     {
         await EnsureBackgroundsSeededAsync();
 
-        var vm = await BuildCreateViewModelAsync();
+        var vm = await BuildFormAsync();
         vm.TemplateId = vm.DefaultTemplateId;
 
-        await ApplyRememberedChoicesAsync(vm);
+        await PopulateRecentRangesAsync(vm);
 
         if (type is { } t) vm.ContentType = t;
 
@@ -132,7 +132,7 @@ public partial class VideoController : Controller
     public async Task<IActionResult> Create(CreateVideoViewModel model)
     {
         // Validate based on ContentType
-        if (model.ContentType == ContentType.QuranVerse)
+        if (model.ContentType == ContentType.Quran)
         {
             if (model.SurahNumber < 1 || model.SurahNumber > 114)
                 ModelState.AddModelError(nameof(model.SurahNumber), "Numri i sures duhet të jetë mes 1 dhe 114.");
@@ -162,7 +162,7 @@ public partial class VideoController : Controller
         }
 
         // Validate uploaded file (audio/video → composer extracts & converts the audio track)
-        if (model.AudioSource == AudioSourceType.UploadedAudio)
+        if (model.AudioSource == AudioSourceType.UserUpload)
         {
             if (model.UploadedAudio is null || model.UploadedAudio.Length == 0)
                 ModelState.AddModelError(nameof(model.UploadedAudio), "Ju lutemi ngarkoni nje skedar audio ose video.");
@@ -190,7 +190,7 @@ public partial class VideoController : Controller
             // The view model is rebuilt with the user's main choices copied back. Styling and
             // brand fields take their defaults instead of the posted values.
             await EnsureBackgroundsSeededAsync();
-            var invalidVm = await BuildCreateViewModelAsync();
+            var invalidVm = await BuildFormAsync();
             invalidVm.ContentType = model.ContentType;
             invalidVm.SurahNumber = model.SurahNumber;
             invalidVm.AyahNumber = model.AyahNumber;
@@ -258,7 +258,7 @@ public partial class VideoController : Controller
         };
 
         // Apply brand defaults for unset kit assets, then a chosen template preset (explicit overrides)
-        await ApplyBrandDefaultsAsync(request, orgId);
+        await ApplyDefaultWatermarkAsync(orgId, request);
         if (model.TemplateId is { } tplId)
             await ApplyTemplateAsync(request, tplId, orgId);
 
@@ -288,7 +288,7 @@ public partial class VideoController : Controller
 
         string savedPath;
 
-        if (model.AudioSource == AudioSourceType.UploadedAudio && model.UploadedAudio is not null)
+        if (model.AudioSource == AudioSourceType.UserUpload && model.UploadedAudio is not null)
         {
             var ext = Path.GetExtension(model.UploadedAudio.FileName).ToLowerInvariant();
             var userFolder = Path.Combine(_env.WebRootPath, "audio-uploads", userId ?? "anon");
@@ -335,7 +335,7 @@ public partial class VideoController : Controller
                     : "Shkarkimi nga YouTube dështoi: " + ex.Message[..Math.Min(ex.Message.Length, 180)];
 
                 await EnsureBackgroundsSeededAsync();
-                var reVm = await BuildCreateViewModelAsync();
+                var reVm = await BuildFormAsync();
                 reVm.ContentType = model.ContentType;
                 reVm.AudioSource = model.AudioSource;
                 reVm.YoutubeUrl = model.YoutubeUrl;

@@ -32,7 +32,7 @@ public partial class VideoController : Controller
 
         // Filtering by both Id and UserId means another user's request id yields NotFound rather
         // than exposing it.
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .Include(v => v.BackgroundAsset)
             .Include(v => v.WatermarkAsset)
             .Include(v => v.EndScreenAsset)
@@ -46,7 +46,7 @@ public partial class VideoController : Controller
             // The upload/YouTube source must exist (or be recreatable) before building the review
             // data, because the phrases, audio URL and durations are derived from that audio. A
             // false result sends the user back to Create.
-            var restored = await EnsureEditableUploadSourceAsync(request, userId, cancellationToken: HttpContext.RequestAborted);
+            var restored = await EnsureEditableUploadSourceAsync(request, userId, ct: HttpContext.RequestAborted);
             if (!restored)
             {
                 TempData["Error"] = "Skedari origjinal i upload/YouTube nuk u gjet dhe nuk ka video finale prej nga mund te rikrijohet audio. Ngarko videon/audio edhe njehere.";
@@ -72,13 +72,13 @@ public partial class VideoController : Controller
             ? $"{request.AyahNumber}-{rangeEnd}"
             : $"{request.AyahNumber}";
 
-        var organizationId = (await _currentOrgContext.GetMembershipAsync(HttpContext.RequestAborted)).OrganizationId;
-        var reviewChoices = await BuildReviewChoicesAsync(organizationId);
+        var organizationId = (await _orgContext.GetMembershipAsync(HttpContext.RequestAborted)).OrganizationId;
+        var reviewChoices = await LoadReviewChoicesAsync(organizationId);
 
         // Reciter choices apply only to Quran requests; hadith requests get an empty list. The
         // selected item is the one whose code matches the request's ReciterId.
         var reciters = request.ContentType == ContentType.Quran
-            ? await _db.Reciters.AsNoTracking()
+            ? await _context.Reciters.AsNoTracking()
                 .Where(r => r.IsActive)
                 .OrderBy(r => r.DisplayName)
                 .Select(r => new SelectListItem(r.DisplayName, ((int)r.Code).ToString(), (int)r.Code == (int)request.ReciterId))
@@ -98,7 +98,7 @@ public partial class VideoController : Controller
             ReciterOptions = reciters,
             ReciterName = request.AudioSource switch
             {
-                AudioSourceType.UploadedAudio => request.UploadedReciterName ?? "Audio/video i ngarkuar",
+                AudioSourceType.UserUpload => request.UploadedReciterName ?? "Audio/video i ngarkuar",
                 AudioSourceType.YouTube => request.UploadedReciterName ?? "YouTube",
                 _ => request.ReciterId.ToString()
             },
@@ -119,7 +119,7 @@ public partial class VideoController : Controller
             AutoTrimEndSec = reviewData.AutoTrimEndSec,
             ReciterDisplayName = request.AudioSource switch
             {
-                AudioSourceType.UploadedAudio => request.UploadedReciterName ?? string.Empty,
+                AudioSourceType.UserUpload => request.UploadedReciterName ?? string.Empty,
                 AudioSourceType.YouTube => request.UploadedReciterName ?? string.Empty,
                 _ => request.ReciterId.ToString()
             },
@@ -139,10 +139,10 @@ public partial class VideoController : Controller
             SocialBarStyle = string.IsNullOrWhiteSpace(request.SocialBarStyle) ? "Ghost" : request.SocialBarStyle,
             SocialBarColor = string.IsNullOrWhiteSpace(request.SocialBarColor) ? "#FFFFFF" : request.SocialBarColor,
             SocialBarTiming = string.IsNullOrWhiteSpace(request.SocialBarTiming) ? "Start" : request.SocialBarTiming,
-            HasSocialProfile = !string.IsNullOrWhiteSpace(userId) && await _db.SocialProfiles.AsNoTracking()
+            HasSocialProfile = !string.IsNullOrWhiteSpace(userId) && await _context.SocialProfiles.AsNoTracking()
                 .AnyAsync(s => s.UserId == userId && (s.YoutubeHandle != null || s.InstagramHandle != null || s.TikTokHandle != null)),
             SocialHandle = !string.IsNullOrWhiteSpace(userId)
-                ? await _db.SocialProfiles.AsNoTracking()
+                ? await _context.SocialProfiles.AsNoTracking()
                     .Where(s => s.UserId == userId)
                     .Select(s => s.YoutubeHandle ?? s.InstagramHandle ?? s.TikTokHandle)
                     .FirstOrDefaultAsync()
@@ -160,7 +160,7 @@ public partial class VideoController : Controller
             WordHighlight = request.WordHighlight,
             HighlightColor = string.IsNullOrWhiteSpace(request.HighlightColor) ? "#C9A961" : request.HighlightColor,
             OutputHeight = request.OutputHeight == 1920 ? 1920 : 1280,
-            HasYouTubeConnected = !string.IsNullOrWhiteSpace(userId) && await _db.YouTubeCredentials.AsNoTracking()
+            HasYouTubeConnected = !string.IsNullOrWhiteSpace(userId) && await _context.YouTubeCredentials.AsNoTracking()
                 .AnyAsync(c => c.UserId == userId),
             IsReedit = !string.IsNullOrWhiteSpace(request.ReviewChunksJson)
         };
@@ -176,7 +176,7 @@ public partial class VideoController : Controller
         // TempData), so every early exit handles both.
         var isAjax = this.Request.Headers.XRequestedWith == "XMLHttpRequest";
         var userId = User.FindFirstValue(ClaimTypes.NameIdentifier);
-        var request = await _db.VideoRequests
+        var request = await _context.VideoRequests
             .FirstOrDefaultAsync(v => v.Id == model.RequestId && v.UserId == userId);
 
         if (request == null) return NotFound();
@@ -203,7 +203,7 @@ public partial class VideoController : Controller
                 (model.SurahNumber is >= 1 and <= 114 && model.SurahNumber != request.SurahNumber) ||
                 (model.AyahNumber is >= 1 and <= 286 && model.AyahNumber != request.AyahNumber) ||
                 model.AyahNumberEnd != request.AyahNumberEnd ||
-                (request.AudioSource == AudioSourceType.Reciter && model.ReciterId != request.ReciterId);
+                (request.AudioSource == AudioSourceType.EveryAyah && model.ReciterId != request.ReciterId);
 
             if (model.SurahNumber is >= 1 and <= 114)
                 request.SurahNumber = model.SurahNumber;
@@ -215,7 +215,7 @@ public partial class VideoController : Controller
             // ayah.
             request.AyahNumberEnd = model.AyahNumberEnd is > 0 ? model.AyahNumberEnd : null;
 
-            if (request.AudioSource == AudioSourceType.Reciter)
+            if (request.AudioSource == AudioSourceType.EveryAyah)
                 request.ReciterId = model.ReciterId;
 
             if (!string.IsNullOrWhiteSpace(model.AlbanianEdition))
@@ -252,11 +252,11 @@ public partial class VideoController : Controller
         request.FontColor = NormalizeHexColor(model.FontColor);
         request.TextBackdrop = NormalizeTextBackdrop(model.TextBackdrop);
         // Hadith requests always store a hidden reference, whatever was posted.
-        request.ReferenceStyle = request.ContentType == ContentType.Hadees
+        request.ReferenceStyle = request.ContentType == ContentType.Hadith
             ? "Hidden"
             : NormalizeReferenceStyle(model.ReferenceStyle);
         request.TextPositionY = model.TextPositionY;
-        if (request.AudioSource is AudioSourceType.UploadedAudio or AudioSourceType.YouTube)
+        if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube)
             request.UploadedReciterName = NormalizeOptionalText(model.ReciterName, 120);
 
         // This runs after the text fields are set but before SaveChangesAsync. If it fails, the
@@ -264,7 +264,7 @@ public partial class VideoController : Controller
         var hasEditableAudio = await EnsureEditableUploadSourceAsync(
             request,
             userId,
-            cancellationToken: HttpContext.RequestAborted);
+            ct: HttpContext.RequestAborted);
 
         if (!hasEditableAudio)
         {
@@ -302,7 +302,7 @@ public partial class VideoController : Controller
         // Title audio applies only to Quran with uploaded or YouTube audio and a start of 0 or
         // more with a positive duration. In every other case both values are cleared together, so
         // one is never set without the other.
-        if (request.ContentType == ContentType.Quran && request.AudioSource is AudioSourceType.UploadedAudio or AudioSourceType.YouTube
+        if (request.ContentType == ContentType.Quran && request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube
             && model.TitleAudioStartSec is >= 0 && model.TitleAudioDurationSec is > 0)
         {
             request.TitleAudioStartSec = model.TitleAudioStartSec;
@@ -315,7 +315,7 @@ public partial class VideoController : Controller
         }
 
         // Title chunk silence is kept only for hadith requests.
-        request.TitleChunkSilence = request.ContentType == ContentType.Hadees && model.TitleChunkSilence;
+        request.TitleChunkSilence = request.ContentType == ContentType.Hadith && model.TitleChunkSilence;
         request.EndSilence = model.EndSilence;
         request.WordHighlight = model.WordHighlight;
         request.HighlightColor = NormalizeHexColor(model.HighlightColor);
@@ -323,14 +323,14 @@ public partial class VideoController : Controller
 
         // Status is reset to Queued, and the previous error and output are cleared, so the status
         // page does not show results from an earlier run.
-        request.Status = VideoStatus.Queued;
+        request.Status = VideoStatus.Pending;
         request.ErrorMessage = null;
         request.OutputFilePath = null;
         request.UpdatedAt = DateTime.UtcNow;
 
         // Trim values are stored only for uploaded or YouTube audio, and negatives are clamped to
         // 0. For reciter audio the stored trims are left unchanged.
-        if (request.AudioSource is AudioSourceType.UploadedAudio or AudioSourceType.YouTube)
+        if (request.AudioSource is AudioSourceType.UserUpload or AudioSourceType.YouTube)
         {
             request.AudioTrimStartSec = Math.Max(0, model.TrimStartSec);
             request.AudioTrimEndSec = Math.Max(0, model.TrimEndSec);
@@ -338,8 +338,8 @@ public partial class VideoController : Controller
 
         // Save first, then enqueue, so the job loads the updated request by id. The job is placed
         // on the local Hangfire queue.
-        await _db.SaveChangesAsync();
-        await _auditLogger.LogAsync(userId ?? string.Empty, "VideoGenerated", $"Video #{request.Id}", HttpContext.RequestAborted);
+        await _context.SaveChangesAsync();
+        await _activityLogger.LogAsync(userId ?? string.Empty, "VideoGenerated", $"Video #{request.Id}", HttpContext.RequestAborted);
         BackgroundJob.Enqueue<VideoGenerationJob>(HangfireQueues.Local, j => j.ExecuteAsync(request.Id));
 
         if (isAjax)

@@ -66,7 +66,7 @@ public static class DesktopSetup
             {
                 OrganizationId = org.Id,
                 UserId = user.Id,
-                Role = OrgRole.Owner,
+                Role = OrgRole.OrgAdmin,
                 CreatedAt = DateTime.UtcNow,
             });
             await db.SaveChangesAsync();

@@ -43,6 +43,6 @@ public class HangfireDashboardAuthFilter : IDashboardAuthorizationFilter
             .Where(m => m.UserId == userId)
             .Select(m => (OrgRole?)m.Role)
             .FirstOrDefault();
-        return role == OrgRole.Owner;
+        return role == OrgRole.OrgAdmin;
     }
 }

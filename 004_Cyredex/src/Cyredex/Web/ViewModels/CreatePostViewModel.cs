@@ -11,10 +11,10 @@ public record PostWatermarkOption(int Id, string Name, string Url);
 public class CreatePostViewModel
 {
     public string? BodyText { get; set; }
-    public PostKind Kind { get; set; } = PostKind.Video;
+    public PostKind Kind { get; set; } = PostKind.SubtitledVideo;
     public string StyleKey { get; set; } = "Elegant";
     public PostOutputKind OutputKind { get; set; } = PostOutputKind.Video;
-    public PostAspect Aspect { get; set; } = PostAspect.Story;
+    public PostAspect Aspect { get; set; } = PostAspect.Vertical9x16;
     /// <summary>
     /// Clip length in seconds, 7.0 by default; it is a double so fractional durations can bind.
     /// </summary>
@@ -31,7 +31,7 @@ public class CreatePostViewModel
     /// Without another choice, the source defaults to UploadOnly, which pairs with SourceVideo
     /// rather than YoutubeUrl.
     /// </summary>
-    public AudioSourceType SourceType { get; set; } = AudioSourceType.UploadOnly;
+    public AudioSourceType SourceType { get; set; } = AudioSourceType.UserUpload;
     public IFormFile? SourceVideo { get; set; }
     public string? YoutubeUrl { get; set; }
 

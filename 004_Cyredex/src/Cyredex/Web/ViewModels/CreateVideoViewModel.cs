@@ -22,7 +22,7 @@ public class CreateVideoViewModel
     public int? AyahNumberEnd { get; set; }
 
     [Display(Name = "Kariu")]
-    public ReciterId ReciterId { get; set; } = ReciterId.MahmoudAlHuasary;
+    public ReciterId ReciterId { get; set; } = ReciterId.Husary;
 
     /// <summary>
     /// Required cannot fail on a non-nullable int: a missing field binds as 0, so "no background"

@@ -11,7 +11,7 @@ public class MushafCreateViewModel
     public int SurahNumber { get; set; } = 18;
     public int AyahStart { get; set; } = 1;
     public int? AyahEnd { get; set; }
-    public ReciterId ReciterId { get; set; } = ReciterId.MahmoudAlHuasary;
+    public ReciterId ReciterId { get; set; } = ReciterId.Husary;
     public string AlbanianEdition { get; set; } = "sq.nahi";
     public string Theme { get; set; } = "Light";
     public string MushafStyle { get; set; } = "Image1441";

@@ -27,5 +27,5 @@ public class OrganizationMembersViewModel
     /// <summary>
     /// New members get the Member role unless another role is chosen.
     /// </summary>
-    public OrgRole NewRole { get; set; } = OrgRole.Member;
+    public OrgRole NewRole { get; set; } = OrgRole.VideoCreator;
 }

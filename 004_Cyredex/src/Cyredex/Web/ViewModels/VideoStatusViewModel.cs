@@ -4,6 +4,41 @@ namespace Cyredex.Web.ViewModels;
 
 public class VideoStatusViewModel
 {
+    public VideoStatusViewModel() { }
+
+    /// <summary>
+    /// A list row: the reciter name follows the audio source as on the status page, and the owner
+    /// email is looked up only in the dictionary given (empty for non-admins).
+    /// </summary>
+    public VideoStatusViewModel(
+        int requestId, AudioSourceType audioSource, ReciterId reciterId, string? uploadedReciterName,
+        Dictionary<ReciterId, string> reciterNames, DateTime createdAt, DateTime updatedAt,
+        ContentType contentType, VideoStatus status, string? outputFilePath,
+        int surahNumber, int ayahNumber, int? ayahNumberEnd,
+        string? userId, Dictionary<string, string> ownerEmails, bool sharedWithCollaborators, bool hasShareToken)
+    {
+        RequestId = requestId;
+        AudioSource = audioSource;
+        UploadedReciterName = uploadedReciterName;
+        ReciterName = audioSource switch
+        {
+            AudioSourceType.UserUpload => uploadedReciterName ?? string.Empty,
+            AudioSourceType.YouTube => uploadedReciterName ?? "YouTube",
+            _ => reciterNames.GetValueOrDefault(reciterId) ?? reciterId.ToString()
+        };
+        CreatedAt = createdAt;
+        UpdatedAt = updatedAt;
+        ContentType = contentType;
+        Status = status;
+        OutputFilePath = outputFilePath;
+        SurahNumber = surahNumber;
+        AyahNumber = ayahNumber;
+        AyahNumberEnd = ayahNumberEnd;
+        OwnerEmail = userId is null ? null : ownerEmails.GetValueOrDefault(userId);
+        SharedWithCollaborators = sharedWithCollaborators;
+        HasShareToken = hasShareToken;
+    }
+
     public int RequestId { get; set; }
     public ContentType ContentType { get; set; }
     public VideoStatus Status { get; set; }
@@ -31,6 +66,7 @@ public class VideoStatusViewModel
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAt { get; set; }
     public string? ShareToken { get; set; }
+    public bool HasShareToken { get; set; }
     public bool SharedWithCollaborators { get; set; }
     public string? OwnerEmail { get; set; }
     public bool HasYouTubeConnected { get; set; }

@@ -131,7 +131,7 @@ public class TestVideoController : ControllerBase
             {
                 DisplayName    = "Default Background",
                 FileName       = Path.GetFileName(bgPath),
-                BackgroundType = BackgroundType.Video,
+                BackgroundType = BackgroundType.Custom,
                 IsActive       = true,
             };
             _dbContext.BackgroundAssets.Add(background);

@@ -230,7 +230,7 @@ public class MobileCatalogController(
             }
         }
 
-        var asset = await RegisterAssetAsync(fileName, displayName, BackgroundType.Video, userId, organizationId, model.Query, ct);
+        var asset = await RegisterAssetAsync(fileName, displayName, BackgroundType.Custom, userId, organizationId, model.Query, ct);
         return Ok(new
         {
             id = asset.Id,
@@ -281,7 +281,7 @@ public class MobileCatalogController(
             }
         }
 
-        var asset = await RegisterAssetAsync(fileName, displayName, BackgroundType.Photo, userId, organizationId, model.Query, ct);
+        var asset = await RegisterAssetAsync(fileName, displayName, BackgroundType.Custom, userId, organizationId, model.Query, ct);
         return Ok(new
         {
             id = asset.Id,

@@ -84,7 +84,7 @@ public partial class MobileVideosController : ControllerBase
             UserId = userId,
             OrganizationId = organizationId,
             ShareToken = GenerateShareToken(),
-            AudioSource = AudioSourceType.WebApi,
+            AudioSource = AudioSourceType.EveryAyah,
             CreatedAt = DateTime.UtcNow,
             UpdatedAt = DateTime.UtcNow,
         };
@@ -143,7 +143,7 @@ public partial class MobileVideosController : ControllerBase
             UserId = userId,
             OrganizationId = organizationId,
             ShareToken = GenerateShareToken(),
-            AudioSource = AudioSourceType.UploadedMp3,
+            AudioSource = AudioSourceType.UserUpload,
             UploadedReciterName = NormalizeOptionalText(model.UploadedReciterName, 120),
             CreatedAt = DateTime.UtcNow,
             UpdatedAt = DateTime.UtcNow,
@@ -207,7 +207,7 @@ public partial class MobileVideosController : ControllerBase
             UserId = userId,
             OrganizationId = organizationId,
             ShareToken = GenerateShareToken(),
-            AudioSource = AudioSourceType.YoutubeUrl,
+            AudioSource = AudioSourceType.YouTube,
             UploadedReciterName = NormalizeOptionalText(model.UploadedReciterName, 120),
             CreatedAt = DateTime.UtcNow,
             UpdatedAt = DateTime.UtcNow,
@@ -227,7 +227,7 @@ public partial class MobileVideosController : ControllerBase
         {
             // The stream is not given the request's cancellation token, so a client disconnect
             // does not stop the fetch; any failure here falls to the catch below.
-            await DownloadYoutubeAudioAsync(model.YoutubeUrl.Trim(), savedPath);
+            await VideoController.DownloadYoutubeAudioAsync(model.YoutubeUrl.Trim(), savedPath);
             // A download that returns without error can still leave no file or an empty one, and
             // the render job needs real audio, so both cases are treated as failures.
             if (!System.IO.File.Exists(savedPath) || new FileInfo(savedPath).Length == 0)
@@ -360,7 +360,7 @@ public partial class MobileVideosController : ControllerBase
     {
         var maxActive = _configuration.GetValue<int>("Limits:MaxActiveJobsPerUser", 3);
         var activeCount = await _db.VideoRequests.CountAsync(
-            v => v.UserId == userId && (v.Status == VideoStatus.Queued || v.Status == VideoStatus.Pending), ct);
+            v => v.UserId == userId && (v.Status == VideoStatus.Pending || v.Status == VideoStatus.Pending), ct);
         // With the default of 3, a user with 3 waiting requests gets HTTP 429 on the fourth.
         if (activeCount >= maxActive)
             return $"Ke {activeCount} video aktive në radhë. Prit të përfundojë njëra para se të fillosh tjetrën.";

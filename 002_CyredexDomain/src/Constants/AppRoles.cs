@@ -1,0 +1,6 @@
+namespace Cyredex.Domain.Constants;
+
+public static class AppRoles
+{
+    public const string Admin = "Admin";
+}
