@@ -379,24 +379,24 @@ public partial class MushafVideoJob
                     var framePath = Path.Combine(workDir, $"f{i:D4}.png");
                     _frameRenderer.RenderToFile(new MushafFrameSpec(
                         PageNumber: frame.Page,
-                        Surah: surah,
-                        Ayah: frame.Ayah,
+                        SurahNumber: surah,
+                        AyahNumber: frame.Ayah,
                         AyahIndex: frame.AyahIndex,
-                        TotalAyahs: ayahCount,
+                        AyahTotal: ayahCount,
                         Translation: frame.Translation,
                         ReciterName: reciterName,
                         Theme: request.Theme,
                         PanelStyle: request.PanelStyle,
-                        HighlightAyah: request.HighlightAyah,
+                        HighlightOn: request.HighlightAyah,
                         PageImagePath: fontMode || textMode ? null : imageMode ? pages1441[frame.Page].Page.ImagePath : pageImages[frame.Page],
                         Highlight: frame.Highlight,
                         FontPage: fontMode ? fontPages[frame.Page] : null,
-                        ExactHighlightRects: imageMode && frame.Ayah is { } ayahNumber
+                        ImageHighlight: imageMode && frame.Ayah is { } ayahNumber
                             ? MushafAssetService.Ayah1441Highlight(pages1441[frame.Page].Page, pages1441[frame.Page].Layout, surah, ayahNumber)
                             : null,
-                        BadgeSource: imageMode ? "Mushafi i Medinës 1441H · Kompleksi i Mbretit Fahd (KFGQPC)" : null,
-                        TextMode: textMode,
-                        Arabic: frame.Arabic), framePath);
+                        Attribution: imageMode ? "Mushafi i Medinës 1441H · Kompleksi i Mbretit Fahd (KFGQPC)" : null,
+                        TextOnly: textMode,
+                        ArabicText: frame.Arabic), framePath);
                     frames[i] = framePath;
 
                     var n = Interlocked.Increment(ref rendered);

@@ -432,7 +432,7 @@ public class MushafAssetService
         // If the previous ayah has no marker on this page, IndexOf also gives -1.
         var prevIndex = ayahIndex == 0 ? -1 : sequence.IndexOf(flow[ayahIndex - 1]);
         var markerIndex = sequence.IndexOf((surah, ayah));
-        return Page1441Analysis.Segments(img, prevIndex, markerIndex, isFirstAyah: ayah == 1, surah);
+        return Page1441Analysis.Segments(img, prevIndex, markerIndex, startsSurah: ayah == 1, surah);
     }
 
     /// <summary>
@@ -702,7 +702,7 @@ public class MushafAssetService
             }
         }
 
-        var expected = Enumerable.Range(1, 114).SelectMany(s => Enumerable.Range(1, QuranMetadata.VerseCount(s)).Select(a => (s, a))).ToList();
+        var expected = Enumerable.Range(1, 114).SelectMany(s => Enumerable.Range(1, QuranMetadata.VerseCount(s)).Select(a => (Surah: s, Ayah: a))).ToList();
         if (!verseOrder.SequenceEqual(expected))
         {
             // Report the first divergence.

@@ -31,7 +31,7 @@ public class VideoRequestConfiguration : IEntityTypeConfiguration<VideoRequest>
         builder.Property(v => v.FontColor).HasMaxLength(16).HasDefaultValue("#FFFFFF");
         builder.Property(v => v.SocialBarColor).HasMaxLength(16).HasDefaultValue("#FFFFFF");
         builder.Property(v => v.TextBackdrop).HasMaxLength(16).HasDefaultValue("None");
-        builder.Property(v => v.AudioSource).HasDefaultValue(AudioSourceType.YouTube);
+        builder.Property(v => v.AudioSource).HasDefaultValue(AudioSourceType.EveryAyah);
         builder.Property(v => v.UploadedAudioPath).HasMaxLength(500);
         builder.Property(v => v.UploadedReciterName).HasMaxLength(120);
         // The JSON columns are unbounded and not validated by the database.

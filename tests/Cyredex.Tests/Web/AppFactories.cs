@@ -1,0 +1,82 @@
+using Cyredex.Domain.Entities;
+using Cyredex.Domain.Enums;
+using Cyredex.Infrastructure.Identity;
+using Cyredex.Infrastructure.Persistence;
+using Hangfire;
+using Hangfire.InMemory;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace Cyredex.Tests.Web;
+
+/// <summary>The web app as the launcher starts it: desktop mode on a temporary data folder.</summary>
+public sealed class DesktopAppFactory : WebApplicationFactory<Program>
+{
+    public const string Token = "test-desktop-token";
+    public string DataDir { get; } = Directory.CreateTempSubdirectory("cyredex-desktop-").FullName;
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("Desktop:Enabled", "true");
+        builder.UseSetting("Desktop:Token", Token);
+        builder.UseSetting("Desktop:DataDir", DataDir);
+    }
+
+    /// <summary>A client signed in as the local user through the launcher's start URL.</summary>
+    public async Task<HttpClient> StartedClientAsync()
+    {
+        var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        (await client.GetAsync($"/desktop/start?token={Token}")).EnsureSuccessStatusCode();
+        return client;
+    }
+}
+
+/// <summary>
+/// Server mode. SQL Server is not on these machines, so only the database (the project's SQLite
+/// context) and the Hangfire storage (in memory) are replaced.
+/// </summary>
+public sealed class ServerAppFactory : WebApplicationFactory<Program>
+{
+    public const string Email = "creator@example.test";
+    public const string Password = "Creator-pass1";
+    private readonly string _connection = $"Data Source={Path.Combine(Path.GetTempPath(), $"cyredex-server-{Guid.NewGuid():N}.db")}";
+
+    public ServerAppFactory()
+    {
+        using var db = new SqliteAppDbContext(new DbContextOptionsBuilder<SqliteAppDbContext>().UseSqlite(_connection).Options);
+        db.Database.Migrate();
+    }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.ConfigureTestServices(services =>
+    {
+        services.RemoveAll<AppDbContext>();
+        services.AddDbContext<AppDbContext, SqliteAppDbContext>(o => o.UseSqlite(_connection));
+        services.Replace(ServiceDescriptor.Singleton<IGlobalConfiguration>(_ => GlobalConfiguration.Configuration.UseInMemoryStorage()));
+        services.Replace(ServiceDescriptor.Singleton<JobStorage>(sp => { sp.GetRequiredService<IGlobalConfiguration>(); return JobStorage.Current; }));
+    });
+
+    /// <summary>A member with a password, as an organisation's video creator.</summary>
+    public async Task EnsureCreatorAsync()
+    {
+        using var scope = Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
+        if (await users.FindByEmailAsync(Email) is not null) return;
+        var user = new ApplicationUser { UserName = Email, Email = Email };
+        var result = await users.CreateAsync(user, Password);
+        Assert.True(result.Succeeded, string.Join("; ", result.Errors.Select(e => e.Description)));
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var org = new Organization { Name = "Test", CreatedAt = DateTime.UtcNow };
+        db.Organizations.Add(org);
+        await db.SaveChangesAsync();
+        db.OrganizationMembers.Add(new OrganizationMember { OrganizationId = org.Id, UserId = user.Id, Role = OrgRole.VideoCreator, CreatedAt = DateTime.UtcNow });
+        await db.SaveChangesAsync();
+    }
+}
+
+[CollectionDefinition("web")]
+public sealed class WebCollection : ICollectionFixture<DesktopAppFactory>, ICollectionFixture<ServerAppFactory>;
