@@ -160,6 +160,7 @@ public static class DependencyInjection
         services.AddSingleton<ISpeechCaptionService, WhisperCaptionService>();
 
         var pexelsApiKey = configuration["ExternalApis:Pexels:ApiKey"];
+        var pexelsBaseUrl = configuration["ExternalApis:Pexels:BaseUrl"] ?? "https://api.pexels.com/v1/";
 
         if (isDesktop)
         {
@@ -168,7 +169,7 @@ public static class DependencyInjection
             services.AddTransient<PexelsKeyHandler>();
             services.AddHttpClient<PexelsClient>(client =>
             {
-                client.BaseAddress = new Uri("https://api.pexels.com/v1/");
+                client.BaseAddress = new Uri(pexelsBaseUrl);
                 client.Timeout = TimeSpan.FromSeconds(15);
             })
             .AddHttpMessageHandler<PexelsKeyHandler>();
@@ -190,7 +191,7 @@ public static class DependencyInjection
             // Shërbim SQL me Pexels API key
             services.AddHttpClient<IBackgroundSearchClient, PexelsClient>(client =>
             {
-                client.BaseAddress = new Uri("https://api.pexels.com/v1/");
+                client.BaseAddress = new Uri(pexelsBaseUrl);
                 client.DefaultRequestHeaders.Add("Authorization", pexelsApiKey);
                 client.Timeout = TimeSpan.FromSeconds(15);
             });

@@ -3,6 +3,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
 namespace Cyredex.Infrastructure.Persistence.Migrations.SqlServer
 {
     /// <inheritdoc />
@@ -198,7 +200,7 @@ namespace Cyredex.Infrastructure.Persistence.Migrations.SqlServer
                     Id = table.Column<int>(type: "int", nullable: false)
                         .Annotation("SqlServer:Identity", "1, 1"),
                     Code = table.Column<int>(type: "int", nullable: false),
-                    DisplayName = table.Column<string>(type: "nvarchar(max)", nullable: false),
+                    DisplayName = table.Column<string>(type: "nvarchar(120)", maxLength: 120, nullable: false),
                     IsActive = table.Column<bool>(type: "bit", nullable: false)
                 },
                 constraints: table =>
@@ -650,6 +652,38 @@ namespace Cyredex.Infrastructure.Persistence.Migrations.SqlServer
                         onDelete: ReferentialAction.SetNull);
                 });
 
+            migrationBuilder.InsertData(
+                table: "Reciters",
+                columns: new[] { "Id", "Code", "DisplayName", "IsActive" },
+                values: new object[,]
+                {
+                    { 1, 1, "Alafasy", true },
+                    { 2, 2, "Husary", true },
+                    { 3, 3, "Minshawi", true },
+                    { 4, 4, "Abdul Basit", true },
+                    { 5, 5, "Sudais", true },
+                    { 6, 6, "Maher Muaiqly", true },
+                    { 7, 7, "Ghamadi", true },
+                    { 8, 8, "Hani Rifai", true },
+                    { 9, 9, "Hudhaify", true },
+                    { 10, 10, "Shuraym", true },
+                    { 11, 11, "Nasser Qatami", true },
+                    { 12, 12, "Muhammad Ayyoub", true },
+                    { 13, 13, "Abdullah Basfar", true },
+                    { 14, 14, "Abu Bakr Shatri", true },
+                    { 15, 15, "Muhammad Jibreel", true },
+                    { 16, 16, "Yasser Dussary", true },
+                    { 17, 17, "Ahmad Ajamy", true },
+                    { 18, 18, "Tablawi", true },
+                    { 19, 19, "Ibrahim Akhdar", true },
+                    { 20, 20, "Khaled Qahtani", true },
+                    { 21, 21, "Salah Budair", true },
+                    { 22, 22, "Wadee Hammadi", true },
+                    { 23, 23, "Khalifa Tunaiji", true },
+                    { 24, 24, "Idrees Abkar", true },
+                    { 25, 25, "Abdul Samad", true }
+                });
+
             migrationBuilder.CreateIndex(
                 name: "IX_AspNetRoleClaims_RoleId",
                 table: "AspNetRoleClaims",
@@ -688,6 +722,12 @@ namespace Cyredex.Infrastructure.Persistence.Migrations.SqlServer
                 column: "NormalizedUserName",
                 unique: true,
                 filter: "[NormalizedUserName] IS NOT NULL");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Reciters_Code",
+                table: "Reciters",
+                column: "Code",
+                unique: true);
 
             migrationBuilder.CreateIndex(
                 name: "IX_TextPosts_BackgroundAssetId",

@@ -11,7 +11,7 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 namespace Cyredex.Infrastructure.Persistence.Migrations.Sqlite
 {
     [DbContext(typeof(SqliteAppDbContext))]
-    [Migration("20261218102509_InitialCreate")]
+    [Migration("20261218103602_InitialCreate")]
     partial class InitialCreate
     {
         /// <inheritdoc />
@@ -296,6 +296,7 @@ namespace Cyredex.Infrastructure.Persistence.Migrations.Sqlite
 
                     b.Property<string>("DisplayName")
                         .IsRequired()
+                        .HasMaxLength(120)
                         .HasColumnType("TEXT");
 
                     b.Property<bool>("IsActive")
@@ -303,7 +304,187 @@ namespace Cyredex.Infrastructure.Persistence.Migrations.Sqlite
 
                     b.HasKey("Id");
 
-                    b.ToTable("Reciters");
+                    b.HasIndex("Code")
+                        .IsUnique();
+
+                    b.ToTable("Reciters", (string)null);
+
+                    b.HasData(
+                        new
+                        {
+                            Id = 1,
+                            Code = 1,
+                            DisplayName = "Alafasy",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 2,
+                            Code = 2,
+                            DisplayName = "Husary",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 3,
+                            Code = 3,
+                            DisplayName = "Minshawi",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 4,
+                            Code = 4,
+                            DisplayName = "Abdul Basit",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 5,
+                            Code = 5,
+                            DisplayName = "Sudais",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 6,
+                            Code = 6,
+                            DisplayName = "Maher Muaiqly",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 7,
+                            Code = 7,
+                            DisplayName = "Ghamadi",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 8,
+                            Code = 8,
+                            DisplayName = "Hani Rifai",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 9,
+                            Code = 9,
+                            DisplayName = "Hudhaify",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 10,
+                            Code = 10,
+                            DisplayName = "Shuraym",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 11,
+                            Code = 11,
+                            DisplayName = "Nasser Qatami",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 12,
+                            Code = 12,
+                            DisplayName = "Muhammad Ayyoub",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 13,
+                            Code = 13,
+                            DisplayName = "Abdullah Basfar",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 14,
+                            Code = 14,
+                            DisplayName = "Abu Bakr Shatri",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 15,
+                            Code = 15,
+                            DisplayName = "Muhammad Jibreel",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 16,
+                            Code = 16,
+                            DisplayName = "Yasser Dussary",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 17,
+                            Code = 17,
+                            DisplayName = "Ahmad Ajamy",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 18,
+                            Code = 18,
+                            DisplayName = "Tablawi",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 19,
+                            Code = 19,
+                            DisplayName = "Ibrahim Akhdar",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 20,
+                            Code = 20,
+                            DisplayName = "Khaled Qahtani",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 21,
+                            Code = 21,
+                            DisplayName = "Salah Budair",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 22,
+                            Code = 22,
+                            DisplayName = "Wadee Hammadi",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 23,
+                            Code = 23,
+                            DisplayName = "Khalifa Tunaiji",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 24,
+                            Code = 24,
+                            DisplayName = "Idrees Abkar",
+                            IsActive = true
+                        },
+                        new
+                        {
+                            Id = 25,
+                            Code = 25,
+                            DisplayName = "Abdul Samad",
+                            IsActive = true
+                        });
                 });
 
             modelBuilder.Entity("Cyredex.Domain.Entities.SiteItem", b =>
