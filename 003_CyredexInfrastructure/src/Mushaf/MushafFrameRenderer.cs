@@ -282,7 +282,7 @@ public sealed partial class MushafFrameRenderer
         using var shaper = new SKShaper(typeface);
         using var font = new SKFont(typeface, size);
         using var paint = new SKPaint { Color = color, IsAntialias = true };
-        c.DrawShapedText(shaper, text, midX - shaper.Shape(text, font).Width / 2, baseline, font, paint);
+        c.DrawShapedText(shaper, text, midX, baseline, SKTextAlign.Center, font, paint);
     }
 
     /// <summary>
@@ -335,13 +335,14 @@ public sealed partial class MushafFrameRenderer
         using var stroke = new SKPaint { Color = p.ArchStroke, IsStroke = true, StrokeWidth = 3, IsAntialias = true };
         if (p.HasArch)
         {
-            using var arch = new SKPath();
-            arch.MoveTo(r.Left, r.Bottom);
-            arch.LineTo(r.Left, r.Top + 140);
-            arch.QuadTo(r.Left, r.Top, r.MidX, r.Top);
-            arch.QuadTo(r.Right, r.Top, r.Right, r.Top + 140);
-            arch.LineTo(r.Right, r.Bottom);
-            arch.Close();
+            using var builder = new SKPathBuilder();
+            builder.MoveTo(r.Left, r.Bottom);
+            builder.LineTo(r.Left, r.Top + 140);
+            builder.QuadTo(r.Left, r.Top, r.MidX, r.Top);
+            builder.QuadTo(r.Right, r.Top, r.Right, r.Top + 140);
+            builder.LineTo(r.Right, r.Bottom);
+            builder.Close();
+            using var arch = builder.Detach();
             c.DrawPath(arch, fill);
             c.DrawPath(arch, stroke);
         }
