@@ -10,5 +10,6 @@ public enum VideoStatus
     Completed,
     Failed,
     Cancelled,
-    AwaitingApproval
+    AwaitingApproval,
+    Queued
 }

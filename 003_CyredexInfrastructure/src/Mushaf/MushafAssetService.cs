@@ -36,8 +36,8 @@ public class MushafAssetService
     public const int PageHeight = 2038;
     public const int PageCount = 604;
 
-    private const string QuranApi = "https://api.quran.com/api/v4/";
-    private const string FontCdn = "https://verses.quran.foundation/fonts/quran/hafs/";
+    private string QuranApi => _configuration["Mushaf:QuranApiUrl"] ?? "https://api.quran.com/api/v4/";
+    private string FontCdn => _configuration["Mushaf:FontCdnUrl"] ?? "https://verses.quran.foundation/fonts/quran/hafs/";
 
     private const string ApiWordFields =
         "words=true&word_fields=code_v2,line_number,v2_page&mushaf=1&per_page=50";

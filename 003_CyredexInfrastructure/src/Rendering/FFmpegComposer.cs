@@ -294,7 +294,7 @@ public partial class FFmpegComposer : IVideoComposerService
     {
         var totalSec = await ProbeDurationAsync(audioPath, ct);
         var (begin, end) = SpeechBounds(await DetectSilencesAsync(audioPath, 0, totalSec, 0.3, ct), totalSec);
-        return (begin, end - begin);
+        return (begin, totalSec - end);
     }
 
     /// <summary>
@@ -454,42 +454,66 @@ public partial class FFmpegComposer : IVideoComposerService
 
         var label = "v0";
         var count = 0;
-        void AddOverlay(string? path, string prepare, string position, double start, double end)
+        void AddOverlay(string[] input, string prepare, string position, string enable)
+        {
+            var index = args.Count(a => a == "-i");
+            args.AddRange(input);
+            count++;
+            filter.Append($";[{index}:v]{prepare}[o{count}];[{label}][o{count}]overlay={position}{enable}[v{count}]");
+            label = $"v{count}";
+        }
+        void AddTimedOverlay(string? path, string prepare, string position, double start, double end)
         {
             if (string.IsNullOrWhiteSpace(path) || (window is { } win && (start >= win.End || end <= win.Start)))
                 return;
-            var input = args.Count(a => a == "-i");
-            args.AddRange(["-i", path]);
-            count++;
-            filter.Append($";[{input}:v]{prepare}[o{count}];[{label}][o{count}]overlay={position}:enable='between(t,{Format(start)},{Format(end)})'[v{count}]");
-            label = $"v{count}";
+            AddOverlay(["-i", path], prepare, position, $":enable='between(t,{Format(start)},{Format(end)})'");
         }
 
         var fullFrame = $"scale={w}:{h},format=rgba";
-        AddOverlay(c.BackdropOverlayPngPath, fullFrame, "0:0", 0, audioSec);
-        foreach (var overlay in c.Overlays)
-            AddOverlay(overlay.OverlayPngPath, fullFrame, "0:0", overlay.StartSec, overlay.StartSec + overlay.DurationSec);
+        AddTimedOverlay(c.BackdropOverlayPngPath, fullFrame, "0:0", 0, audioSec);
+
+        // The timed overlays go in as a few image sequences, each holding overlays whose windows
+        // do not overlap, rather than one input apiece: every input keeps its decoded frame in
+        // memory, and a karaoke render has hundreds of full-frame PNGs.
+        var lanes = new List<List<TimedOverlay>>();
+        foreach (var overlay in c.Overlays
+                     .Where(o => !string.IsNullOrWhiteSpace(o.OverlayPngPath) && o.DurationSec > 0
+                                 && (window is not { } win || (o.StartSec < win.End && o.StartSec + o.DurationSec > win.Start)))
+                     .OrderBy(o => o.StartSec))
+        {
+            var lane = lanes.FirstOrDefault(l => l[^1].StartSec + l[^1].DurationSec <= overlay.StartSec + 0.0005);
+            if (lane is null)
+                lanes.Add(lane = []);
+            lane.Add(overlay);
+        }
+        for (var i = 0; i < lanes.Count; i++)
+        {
+            // With -reinit_filter 0 a PNG of another size or format is absorbed by the scale
+            // filter instead of rebuilding the whole graph mid-render.
+            AddOverlay(["-reinit_filter", "0", "-f", "concat", "-safe", "0", "-i", WriteOverlayLane(lanes[i], w, h, workDir, i)],
+                fullFrame, "0:0", string.Empty);
+        }
 
         var socialSec = Math.Min(c.SocialOverlayDurationSec, audioSec);
-        AddOverlay(c.ReciterOverlayPngPath, fullFrame, "0:0", 0, socialSec);
+        AddTimedOverlay(c.ReciterOverlayPngPath, fullFrame, "0:0", 0, socialSec);
         var (socialStart, socialEnd) = c.SocialBarTiming switch
         {
             "End"  => (audioSec - socialSec, audioSec),
             "Full" => (0d, audioSec),
             _      => (0d, socialSec),
         };
-        AddOverlay(c.SocialOverlayPngPath, fullFrame, "0:0", socialStart, socialEnd);
+        AddTimedOverlay(c.SocialOverlayPngPath, fullFrame, "0:0", socialStart, socialEnd);
 
         // The logo fits a box a fifth of the frame width, a fortieth of the width from the edges.
         var box = w / 5;
-        AddOverlay(c.WatermarkPath,
+        AddTimedOverlay(c.WatermarkPath,
             $"scale={box}:{box}:force_original_aspect_ratio=decrease,format=rgba",
             WatermarkPositionExpr(c.WatermarkPosition, w / 40),
             0, audioSec);
 
         // The end screen starts when the recitation ends; a clip's last frame holds to the end.
         if (endScreenSec > 0)
-            AddOverlay(c.EndScreenPath,
+            AddTimedOverlay(c.EndScreenPath,
                 $"setpts=PTS-STARTPTS+{Format(audioSec)}/TB,scale={w}:{h}:force_original_aspect_ratio=decrease," +
                 $"pad={w}:{h}:(ow-iw)/2:(oh-ih)/2,setsar=1,format=rgba",
                 "0:0", audioSec, totalSec + 1);
@@ -747,9 +771,44 @@ public partial class FFmpegComposer : IVideoComposerService
     private static string WriteConcatList(IEnumerable<string> paths, string workDir, string fileName = "concat.txt")
     {
         var listPath = Path.Combine(workDir, fileName);
-        File.WriteAllLines(listPath, paths.Select(p => $"file '{Path.GetFullPath(p).Replace("'", @"'\''")}'"));
+        File.WriteAllLines(listPath, paths.Select(ConcatFileLine));
         return listPath;
     }
+
+    /// <summary>
+    /// An ffconcat script showing each overlay for its window, with a transparent frame in the
+    /// gaps and after the last one (ffmpeg holds the last frame of a sequence).
+    /// </summary>
+    private static string WriteOverlayLane(IReadOnlyList<TimedOverlay> lane, int w, int h, string workDir, int index)
+    {
+        var blank = Path.Combine(workDir, "blank.png");
+        if (!File.Exists(blank))
+        {
+            using var bitmap = new SKBitmap(w, h, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+            bitmap.Erase(SKColors.Transparent);
+            using var png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+            File.WriteAllBytes(blank, png.ToArray());
+        }
+
+        var lines = new List<string> { "ffconcat version 1.0" };
+        var time = 0d;
+        foreach (var overlay in lane)
+        {
+            var start = Math.Max(time, overlay.StartSec);
+            if (start > time)
+                lines.AddRange([ConcatFileLine(blank), $"duration {Format(start - time)}"]);
+            time = overlay.StartSec + overlay.DurationSec;
+            lines.AddRange([ConcatFileLine(overlay.OverlayPngPath), $"duration {Format(time - start)}"]);
+        }
+        lines.Add(ConcatFileLine(blank));
+
+        var lanePath = Path.Combine(workDir, $"overlays{index}.txt");
+        File.WriteAllLines(lanePath, lines);
+        return lanePath;
+    }
+
+    private static string ConcatFileLine(string path)
+        => $"file '{Path.GetFullPath(path).Replace("'", @"'\''")}'";
 
     private static string CreateWorkDir()
         => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cyredex-ffmpeg", Guid.NewGuid().ToString("N"))).FullName;

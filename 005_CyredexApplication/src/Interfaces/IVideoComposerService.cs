@@ -47,7 +47,8 @@ public interface IVideoComposerService
         IReadOnlyList<double> phraseWeights,
         CancellationToken ct = default);
     /// <summary>
-    /// Gives the start and length of the non-silent part of the audio.
+    /// Gives the silence at the start and the silence at the end of the audio, in seconds: the
+    /// review editor trims both.
     /// </summary>
     Task<(double BeginSec, double DurationSec)> DetectSilenceBoundariesAsync(string audioPath, CancellationToken ct = default);
     /// <summary>

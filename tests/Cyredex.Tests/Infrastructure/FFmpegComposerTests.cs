@@ -35,7 +35,7 @@ public class FFmpegComposerTests : IDisposable
         var info = await FFProbe.AnalyseAsync(output);
         Assert.Equal((180, 320), (info.PrimaryVideoStream!.Width, info.PrimaryVideoStream.Height));
         Assert.NotNull(info.PrimaryAudioStream);
-        Assert.Equal(2.5, info.Duration.TotalSeconds, 0.15);
+        Assert.Equal(2.5, info.PrimaryVideoStream.Duration.TotalSeconds, 0.15);
     }
 
     [Fact]
@@ -54,7 +54,8 @@ public class FFmpegComposerTests : IDisposable
 
         var info = await FFProbe.AnalyseAsync(output);
         Assert.Equal((180, 320), (info.PrimaryVideoStream!.Width, info.PrimaryVideoStream.Height));
-        Assert.Equal(2.5, info.Duration.TotalSeconds, 0.15);
+        Assert.Equal(2.5, info.PrimaryVideoStream.Duration.TotalSeconds, 0.15);
+        Assert.Equal(2.5, info.PrimaryAudioStream!.Duration.TotalSeconds, 0.15);
     }
 
     [Fact]
@@ -78,7 +79,7 @@ public class FFmpegComposerTests : IDisposable
 
         Assert.True(patched);
         var info = await FFProbe.AnalyseAsync(output);
-        Assert.Equal(5, info.Duration.TotalSeconds, 0.15);
+        Assert.Equal(5, info.PrimaryVideoStream!.Duration.TotalSeconds, 0.15);
         Assert.NotNull(info.PrimaryAudioStream);
         Assert.True(await PixelAt(output, 0.5) is [> 200, < 60, < 60]);
         Assert.True(await PixelAt(output, 3.5) is [< 60, < 60, > 200]);
@@ -94,12 +95,12 @@ public class FFmpegComposerTests : IDisposable
     }
 
     [Fact]
-    public async Task DetectSilenceBoundaries_GivesStartAndLengthOfTheSpokenPart()
+    public async Task DetectSilenceBoundaries_GivesTheSilenceToTrimAtEachEnd()
     {
-        var (begin, duration) = await _composer.DetectSilenceBoundariesAsync(await ToneSilenceToneAsync());
+        var (begin, trailing) = await _composer.DetectSilenceBoundariesAsync(await ToneSilenceToneAsync());
 
         Assert.Equal(0.5, begin, 0.1);
-        Assert.Equal(3.0, duration, 0.1);
+        Assert.Equal(0.5, trailing, 0.1);
     }
 
     [Fact]

@@ -19,19 +19,35 @@ public sealed class DesktopAppFactory : WebApplicationFactory<Program>
 {
     public const string Token = "test-desktop-token";
     public string DataDir { get; } = Directory.CreateTempSubdirectory("cyredex-desktop-").FullName;
+    public StandInServer StandIns { get; } = new();
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("Desktop:Enabled", "true");
         builder.UseSetting("Desktop:Token", Token);
         builder.UseSetting("Desktop:DataDir", DataDir);
+        // The outside services the jobs call are the stand-in server's.
+        builder.UseSetting("ExternalApis:EveryAyah:BaseUrl", StandIns.BaseUrl + "/everyayah/data/");
+        builder.UseSetting("ExternalApis:QuranFoundation:BaseUrl", StandIns.BaseUrl + "/quran/api/v4");
+        builder.UseSetting("ExternalApis:Pexels:BaseUrl", StandIns.BaseUrl + "/pexels/v1/");
+        builder.UseSetting("ExternalApis:Pexels:ApiKey", "test-key");
+        builder.UseSetting("Mushaf:QuranApiUrl", StandIns.BaseUrl + "/quran/api/v4/");
+        builder.UseSetting("Mushaf:BaseUrl", StandIns.BaseUrl + "/mushaf/");
+        builder.UseSetting("Mushaf:FontCdnUrl", StandIns.BaseUrl + "/fonts/quran/hafs/");
+        builder.UseSetting("Mushaf:CachePath", Path.Combine(DataDir, "mushaf-cache"));
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing) StandIns.Dispose();
     }
 
     /// <summary>A client signed in as the local user through the launcher's start URL.</summary>
     public async Task<HttpClient> StartedClientAsync()
     {
         var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-        (await client.GetAsync($"/desktop/start?token={Token}")).EnsureSuccessStatusCode();
+        Assert.Equal(System.Net.HttpStatusCode.Redirect, (await client.GetAsync($"/desktop/start?token={Token}")).StatusCode);
         return client;
     }
 }

@@ -133,7 +133,7 @@ public class PublicTranslateController : Controller
         // Only children of this source that are still queued or processing count toward the limit.
         // Finished or failed ones do not block a new render.
         var childCount = await _dbContext.VideoRequests.CountAsync(
-            v => v.TranslationOfRequestId == source.Id && (v.Status == Domain.Enums.VideoStatus.Pending || v.Status == Domain.Enums.VideoStatus.Processing),
+            v => v.TranslationOfRequestId == source.Id && (v.Status == Domain.Enums.VideoStatus.Queued || v.Status == Domain.Enums.VideoStatus.Processing),
             ct);
         // Caps concurrent translated renders per source video at three.
         if (childCount >= 3)
@@ -169,7 +169,7 @@ public class PublicTranslateController : Controller
             WatermarkAssetId = source.WatermarkAssetId,
             EndScreenAssetId = source.EndScreenAssetId,
             WatermarkPosition = source.WatermarkPosition,
-            Status = Domain.Enums.VideoStatus.Pending,
+            Status = Domain.Enums.VideoStatus.Queued,
             UserId = source.UserId,
             FontFamily = source.FontFamily,
             VideoStylePreset = source.VideoStylePreset,

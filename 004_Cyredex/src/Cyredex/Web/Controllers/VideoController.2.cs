@@ -187,7 +187,7 @@ public partial class VideoController : Controller
             UploadedAudioPath = original.UploadedAudioPath,
             UploadedReciterName = NormalizeOptionalText(
                 model.UploadedReciterName ?? original.UploadedReciterName, 120),
-            Status = VideoStatus.Pending,
+            Status = VideoStatus.Queued,
             UserId = userId,
             FontFamily = model.FontFamily,
             ArabicFontFamily = NormalizeArabicFontFamily(model.ArabicFontFamily),
@@ -310,7 +310,7 @@ public partial class VideoController : Controller
 
         // Only Pending or Queued requests can be cancelled. This just sets the status and removes
         // no job that is already enqueued.
-        if (request.Status is not (VideoStatus.Pending or VideoStatus.Pending))
+        if (request.Status is not (VideoStatus.Pending or VideoStatus.Queued))
         {
             TempData["LimitError"] = "Vetëm videot aktive mund të anulohen.";
             return RedirectToAction("MyVideos");

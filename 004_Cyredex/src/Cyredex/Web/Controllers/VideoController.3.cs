@@ -54,7 +54,7 @@ public partial class VideoController : Controller
         {
             var maxActive = _config.GetValue<int>("Limits:MaxActiveJobsPerUser", 3);
             var active = await _context.VideoRequests.CountAsync(v =>
-                v.UserId == userId && (v.Status == VideoStatus.Pending || v.Status == VideoStatus.Processing));
+                v.UserId == userId && (v.Status == VideoStatus.Queued || v.Status == VideoStatus.Processing));
             // Non-admins get only the free slots left under their active-job cap, clamped at zero.
             // For example, a cap of 3 with 2 Queued or Processing jobs allows a 1-video series;
             // admins keep MaxBatchVideos.
@@ -275,7 +275,7 @@ public partial class VideoController : Controller
             WatermarkAssetId = original.WatermarkAssetId,
             EndScreenAssetId = original.EndScreenAssetId,
             WatermarkPosition = original.WatermarkPosition,
-            Status = VideoStatus.Pending,
+            Status = VideoStatus.Queued,
             UserId = userId!,
             FontFamily = original.FontFamily,
             ArabicFontFamily = original.ArabicFontFamily,

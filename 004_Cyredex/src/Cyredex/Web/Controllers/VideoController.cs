@@ -323,7 +323,7 @@ public partial class VideoController : Controller
 
         // Status is reset to Queued, and the previous error and output are cleared, so the status
         // page does not show results from an earlier run.
-        request.Status = VideoStatus.Pending;
+        request.Status = VideoStatus.Queued;
         request.ErrorMessage = null;
         request.OutputFilePath = null;
         request.UpdatedAt = DateTime.UtcNow;

@@ -12,22 +12,15 @@ public class BatchCreateViewModel
     [Display(Name = "Template")]
     public int? TemplateId { get; set; }
 
-    [Range(1, 114, ErrorMessage = "Numri i sures duhet të jetë mes 1 dhe 114.")]
     [Display(Name = "Surja")]
     public int SurahNumber { get; set; } = 1;
 
-    [Range(1, 286, ErrorMessage = "Numri i ajetit duhet të jetë mes 1 dhe 286.")]
     [Display(Name = "Nga ajeti")]
     public int AyahStart { get; set; } = 1;
 
-    [Range(1, 286, ErrorMessage = "Numri i ajetit duhet të jetë mes 1 dhe 286.")]
     [Display(Name = "Deri te ajeti")]
     public int AyahEnd { get; set; } = 1;
 
-    /// <summary>
-    /// Must be at least 1: the controller divides by it and steps its loop by it.
-    /// </summary>
-    [Range(1, 20, ErrorMessage = "Çdo video mund të ketë 1 deri në 20 ajete.")]
     [Display(Name = "Ajete për video")]
     public int AyahsPerVideo { get; set; } = 1;
 

@@ -360,7 +360,7 @@ public partial class MobileVideosController : ControllerBase
     {
         var maxActive = _configuration.GetValue<int>("Limits:MaxActiveJobsPerUser", 3);
         var activeCount = await _db.VideoRequests.CountAsync(
-            v => v.UserId == userId && (v.Status == VideoStatus.Pending || v.Status == VideoStatus.Pending), ct);
+            v => v.UserId == userId && (v.Status == VideoStatus.Queued || v.Status == VideoStatus.Pending), ct);
         // With the default of 3, a user with 3 waiting requests gets HTTP 429 on the fourth.
         if (activeCount >= maxActive)
             return $"Ke {activeCount} video aktive në radhë. Prit të përfundojë njëra para se të fillosh tjetrën.";

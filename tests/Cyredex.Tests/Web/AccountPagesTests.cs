@@ -1,0 +1,48 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Cyredex.Web.ViewModels;
+using Microsoft.AspNetCore.Mvc.Testing;
+
+namespace Cyredex.Tests.Web;
+
+[Collection("web")]
+public class AccountPagesTests(ServerAppFactory server)
+{
+    [Fact]
+    public async Task Login_form_signs_the_creator_in()
+    {
+        await server.EnsureCreatorAsync();
+        var client = server.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        var response = await PostLoginAsync(client, ServerAppFactory.Password);
+
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        Assert.Equal("/Content", response.Headers.Location?.OriginalString);
+        Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith(".AspNetCore.Identity.Application="));
+    }
+
+    [Fact]
+    public async Task Wrong_password_shows_the_form_again_with_the_error()
+    {
+        await server.EnsureCreatorAsync();
+        var client = server.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+        var response = await PostLoginAsync(client, "Wrong-pass1");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("Email ose fjalëkalim i gabuar.", WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
+    }
+
+    private static async Task<HttpResponseMessage> PostLoginAsync(HttpClient client, string password)
+    {
+        var page = await client.GetStringAsync("/Account/Login?returnUrl=%2FContent");
+        var action = WebUtility.HtmlDecode(Regex.Match(page, "action=\"(/Account/Login[^\"]*)\"").Groups[1].Value);
+        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        return await client.PostAsync(action, new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = token,
+            [nameof(LoginViewModel.Email)] = ServerAppFactory.Email,
+            [nameof(LoginViewModel.Password)] = password,
+        }));
+    }
+}
