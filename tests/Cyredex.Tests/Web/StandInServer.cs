@@ -33,8 +33,13 @@ public sealed class StandInServer : IDisposable
         throw new InvalidOperationException("The stand-in server did not start.");
     }
 
+    private bool _disposed;
+
     public void Dispose()
     {
+        // The factory disposes its parts more than once.
+        if (_disposed) return;
+        _disposed = true;
         _process.Kill();
         _process.Dispose();
     }
