@@ -50,7 +50,7 @@ public static class QuranWordAligner
         var chunks = GroupHitsIntoChunks(hits, canon);
 
         // Merge tiny chunks into a neighbouring chunk of the same ayah.
-        chunks = MergeUnsafeTinyChunks(chunks);
+        chunks = MergeUnsafeTinyChunks(chunks, canon);
 
         // Enforce strict non-overlap between chunks.
         EnforceNonOverlap(chunks);
@@ -224,7 +224,7 @@ public static class QuranWordAligner
         }
     }
 
-    private static List<AlignedChunk> MergeUnsafeTinyChunks(List<AlignedChunk> chunks)
+    private static List<AlignedChunk> MergeUnsafeTinyChunks(List<AlignedChunk> chunks, List<Canon> canon)
     {
         if (chunks.Count <= 1)
         {
@@ -242,12 +242,14 @@ public static class QuranWordAligner
             if ((wordCount < 4 || duration < 1.1) && result.Count > 0 && result[^1].AyahNumber == c.AyahNumber)
             {
                 var prev = result[^1];
+                var from = Math.Min(prev.WordStartIndex, c.WordStartIndex);
+                var to = Math.Max(prev.WordEndIndex, c.WordEndIndex);
                 result[^1] = prev with
                 {
-                    ArabicText = prev.ArabicText + " " + c.ArabicText,
+                    ArabicText = AyahWords(canon, c.AyahNumber, from, to),
                     EndSec = Math.Max(prev.EndSec, c.EndSec),
-                    WordStartIndex = Math.Min(prev.WordStartIndex, c.WordStartIndex),
-                    WordEndIndex = Math.Max(prev.WordEndIndex, c.WordEndIndex)
+                    WordStartIndex = from,
+                    WordEndIndex = to
                 };
             }
             else
@@ -265,12 +267,14 @@ public static class QuranWordAligner
             var wordCount = c.WordEndIndex - c.WordStartIndex + 1;
             if (wordCount <= 1 && c.AyahNumber == next.AyahNumber)
             {
+                var from = Math.Min(c.WordStartIndex, next.WordStartIndex);
+                var to = Math.Max(c.WordEndIndex, next.WordEndIndex);
                 result[i + 1] = next with
                 {
-                    ArabicText = c.ArabicText + " " + next.ArabicText,
+                    ArabicText = AyahWords(canon, c.AyahNumber, from, to),
                     StartSec = Math.Min(c.StartSec, next.StartSec),
-                    WordStartIndex = Math.Min(c.WordStartIndex, next.WordStartIndex),
-                    WordEndIndex = Math.Max(c.WordEndIndex, next.WordEndIndex)
+                    WordStartIndex = from,
+                    WordEndIndex = to
                 };
                 result.RemoveAt(i);
                 // Stepping back makes the merged chunk be checked again against its own successor,
@@ -280,6 +284,14 @@ public static class QuranWordAligner
         }
         return result;
     }
+
+    /// <summary>
+    /// The ayah's own words over a merged word range, once each and in order: joining the merged
+    /// chunks' texts would repeat a phrase the reciter said twice, or put a word recited after a
+    /// jump back out of place.
+    /// </summary>
+    private static string AyahWords(List<Canon> canon, int ayah, int from, int to)
+        => string.Join(' ', canon.Where(c => c.Ayah == ayah && c.WordIndex >= from && c.WordIndex <= to).Select(c => c.Original));
 
     private static double Similarity(string a, string b)
     {

@@ -35,6 +35,8 @@ public sealed class DesktopAppFactory : WebApplicationFactory<Program>
         builder.UseSetting("Mushaf:BaseUrl", StandIns.BaseUrl + "/mushaf/");
         builder.UseSetting("Mushaf:FontCdnUrl", StandIns.BaseUrl + "/fonts/quran/hafs/");
         builder.UseSetting("Mushaf:CachePath", Path.Combine(DataDir, "mushaf-cache"));
+        // Whisper loads the stand-in model (stubs/whisper/make_tiny_model.py); a rooted directory stays as it is.
+        builder.UseSetting("Whisper:ModelDirectory", Cyredex.Tests.Infrastructure.StandInWhisperModel.Directory);
     }
 
     protected override void Dispose(bool disposing)
