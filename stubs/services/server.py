@@ -7,6 +7,10 @@ they read, from its own small data (data.json beside it) and from media it makes
   /everyayah/data/...      EveryAyah: one recitation file per reciter, surah and ayah (tones, one a word)
   /pexels/v1/..., /pexels/videos/...   Pexels: video and photo search over a small catalogue, by id,
                            and the media files themselves (a key is required, as with Pexels)
+  /mushaf/..., /fonts/quran/...   Mushaf assets (mushaf.py): page images, ayahinfo glyph database and
+                           page fonts, with the Quran.com word layout and QPC Hafs text to match
+  /google/..., /instagram/...   Google sign-in and YouTube upload, Instagram Login and reel publishing
+                           (publishing.py): codes, tokens, channel, resumable upload, Graph containers
 
     python3 stubs/services/server.py [--port 5090]
 """
@@ -20,6 +24,9 @@ import tempfile
 import threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, urlparse
+
+import mushaf
+import publishing
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 with open(os.path.join(HERE, "data.json"), encoding="utf-8") as f:
@@ -102,10 +109,22 @@ class Handler(BaseHTTPRequestHandler):
         url = urlparse(self.path)
         query = {k: v[-1] for k, v in parse_qs(url.query).items()}
         for prefix, handler in (("/quran/api/v4/", self.quran), ("/everyayah/data/", self.everyayah),
-                                ("/pexels/", self.pexels)):
+                                ("/pexels/", self.pexels),
+                                ("/mushaf/", lambda p, q: mushaf.files(self, p, q)), ("/fonts/quran/", lambda p, q: mushaf.fonts(self, p, q)),
+                                ("/google/", lambda p, q: publishing.google(self, p, q)), ("/instagram/", lambda p, q: publishing.instagram(self, p, q))):
             if url.path.startswith(prefix):
                 return handler(url.path[len(prefix):], query)
         self.not_found()
+
+    def do_POST(self):
+        url = urlparse(self.path)
+        query = {k: v[-1] for k, v in parse_qs(url.query).items()}
+        for prefix, handler in (("/google/", lambda p, q: publishing.google(self, p, q)), ("/instagram/", lambda p, q: publishing.instagram(self, p, q))):
+            if url.path.startswith(prefix):
+                return handler(url.path[len(prefix):], query)
+        self.not_found()
+
+    do_PUT = do_POST
 
     # ── Quran.com v4 ──────────────────────────────────────────────────────
     def quran(self, path, query):
@@ -131,6 +150,7 @@ class Handler(BaseHTTPRequestHandler):
                      "text_uthmani": arabic}
             if "translations" in query:
                 verse["translations"] = [{"resource_id": int(query["translations"]), "text": translation}]
+            verse.update(mushaf.verse_fields(surah, number, query))
             out.append(verse)
         self.send_json({"verses": out, "pagination": {
             "per_page": per_page, "current_page": page, "next_page": page + 1 if page < pages else None,

@@ -60,7 +60,10 @@ public class YouTubeUploadService : IYouTubeService
         // this token.
         var refreshToken = Protector.Unprotect(credential.EncryptedRefreshToken);
 
-        var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+        // Only the token endpoint is used here, to refresh the access token. GoogleAuthorizationCodeFlow's
+        // initializer fixes it to Google's; the plain one takes it as an argument.
+        var flow = new AuthorizationCodeFlow(new AuthorizationCodeFlow.Initializer(
+            GoogleAuthConsts.OidcAuthorizationUrl, _configuration["YouTube:TokenEndpoint"] ?? GoogleAuthConsts.OidcTokenUrl)
         {
             ClientSecrets = new ClientSecrets { ClientId = clientId, ClientSecret = clientSecret },
             Scopes = new[] { YouTubeService.Scope.YoutubeUpload }
@@ -76,6 +79,7 @@ public class YouTubeUploadService : IYouTubeService
         var youtubeService = new YouTubeService(new BaseClientService.Initializer
         {
             HttpClientInitializer = userCredential,
+            BaseUri = _configuration["YouTube:ApiBaseUrl"],
             ApplicationName = "Cyredex"
         });
 

@@ -410,7 +410,7 @@ public partial class MushafVideoJob
 
             // Re-check cancellation (the entity was loaded before the renders).
             await _db.Entry(request).ReloadAsync(ct);
-            if (request.Status == VideoStatus.Cancelled) return;
+            if (request.Status == VideoStatus.Cancelled) { await ReportAsync(request, request.ProgressPercent, "Anuluar"); return; }
 
             var concatListPath = Path.Combine(workDir, "frames.ffconcat");
             var listBuilder = new StringBuilder("ffconcat version 1.0\n");

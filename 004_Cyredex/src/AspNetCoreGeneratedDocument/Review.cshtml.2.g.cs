@@ -3,10 +3,10 @@ using System.Linq;
 
 namespace AspNetCoreGeneratedDocument
 {
-    internal sealed partial class Views_Video_Review
+    internal abstract partial class ReviewEditorPage : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Cyredex.Web.ViewModels.VideoReviewViewModel>
     {
         #pragma warning disable 1998
-        private async System.Threading.Tasks.Task WriteScriptsSectionAsync(bool isHadith, double autoTrimStart, double autoTrimEnd)
+        protected async System.Threading.Tasks.Task WriteScriptsSectionAsync(bool isHadith, double autoTrimStart, double autoTrimEnd)
         {
             WriteLiteral(@"
 <script src=""https://cdnjs.cloudflare.com/ajax/libs/microsoft-signalr/8.0.0/signalr.min.js""
@@ -1183,7 +1183,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         fetchWaveformPeaks(url).then(function(data) {
             if (currentAudioUrl !== url) return;       // a newer load superseded this one
             if (data && data.peaks && data.peaks.length) {
-                realAudioDuration = data.duration || 0;
+                realAudioDuration = data.durationSec || 0;
                 totalDuration = realAudioDuration;
                 _lastPeaksForRender = data.peaks;
                 if (total) total.textContent = fmt(totalDuration);
@@ -1841,7 +1841,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
               { headers: { 'X-Requested-With': 'XMLHttpRequest' } })
             .then(function(r) { return r.json(); })
             .then(function(data) {
-                if (!data.ok) { statusEl.textContent = data.message || 'Kërkimi dështoi.'; return; }
+                if (!data.success) { statusEl.textContent = data.error || 'Kërkimi dështoi.'; return; }
                 if (!data.items || !data.items.length) { statusEl.textContent = 'Asnjë rezultat për “' + q + '”.'; return; }
                 statusEl.textContent = kind === 'photos'
                     ? 'Kliko një foto për ta shkarkuar:'
@@ -1855,11 +1855,11 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         var card = document.createElement('button');
         card.type = 'button';
         card.className = 'rp-oc-item rp-oc-srch';
-        var label = it.kind === 'photo'
+        var label = it.type === 'photo'
             ? 'Foto · ' + (it.author || 'Pexels')
             : (it.duration || '') + 's · ' + (it.author || 'Pexels');
         card.innerHTML =
-            '<span class=""rp-oc-media""><img src=""' + escHtml(it.thumb) + '"" alt="""" loading=""lazy""></span>' +
+            '<span class=""rp-oc-media""><img src=""' + escHtml(it.poster) + '"" alt="""" loading=""lazy""></span>' +
             '<span class=""rp-oc-srch-badge"">' + (it.owned
                 ? '<i class=""fa-solid fa-check""></i>'
                 : '<i class=""fa-solid fa-download""></i>') + '</span>' +
@@ -1882,8 +1882,8 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
               { headers: { 'X-Requested-With': 'XMLHttpRequest' } })
             .then(function(r) { return r.json(); })
             .then(function(data) {
-                if (!data.ok || !data.item) { statusEl.textContent = data.message || 'Linku nuk u zgjidh.'; return; }
-                statusEl.textContent = data.item.kind === 'photo'
+                if (!data.success || !data.item) { statusEl.textContent = data.error || 'Linku nuk u zgjidh.'; return; }
+                statusEl.textContent = data.item.type === 'photo'
                     ? 'Kliko foton për ta shkarkuar:'
                     : 'Kliko videon për ta shkarkuar:';
                 resultsEl.appendChild(buildPexelsCard(data.item, target));
@@ -1894,7 +1894,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
     function downloadPexels(it, card, target) {
         var badge = card.querySelector('.rp-oc-srch-badge');
         if (badge) badge.innerHTML = '<i class=""fa-solid fa-spinner fa-spin""></i>';
-        var isPhoto = it.kind === 'photo';
+        var isPhoto = it.type === 'photo';
         var body = new URLSearchParams();
         body.append(isPhoto ? 'photoId' : 'videoId', it.id);
         body.append(isPhoto ? 'photoUrl' : 'videoUrl', it.url);
@@ -1932,16 +1932,16 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         btn.dataset.id = asset.id;
         btn.dataset.name = asset.displayName;
         btn.title = asset.displayName;
-        var media = asset.kind === 'photo'
-            ? '<img src=""' + escHtml(asset.url) + '"" alt="""" loading=""lazy"">'
-            : '<video src=""' + escHtml(asset.url) + '"" muted loop playsinline class=""rp-oc-vid""></video>';
+        var media = asset.type === 'photo'
+            ? '<img src=""' + escHtml(asset.previewUrl) + '"" alt="""" loading=""lazy"">'
+            : '<video src=""' + escHtml(asset.previewUrl) + '"" muted loop playsinline class=""rp-oc-vid""></video>';
         btn.innerHTML =
             '<span class=""rp-oc-media"">' + media + '</span>' +
             '<span class=""rp-oc-check""><i class=""fa-solid fa-check""></i></span>' +
             '<span class=""rp-oc-lbl"">' + escHtml(asset.displayName) + '</span>';
         btn.addEventListener('click', function() { selectBg(target, btn); });
         grid.appendChild(btn);
-        if (window._rpRegisterBg) window._rpRegisterBg(asset.id, asset.url, asset.kind === 'photo');
+        if (window._rpRegisterBg) window._rpRegisterBg(asset.id, asset.previewUrl, asset.type === 'photo');
         selectBg(target, btn); // auto-select the freshly downloaded/uploaded background
     }
 
@@ -1956,7 +1956,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             .then(function(r) { return r.json().then(function(j) { return { ok: r.ok, j: j }; }); })
             .then(function(res) {
                 if (!res.ok || !res.j || !res.j.id) {
-                    if (statusEl) statusEl.textContent = (res.j && res.j.message) || 'Ngarkimi dështoi.';
+                    if (statusEl) statusEl.textContent = (res.j && res.j.error) || 'Ngarkimi dështoi.';
                     return;
                 }
                 if (statusEl) statusEl.textContent = 'U ngarkua: ' + res.j.displayName;
@@ -2221,7 +2221,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         .then(function(r) { return r.json(); })
         .then(function(res) {
             spin.classList.add('d-none');
-            if (res.ok) {
+            if (res.success) {
                 statusEl.innerHTML = 'U publikua! <a href=""https://youtu.be/' + escHtml(encodeURIComponent(res.videoId || '')) +
                     '"" target=""_blank"" rel=""noopener"">youtu.be/' + escHtml(res.videoId) + '</a>';
                 statusEl.style.color = '#15803d';
@@ -2244,20 +2244,20 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         fetch('/api/status/' + id)
             .then(function(r) { return r.json(); })
             .then(function(s) {
-                if (s.isCompleted && s.outputFilePath) {
+                if (s.isCompleted && s.videoFilePath) {
                     genStopTracking();
                     if (!genTerminalDone) { genTerminalDone = true; genNotifyDone(2); }
                     btn.disabled = false;
                     spinEl.classList.add('d-none');
                     hideGenToast();
-                    showGenResult(id, s.outputFilePath, 'Video u gjenerua', true);
+                    showGenResult(id, s.videoFilePath, 'Video u gjenerua', true);
                     return;
                 }
                 if (s.isFailed)    { genFail('Gjenerimi dështoi: ' + (s.errorMessage || 'gabim i panjohur')); return; }
-                if (s.isCancelled) { genFail('Gjenerimi u anulua.'); return; }
+                if (s.status === 'Cancelled') { genFail('Gjenerimi u anulua.'); return; }
                 // Prefer real stage/percent (from the job) over raw elapsed seconds.
-                if (typeof s.progressPercent === 'number') {
-                    genApplyProgress(s.progressPercent, s.progressMessage);
+                if (typeof s.percent === 'number') {
+                    genApplyProgress(s.percent, s.progressMessage);
                 } else {
                     var secs = Math.round((Date.now() - genStartedAt) / 1000);
                     setGenToast('Duke gjeneruar… ' + secs + 's', true);
@@ -2301,10 +2301,10 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             return r.json();
         })
         .then(function(data) {
-            if (!data.ok) { genFail(data.message || 'Gjenerimi nuk u nis.'); return; }
+            if (!data.success) { genFail(data.message || 'Gjenerimi nuk u nis.'); return; }
             genStartedAt = Date.now();
             setGenToast('Duke gjeneruar…', true);
-            startGenerationTracking(data.id);
+            startGenerationTracking(data.requestId);
         })
         .catch(function() { genFail('Gabim rrjeti — provo përsëri.'); });
     });
@@ -2379,9 +2379,9 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             return r.json();
         })
         .then(function(data) {
-            if (!data.ok) { draftFail(data.message); return; }
+            if (!data.ok) { draftFail(data.error); return; }
             setGenToast('Draft duke u renderuar…', true);
-            pollDraft(data.id, Date.now());
+            pollDraft(data.requestId, Date.now());
         })
         .catch(function() { draftFail('Gabim rrjeti — provo përsëri.'); });
     });
@@ -2402,7 +2402,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         .then(function(r) { return r.json(); })
         .then(function(res) {
             saveTemplateBtn.disabled = false;
-            if (!res.ok) {
+            if (!res.success) {
                 setGenToast(res.message || 'Ruajtja e template-it dështoi.', false, true);
                 setTimeout(hideGenToast, 6000);
                 return;
@@ -2412,7 +2412,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             // there to flip it on.
             if (confirm('Template ""' + res.name + '"" u ruajt.\n\nDo ta bësh këtë Brand Kit-in tënd (default)? Do të parambushet automatikisht herën tjetër kur krijon video.')) {
                 var sdBody = new FormData();
-                sdBody.append('id', res.id);
+                sdBody.append('id', res.templateId);
                 sdBody.append('__RequestVerificationToken', getCsrfToken());
                 fetch('/Templates/SetDefault', {
                     method: 'POST',
@@ -2421,7 +2421,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
                 })
                 .then(function(r2) { return r2.json(); })
                 .then(function(res2) {
-                    setGenToast(res2.ok ? 'Template ""' + res.name + '"" u ruajt dhe u bë Brand Kit.' : (res2.message || 'U ruajt, por s\'u bë dot default.'), false, !res2.ok);
+                    setGenToast(res2.success ? 'Template ""' + res.name + '"" u ruajt dhe u bë Brand Kit.' : (res2.message || 'U ruajt, por s\'u bë dot default.'), false, !res2.success);
                     setTimeout(hideGenToast, 6000);
                 })
                 .catch(function() {
@@ -2482,11 +2482,11 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         fetch('/Video/AutoSyncStatus/' + requestId)
             .then(function(r) { return r.json(); })
             .then(function(s) {
-                if (s.status === 'Ready' && s.chunks) {
+                if (s.status === 'Ready' && s.chunksJson) {
                     autoSyncBtn.disabled = false;
                     autoSyncSpin.classList.add('d-none');
                     hideGenToast();
-                    adoptAutoSyncChunks(s.chunks);
+                    adoptAutoSyncChunks(s.chunksJson);
                     return;
                 }
                 if (s.status === 'Failed') { autoSyncFail('Auto-sync dështoi: ' + (s.error || 'gabim i panjohur')); return; }
@@ -2533,7 +2533,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             return r.json();
         })
         .then(function(data) {
-            if (!data.ok) { autoSyncFail(data.message); return; }
+            if (!data.ok) { autoSyncFail(data.error); return; }
             pollAutoSync(Date.now());
         })
         .catch(function() { autoSyncFail('Gabim rrjeti — provo përsëri.'); });
@@ -3050,7 +3050,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         })
         .then(function(r) { return r.json(); })
         .then(function(res) {
-            if (!res.ok) { alert(res.message || 'Ruajtja dështoi.'); return; }
+            if (!res.success) { alert(res.error || 'Ruajtja dështoi.'); return; }
             preset.id = String(res.id);
             var idx = presetList.findIndex(function(x) { return x.id === preset.id; });
             if (idx >= 0) presetList[idx] = preset; else presetList.push(preset);
@@ -3348,10 +3348,10 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         })
         .then(function(r) { if (!r.ok) throw new Error('server error'); return r.json(); })
         .then(function(data) {
-            totalDuration = data.duration;
+            totalDuration = data.resultingDurationSec;
             // The new track is already trimmed — clear the selection state
             trimStart = 0; trimEnd = 0; selStart = 0; selEnd = 0; hasSelection = false;
-            initWaveformWithUrl(data.url); // ready handler re-enters trim mode
+            initWaveformWithUrl(data.previewUrl); // ready handler re-enters trim mode
             trimStatus.textContent = 'U pre: -' + fmt(tStart) + 's fillim, -' + fmt(tEnd) + 's fund.';
             trimStatus.style.color = '#34d399';
         })

@@ -14,7 +14,7 @@ namespace AspNetCoreGeneratedDocument
     using global::Cyredex.Web.Controllers;
     using global::Cyredex.Web.ViewModels;
     #line default
-    internal sealed partial class Views_Video_Review : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Cyredex.Web.ViewModels.VideoReviewViewModel>
+    internal sealed partial class Views_Video_Review : ReviewEditorPage
     {
         #pragma warning disable 1998
         public async override global::System.Threading.Tasks.Task ExecuteAsync()
@@ -194,6 +194,7 @@ WriteAttributeValue("", 3162, isHadith ? "Emri i dijetarit" : "Emri i recituesit
 #nullable disable
             WriteLiteral("        </div>\n    </div>\n\n    ");
             __tagHelperExecutionContext = __tagHelperScopeManager.Begin("form", global::Microsoft.AspNetCore.Razor.TagHelpers.TagMode.StartTagAndEndTag, "0b73315261838bbb50d48d2fea29be3620e682dd420e1f5a0d01298a6eca92ed25558", async() => {
+                WriteReviewFormBody(isHadith);
             }
             );
             __Microsoft_AspNetCore_Mvc_TagHelpers_FormTagHelper = CreateTagHelper<global::Microsoft.AspNetCore.Mvc.TagHelpers.FormTagHelper>();
@@ -2110,7 +2111,7 @@ WriteAttributeValue("", 84926, Model.FontColor, 84926, 16, false);
                 BeginWriteAttribute("data-txt", "\r\n         data-txt=\"", 49353, "\"", 49456, 1);
 #nullable restore
 #line 874 "/Users/talrofen/src/talrofen/Cyredex-v2/Cyredex.Web/Views/Video/Review.cshtml"
-WriteAttributeValue("", 49375, Model.IsAlbanianOnly ? _txt.Sq : _txt.Ar ?? _txt.Sq, 49375, 81, false);
+WriteAttributeValue("", 49375, Model.IsAlbanianOnly ? _txt.AlbanianText : _txt.ArabicText ?? _txt.AlbanianText, 49375, 81, false);
 
 #line default
 #line hidden
@@ -2140,6 +2141,7 @@ WriteAttributeValue("", 49375, Model.IsAlbanianOnly ? _txt.Sq : _txt.Ar ?? _txt.
             __tagHelperExecutionContext = __tagHelperScopeManager.End();
             WriteLiteral("\n\n");
             DefineSection("Scripts", async() => {
+                await WriteScriptsSectionAsync(isHadith, autoTrimStart, autoTrimEnd);
             }
             );
         }

@@ -5,7 +5,7 @@ namespace AspNetCoreGeneratedDocument
     using global::System;
     using global::System.Linq;
 
-    internal sealed partial class Views_Video_Studio : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Cyredex.Web.ViewModels.VideoReviewViewModel>
+    internal sealed partial class Views_Video_Studio : ReviewEditorPage
     {
         [global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2111", Justification = "Encodings don't have dynamic dependencies.")]
         public override async global::System.Threading.Tasks.Task ExecuteAsync()
@@ -88,6 +88,7 @@ namespace AspNetCoreGeneratedDocument
             }
             WriteLiteral("        </div>\n    </div>\n\n    ");
             __tagHelperExecutionContext = __tagHelperScopeManager.Begin("form", global::Microsoft.AspNetCore.Razor.TagHelpers.TagMode.StartTagAndEndTag, "3a3f3745281441ae389fa51259c13e3b36d25451915cab04dcadd48712683a4026207", async() => {
+                WriteReviewFormBody(isHadith);
             }
             );
             __Microsoft_AspNetCore_Mvc_TagHelpers_FormTagHelper = CreateTagHelper<global::Microsoft.AspNetCore.Mvc.TagHelpers.FormTagHelper>();
@@ -1034,6 +1035,7 @@ namespace AspNetCoreGeneratedDocument
             __tagHelperExecutionContext = __tagHelperScopeManager.End();
             WriteLiteral("\n\n");
             DefineSection("Scripts", async() => {
+                await WriteScriptsSectionAsync(isHadith, autoTrimStart, autoTrimEnd);
                 WriteLiteral("\n");
                 WriteLiteral(@"<script>
 (function () {

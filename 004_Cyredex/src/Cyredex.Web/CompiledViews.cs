@@ -5,3 +5,5 @@ using Microsoft.AspNetCore.Razor.Hosting;
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Site_Book), "mvc.1.0.view", "/Views/Site/Book.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Site_Download), "mvc.1.0.view", "/Views/Site/Download.cshtml")]
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Shared__Layout), "mvc.1.0.view", "/Views/Shared/_Layout.cshtml")]
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Video_Review), "mvc.1.0.view", "/Views/Video/Review.cshtml")]
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Video_Studio), "mvc.1.0.view", "/Views/Video/Studio.cshtml")]

@@ -37,6 +37,20 @@ public sealed class DesktopAppFactory : WebApplicationFactory<Program>
         builder.UseSetting("Mushaf:CachePath", Path.Combine(DataDir, "mushaf-cache"));
         // Whisper loads the stand-in model (stubs/whisper/make_tiny_model.py); a rooted directory stays as it is.
         builder.UseSetting("Whisper:ModelDirectory", Cyredex.Tests.Infrastructure.StandInWhisperModel.Directory);
+        // Google sign-in, YouTube upload, Instagram Login and Graph: the stand-in's registered apps (stubs/services/publishing.py).
+        builder.UseSetting("YouTube:ClientId", "cyredex-stand-in.apps.googleusercontent.com");
+        builder.UseSetting("YouTube:ClientSecret", "stand-in-google-secret");
+        builder.UseSetting("YouTube:AuthorizeUrl", StandIns.BaseUrl + "/google/o/oauth2/v2/auth");
+        builder.UseSetting("YouTube:TokenEndpoint", StandIns.BaseUrl + "/google/token");
+        builder.UseSetting("YouTube:ChannelEndpoint", StandIns.BaseUrl + "/google/youtube/v3/channels?part=snippet&mine=true");
+        builder.UseSetting("YouTube:ApiBaseUrl", StandIns.BaseUrl + "/google/");
+        builder.UseSetting("Instagram:AppId", "990000000000001");
+        builder.UseSetting("Instagram:AppSecret", "stand-in-instagram-secret");
+        builder.UseSetting("Instagram:AuthorizeUrl", StandIns.BaseUrl + "/instagram/oauth/authorize");
+        builder.UseSetting("Instagram:TokenUrl", StandIns.BaseUrl + "/instagram/oauth/access_token");
+        builder.UseSetting("Instagram:LongLivedUrl", StandIns.BaseUrl + "/instagram/graph/access_token");
+        builder.UseSetting("Instagram:MeUrl", StandIns.BaseUrl + "/instagram/graph/me?fields=id,username");
+        builder.UseSetting("Instagram:GraphBaseUrl", StandIns.BaseUrl + "/instagram/graph/");
     }
 
     protected override void Dispose(bool disposing)

@@ -75,7 +75,7 @@ public class InstagramController : Controller
         var state = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
         HttpContext.Session.SetString("ig_oauth_state", state);
 
-        var authUrl = $"{AuthorizeUrl}" +
+        var authUrl = $"{_configuration["Instagram:AuthorizeUrl"] ?? AuthorizeUrl}" +
                       $"?client_id={Uri.EscapeDataString(appId)}" +
                       $"&redirect_uri={Uri.EscapeDataString(RedirectUri)}" +
                       $"&scope={Uri.EscapeDataString(Scope)}" +
@@ -394,7 +394,7 @@ public class InstagramController : Controller
                 ["code"] = code
             };
 
-            using var resp = await client.PostAsync(TokenUrl, new FormUrlEncodedContent(form), ct);
+            using var resp = await client.PostAsync(_configuration["Instagram:TokenUrl"] ?? TokenUrl, new FormUrlEncodedContent(form), ct);
             var body = await resp.Content.ReadAsStringAsync(ct);
 
             if (!resp.IsSuccessStatusCode)
@@ -427,7 +427,7 @@ public class InstagramController : Controller
             var client = _httpClientFactory.CreateClient();
             // The secret and the short-lived token go in the query string, so each is escaped on
             // its own.
-            var url = $"{LongLivedUrl}?grant_type=ig_exchange_token" +
+            var url = $"{_configuration["Instagram:LongLivedUrl"] ?? LongLivedUrl}?grant_type=ig_exchange_token" +
                       $"&client_secret={Uri.EscapeDataString(appSecret)}&access_token={Uri.EscapeDataString(shortToken)}";
 
             using var resp = await client.GetAsync(url, ct);
@@ -456,7 +456,7 @@ public class InstagramController : Controller
         try
         {
             var client = _httpClientFactory.CreateClient();
-            var url = $"https://graph.instagram.com/me?fields=id,username&access_token={Uri.EscapeDataString(accessToken)}";
+            var url = $"{_configuration["Instagram:MeUrl"] ?? MeUrl}&access_token={Uri.EscapeDataString(accessToken)}";
             using var resp = await client.GetAsync(url, ct);
             var body = await resp.Content.ReadAsStringAsync(ct);
 

@@ -124,6 +124,8 @@ public partial class VideoController : Controller
                 _ => request.ReciterId.ToString()
             },
             PhraseTexts = reviewData.Phrases,
+            PhraseSpans = reviewData.Phrases.Select(p => new PhraseSpanDto(p.StartSec, p.StartSec + p.DurationSec)).ToList(),
+            IsAlbanianOnly = reviewData.Phrases.All(p => string.IsNullOrWhiteSpace(p.ArabicText)),
             AudioUrl = reviewData.AudioUrl,
             TotalDurationSec = reviewData.TotalDurationSec,
             AyahMarkers = reviewData.AyahMarkers,

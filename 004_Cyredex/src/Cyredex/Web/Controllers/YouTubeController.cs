@@ -29,7 +29,8 @@ public class YouTubeController(
 {
     private const string TokenEndpoint = "https://oauth2.googleapis.com/token";
     private const string ChannelEndpoint = "https://www.googleapis.com/youtube/v3/channels?part=snippet&mine=true";
-    private const string Scope = "https://www.googleapis.com/auth/youtube.upload";
+    // The channel lookup (channels?mine=true) needs a read scope; youtube.upload alone is refused.
+    private const string Scope = "https://www.googleapis.com/auth/youtube.upload https://www.googleapis.com/auth/youtube.readonly";
 
     /// <summary>
     /// Built from the current request each time, so Connect and the token exchange send the same
@@ -61,7 +62,7 @@ public class YouTubeController(
 
         // `access_type=offline` together with `prompt=consent` is what asks Google for a refresh
         // token on each consent. Callback rejects any response that comes back without one.
-        var authUrl = $"https://accounts.google.com/o/oauth2/v2/auth" +
+        var authUrl = (configuration["YouTube:AuthorizeUrl"] ?? "https://accounts.google.com/o/oauth2/v2/auth") +
                       $"?client_id={Uri.EscapeDataString(clientId!)}" +
                       $"&redirect_uri={Uri.EscapeDataString(RedirectUri)}" +
                       $"&response_type=code" +
@@ -328,7 +329,7 @@ public class YouTubeController(
             ["grant_type"] = "authorization_code"
         };
 
-        using var response = await client.PostAsync(TokenEndpoint, new FormUrlEncodedContent(form), ct);
+        using var response = await client.PostAsync(configuration["YouTube:TokenEndpoint"] ?? TokenEndpoint, new FormUrlEncodedContent(form), ct);
         var body = await response.Content.ReadAsStringAsync(ct);
 
         // On an error status the body is logged and null is returned, which Callback treats as a
@@ -350,7 +351,7 @@ public class YouTubeController(
             var client = httpClientFactory.CreateClient();
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
 
-            using var response = await client.GetAsync(ChannelEndpoint, ct);
+            using var response = await client.GetAsync(configuration["YouTube:ChannelEndpoint"] ?? ChannelEndpoint, ct);
             var body = await response.Content.ReadAsStringAsync(ct);
 
             // A missing "items" or field, or a non-JSON error body, throws and ends in the catch.

@@ -12,3 +12,5 @@ public record PhraseReviewDto(
     bool IsTitle = false);
 
 public record AyahMarkerDto(int AyahNumber, double StartSec);
+
+public record PhraseSpanDto(double Start, double End);

@@ -44,6 +44,10 @@ public class VideoReviewViewModel
     // Phrase blocks for the review page: one block per ayah phrase with its
     // Arabic text, Albanian translation, and sync position.
     public List<PhraseReviewDto> PhraseTexts { get; set; } = new();
+    // Start/end second of each phrase block, in PhraseTexts order.
+    public List<PhraseSpanDto> PhraseSpans { get; set; } = new();
+    // True when no phrase carries Arabic text, so only the translation is shown.
+    public bool IsAlbanianOnly { get; set; }
 
     // Ayah start timestamps.
     public List<AyahMarkerDto> AyahMarkers { get; set; } = new();
