@@ -191,7 +191,7 @@ class Handler(BaseHTTPRequestHandler):
                 return self.not_found()
             file = make_media(f"pexels/video_{item['id']}.mp4", [
                 "-f", "lavfi", "-i", f"color=c={item['color']}:s=720x1280:d={item['duration']}:r=25",
-                "-vf", "noise=alls=12:allf=t", "-c:v", "libx264", "-pix_fmt", "yuv420p"])
+                "-c:v", "libx264", "-pix_fmt", "yuv420p"])
             return self.send_file(file, "video/mp4")
         m = re.fullmatch(r"media/photo/(\d+)\.jpg", path)
         if m:

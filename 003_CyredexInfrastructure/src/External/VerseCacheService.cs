@@ -135,9 +135,9 @@ public class VerseCacheService : IVerseCacheService
             catch (DbUpdateException ex) when (IsDuplicateKeyException(ex))
             {
                 // Race condition: jobs paralele vetëm njëra e ruan — skip-oj pa e hedhur exception.
-                _dbContext.ChangeTracker.Clear();
-                // Clearing the tracker drops the failed Added entities; without it a later
-                // SaveChanges on this scoped context would retry them.
+                toInsert.ForEach(v => _dbContext.Entry(v).State = EntityState.Detached);
+                // Detaching drops the failed Added entities; without it a later SaveChanges on
+                // this scoped context would retry them. The caller's own tracked rows stay.
                 _logger.LogDebug("Verse cache: race condition on surah {Surah} [{Edition}] — already inserted by concurrent job", surah, edition);
             }
         }

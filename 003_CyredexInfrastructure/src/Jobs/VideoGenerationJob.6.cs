@@ -307,7 +307,7 @@ namespace Cyredex.Infrastructure.Jobs
             var tempDir = Path.Combine(_env.ContentRootPath, "wwwroot", "temp");
             // Only files named with "_{requestId}_" in the middle are matched. Names ending in
             // "_{requestId}.png", such as the overlay PNGs, are not caught by this pattern.
-            foreach (var file in Directory.EnumerateFiles(tempDir, $"*_{requestId}_*"))
+            foreach (var file in Directory.EnumerateFiles(tempDir, $"*_{requestId}_*").Where(f => Path.GetFileName(f).Split('_')[1] == requestId.ToString()))
             {
                 // Each delete failure is logged and skipped, so one locked file does not stop
                 // cleanup of the rest.

@@ -189,6 +189,7 @@ public partial class VideoController : Controller
                 model.UploadedReciterName ?? original.UploadedReciterName, 120),
             Status = VideoStatus.Queued,
             UserId = userId,
+            OrganizationId = original.OrganizationId,
             FontFamily = model.FontFamily,
             ArabicFontFamily = NormalizeArabicFontFamily(model.ArabicFontFamily),
             VideoStylePreset = NormalizeVideoStylePreset(model.VideoStylePreset),

@@ -277,6 +277,7 @@ public partial class VideoController : Controller
             WatermarkPosition = original.WatermarkPosition,
             Status = VideoStatus.Queued,
             UserId = userId!,
+            OrganizationId = original.OrganizationId,
             FontFamily = original.FontFamily,
             ArabicFontFamily = original.ArabicFontFamily,
             ArabicWordSpacing = original.ArabicWordSpacing,
