@@ -37,7 +37,7 @@ public class AccountPagesTests(ServerAppFactory server)
     {
         var page = await client.GetStringAsync("/Account/Login?returnUrl=%2FContent");
         var action = WebUtility.HtmlDecode(Regex.Match(page, "action=\"(/Account/Login[^\"]*)\"").Groups[1].Value);
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var token = DesktopAppFactory.FormToken(page);
         return await client.PostAsync(action, new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["__RequestVerificationToken"] = token,

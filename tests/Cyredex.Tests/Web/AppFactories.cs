@@ -59,6 +59,10 @@ public sealed class DesktopAppFactory : WebApplicationFactory<Program>
         if (disposing) StandIns.Dispose();
     }
 
+    /// <summary>The antiforgery token of a rendered form (the first one in the page).</summary>
+    public static string FormToken(string html) =>
+        System.Text.RegularExpressions.Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
     /// <summary>A client signed in as the local user through the launcher's start URL.</summary>
     public async Task<HttpClient> StartedClientAsync()
     {

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
@@ -29,7 +28,7 @@ public class MushafPagesTests(DesktopAppFactory desktop)
         Assert.Contains("Minshawi", page);
         var fields = new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
             ["SurahNumber"] = "112",
             ["AyahStart"] = "1",
             ["AyahEnd"] = "4",

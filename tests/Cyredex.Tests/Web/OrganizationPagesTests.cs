@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
@@ -20,7 +19,7 @@ public class OrganizationPagesTests(DesktopAppFactory desktop)
         var email = $"m{Guid.NewGuid():N}@example.test";
         var add = await client.PostAsync("/Organization/AddMember", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
             ["NewEmail"] = email,
             ["NewPassword"] = "Member-pass1",
             ["NewRole"] = nameof(OrgRole.Translator),

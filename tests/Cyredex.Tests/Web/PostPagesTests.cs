@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
@@ -19,7 +18,7 @@ public class PostPagesTests(DesktopAppFactory desktop)
 
         var fields = new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
             ["Kind"] = "TextCard",
             ["BodyText"] = text,
             ["Attribution"] = "Kurani 2:255",

@@ -41,9 +41,6 @@ public class ReviewPagesTests(DesktopAppFactory desktop)
         return request.Id;
     }
 
-    private static string Token(string page) =>
-        Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-
     [Fact]
     public async Task Review_and_studio_render_the_saved_chunks_inside_the_generate_form()
     {
@@ -75,7 +72,7 @@ public class ReviewPagesTests(DesktopAppFactory desktop)
         var client = await desktop.StartedClientAsync();
         var id = await AddRequestAsync();
         var page = await client.GetStringAsync($"/Video/Review/{id}");
-        var token = Token(page);
+        var token = DesktopAppFactory.FormToken(page);
         client.DefaultRequestHeaders.Add("X-CSRF-TOKEN", token);
         var form = new Dictionary<string, string>
         {

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Cyredex.Infrastructure.Identity;
 using Cyredex.Infrastructure.Persistence;
 using Cyredex.Web.Desktop;
@@ -21,7 +20,7 @@ public class SettingsPagesTests(DesktopAppFactory desktop)
 
         var post = await client.PostAsync("/Settings/SaveSocial", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
             ["youtubeHandle"] = " @kanali ",
             ["instagramHandle"] = "@insta",
             ["tikTokHandle"] = "",

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
@@ -20,7 +19,7 @@ public class SitePagesTests(DesktopAppFactory desktop, ServerAppFactory server)
 
         var save = await client.PostAsync("/Content/Save", new MultipartFormDataContent
         {
-            { new StringContent(Token(form)), "__RequestVerificationToken" },
+            { new StringContent(DesktopAppFactory.FormToken(form)), "__RequestVerificationToken" },
             { new StringContent(nameof(SiteItemKind.Article)), "Kind" },
             { new StringContent(title), "Title" },
             { new StringContent("Teksti i shkrimit."), "Body" },
@@ -54,7 +53,4 @@ public class SitePagesTests(DesktopAppFactory desktop, ServerAppFactory server)
 
         Assert.Contains(title, await server.CreateClient().GetStringAsync("/"));
     }
-
-    private static string Token(string html) =>
-        Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 }

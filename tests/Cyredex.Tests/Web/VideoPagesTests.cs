@@ -27,7 +27,7 @@ public class VideoPagesTests(DesktopAppFactory desktop)
         Assert.Contains("name=\"QuickGenerate\"", page);
         var post = await client.PostAsync("/Video/Create", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value,
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
             ["BackgroundAssetId"] = Regex.Match(page, "name=\"BackgroundAssetId\" value=\"(\\d+)\"").Groups[1].Value,
             ["ContentType"] = "Quran",
             ["AudioSource"] = "EveryAyah",
