@@ -305,7 +305,8 @@ namespace Cyredex.Infrastructure.Jobs
         private void CleanupTempFiles(int requestId)
         {
             var tempDir = Path.Combine(_env.ContentRootPath, "wwwroot", "temp");
-            // Only files named with "_{requestId}_" in the middle are matched. Names ending in
+            // Only files whose second name part is the request id are matched ("x_{requestId}_…"),
+            // so another request's file for ayah {requestId} stays. Names ending in
             // "_{requestId}.png", such as the overlay PNGs, are not caught by this pattern.
             foreach (var file in Directory.EnumerateFiles(tempDir, $"*_{requestId}_*").Where(f => Path.GetFileName(f).Split('_')[1] == requestId.ToString()))
             {
