@@ -24,6 +24,7 @@ public sealed class LocalServer : IDisposable
     public Uri StartUri => new(BaseUri, "desktop/start?token=" + Token);
 
     private Process? _process;
+    private TextWriter? _log;
 
     public static string DataDir
     {
@@ -64,6 +65,10 @@ public sealed class LocalServer : IDisposable
             WorkingDirectory = appDir,
             UseShellExecute = false,
             CreateNoWindow = true,
+            // The web app logs to its standard output, which a launcher started from an icon has
+            // nowhere to show, so both streams go to a file in LogDir.
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
         };
         info.ArgumentList.Add("--desktop");
         info.ArgumentList.Add("--urls");
@@ -74,7 +79,13 @@ public sealed class LocalServer : IDisposable
         info.Environment["CYREDEX_PARENT_PID"] = Environment.ProcessId.ToString();
         info.Environment["CYREDEX_DATA_DIR"] = DataDir;
 
+        Directory.CreateDirectory(LogDir);
+        _log = TextWriter.Synchronized(new StreamWriter(Path.Combine(LogDir, "cyredex-web.log"), append: true) { AutoFlush = true });
         _process = Process.Start(info) ?? throw new InvalidOperationException("Aplikacioni nuk u nis.");
+        _process.OutputDataReceived += WriteLog;
+        _process.ErrorDataReceived += WriteLog;
+        _process.BeginOutputReadLine();
+        _process.BeginErrorReadLine();
         using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
         // Overall budget of 90 seconds; each ping may take up to 3 seconds, then waits 400 ms
         // before the next try.
@@ -86,6 +97,9 @@ public sealed class LocalServer : IDisposable
             // out the deadline.
             if (_process.HasExited)
             {
+                // Waits until the redirected output has been read to its end, so the log holds
+                // the web app's last lines.
+                _process.WaitForExit();
                 throw new InvalidOperationException($"Aplikacioni u ndal gjatë nisjes (kodi {_process.ExitCode}). Shiko regjistrat te: {LogDir}");
             }
             try
@@ -106,6 +120,13 @@ public sealed class LocalServer : IDisposable
         }
 
         throw new TimeoutException("Aplikacioni nuk u përgjigj. Shiko regjistrat te: " + LogDir);
+    }
+
+    private void WriteLog(object sender, DataReceivedEventArgs e)
+    {
+        // Lines that arrive after Dispose closed the log are dropped.
+        if (e.Data is null) return;
+        try { _log?.WriteLine(e.Data); } catch (ObjectDisposedException) { }
     }
 
     /// <summary>
@@ -137,5 +158,6 @@ public sealed class LocalServer : IDisposable
         {
         }
         _process?.Dispose();
+        _log?.Dispose();
     }
 }

@@ -51,7 +51,8 @@ builder.Services.AddInfrastructureServices(builder.Configuration);
 builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddEntityFrameworkStores<AppDbContext>()
     .AddDefaultTokenProviders()
-    .AddApiEndpoints();
+    .AddApiEndpoints()
+    .AddClaimsPrincipalFactory<OrgClaimsPrincipalFactory>();
 // The mobile and preview APIs authenticate with Identity's bearer tokens, issued at /api/auth/login.
 builder.Services.AddAuthentication().AddBearerToken(IdentityConstants.BearerScheme);
 builder.Services.AddAuthorization(options =>
@@ -130,7 +131,9 @@ if (isDesktop)
 else
     await OrganizationSeeder.SeedAsync(app.Services);
 
-RecurringJob.AddOrUpdate<CleanupJob>("cleanup", HangfireQueues.Local, job => job.RunAsync(), Cron.Daily());
+// Only the server's videos expire; the desktop app keeps the user's own videos on their machine.
+if (!isDesktop)
+    RecurringJob.AddOrUpdate<CleanupJob>("cleanup", HangfireQueues.Local, job => job.RunAsync(), Cron.Daily());
 
 app.Run();
 

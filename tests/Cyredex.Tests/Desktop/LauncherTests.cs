@@ -54,6 +54,33 @@ public sealed class LauncherTests : IDisposable
         Assert.Null(server.BaseUri);
     }
 
+    [Fact]
+    public async Task Web_app_that_exits_at_start_leaves_its_output_in_the_log_folder_the_error_names()
+    {
+        if (Directory.Exists(AppDir))
+            Directory.Delete(AppDir, recursive: true);
+        Directory.CreateDirectory(AppDir);
+        var exe = Path.Combine(AppDir, "Cyredex.Web");
+        File.WriteAllText(exe, "#!/bin/sh\necho \"started $1\"\necho 'Unhandled exception: no database' >&2\nexit 3\n");
+        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        try
+        {
+            using var server = new LocalServer();
+
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => server.StartAsync(CancellationToken.None));
+
+            var logDir = Path.Combine(_dataDir, "logs");
+            Assert.Contains($"(kodi 3). Shiko regjistrat te: {logDir}", error.Message);
+            var log = File.ReadAllText(Assert.Single(Directory.GetFiles(logDir)));
+            Assert.Contains("started --desktop", log);
+            Assert.Contains("Unhandled exception: no database", log);
+        }
+        finally
+        {
+            Directory.Delete(AppDir, recursive: true);
+        }
+    }
+
     /// <summary>Publishes the real web app into app/ (about a minute) and starts it as the launcher does.</summary>
     [Fact]
     public async Task Started_web_app_answers_ping_and_signs_in_with_the_start_uri()

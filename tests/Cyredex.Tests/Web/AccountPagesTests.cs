@@ -1,6 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
-using Cyredex.Web.ViewModels;
 using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Cyredex.Tests.Web;
@@ -14,7 +12,7 @@ public class AccountPagesTests(ServerAppFactory server)
         await server.EnsureCreatorAsync();
         var client = server.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
-        var response = await PostLoginAsync(client, ServerAppFactory.Password);
+        var response = await ServerAppFactory.PostLoginAsync(client, ServerAppFactory.Password);
 
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.Equal("/Content", response.Headers.Location?.OriginalString);
@@ -27,22 +25,9 @@ public class AccountPagesTests(ServerAppFactory server)
         await server.EnsureCreatorAsync();
         var client = server.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
-        var response = await PostLoginAsync(client, "Wrong-pass1");
+        var response = await ServerAppFactory.PostLoginAsync(client, "Wrong-pass1");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("Email ose fjalëkalim i gabuar.", WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
-    }
-
-    private static async Task<HttpResponseMessage> PostLoginAsync(HttpClient client, string password)
-    {
-        var page = await client.GetStringAsync("/Account/Login?returnUrl=%2FContent");
-        var action = WebUtility.HtmlDecode(Regex.Match(page, "action=\"(/Account/Login[^\"]*)\"").Groups[1].Value);
-        var token = DesktopAppFactory.FormToken(page);
-        return await client.PostAsync(action, new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["__RequestVerificationToken"] = token,
-            [nameof(LoginViewModel.Email)] = ServerAppFactory.Email,
-            [nameof(LoginViewModel.Password)] = password,
-        }));
     }
 }

@@ -112,6 +112,28 @@ public sealed class ServerAppFactory : WebApplicationFactory<Program>
         db.OrganizationMembers.Add(new OrganizationMember { OrganizationId = org.Id, UserId = user.Id, Role = OrgRole.VideoCreator, CreatedAt = DateTime.UtcNow });
         await db.SaveChangesAsync();
     }
+
+    /// <summary>Posts the login form as the creator, with the given password.</summary>
+    public static async Task<HttpResponseMessage> PostLoginAsync(HttpClient client, string password)
+    {
+        var page = await client.GetStringAsync("/Account/Login?returnUrl=%2FContent");
+        var action = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(page, "action=\"(/Account/Login[^\"]*)\"").Groups[1].Value);
+        return await client.PostAsync(action, new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
+            [nameof(Cyredex.Web.ViewModels.LoginViewModel.Email)] = Email,
+            [nameof(Cyredex.Web.ViewModels.LoginViewModel.Password)] = password,
+        }));
+    }
+
+    /// <summary>A client signed in as the creator through the login form.</summary>
+    public async Task<HttpClient> SignedInClientAsync()
+    {
+        await EnsureCreatorAsync();
+        var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        Assert.Equal(System.Net.HttpStatusCode.Redirect, (await PostLoginAsync(client, Password)).StatusCode);
+        return client;
+    }
 }
 
 [CollectionDefinition("web")]

@@ -4,6 +4,7 @@ using Cyredex.Application.DTOs;
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Cyredex.Tests.Web;
@@ -12,7 +13,7 @@ namespace Cyredex.Tests.Web;
 public class CollaboratePagesTests(DesktopAppFactory desktop)
 {
     [Fact]
-    public async Task Index_lists_a_shared_video_and_translate_shows_its_chunks()
+    public async Task Shared_video_is_listed_translated_and_its_copy_joins_the_organisations_list()
     {
         var client = await desktop.StartedClientAsync();
         var video = new VideoRequest
@@ -31,6 +32,7 @@ public class CollaboratePagesTests(DesktopAppFactory desktop)
         using (var scope = desktop.Services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            video.OrganizationId = (await db.Organizations.FirstAsync()).Id;
             db.VideoRequests.Add(video);
             await db.SaveChangesAsync();
         }
@@ -42,5 +44,16 @@ public class CollaboratePagesTests(DesktopAppFactory desktop)
         Assert.Contains("Njeriu eshte ne humbje", page);
         Assert.Contains("وَالْعَصْرِ", page);
         Assert.Contains("name=\"Ayahs[1].Text\"", page);
+
+        var generate = await client.PostAsync($"/Collaborate/Generate/{video.Id}", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
+            ["Edition"] = "sq.mehdiu",
+            ["Ayahs[0].Ayah"] = "1", ["Ayahs[0].Text"] = "Per kohen",
+            ["Ayahs[1].Ayah"] = "2", ["Ayahs[1].Text"] = "Njeriu humbet",
+        }));
+        var copy = generate.Headers.Location!.OriginalString;
+        Assert.StartsWith("/Video/Status/", copy);
+        Assert.Contains($"\"{copy}\"", await client.GetStringAsync("/Video/MyVideos"));
     }
 }

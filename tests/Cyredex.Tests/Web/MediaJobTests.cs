@@ -17,7 +17,7 @@ namespace Cyredex.Tests.Web;
 
 /// <summary>The media jobs run through the app against the stand-in services, then the rules they rest on.</summary>
 [Collection("web")]
-public class MediaJobTests(DesktopAppFactory desktop)
+public class MediaJobTests(DesktopAppFactory desktop, ServerAppFactory server)
 {
     [Fact]
     public async Task Quick_generate_renders_an_mp4_as_long_as_the_stand_in_recitation()
@@ -89,22 +89,46 @@ public class MediaJobTests(DesktopAppFactory desktop)
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/preview/overlay", body with { arabicText = " " })).StatusCode);
     }
 
-    // The desktop user is an org admin, yet only the Admin role and org super admins skip the limits.
-    [Theory]
-    [InlineData(3, 0, "video aktive në radhë.")]
-    [InlineData(0, 10, "Ke arritur limitin prej 10 video/orë.")]
-    public async Task Quick_generate_is_refused_at_the_active_or_hourly_limit(int active, int recent, string message)
+    // Only the organisation's owner (an org super admin) and the Admin role skip the per-user limits.
+    [Fact]
+    public async Task Owner_generates_past_three_open_reviews_while_a_creator_is_refused()
     {
-        var client = await desktop.StartedClientAsync();
-        var (page, backgroundId) = await CreatePageAsync(client);
-        using var scope = desktop.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        var userId = await db.Users.Where(u => u.UserName == DesktopSetup.LocalUserName).Select(u => u.Id).SingleAsync();
-        // Active rows are older than an hour, so they count only toward the active limit.
-        var seeded = Enumerable.Range(0, active + recent).Select(i => new VideoRequest
+        var started = DateTime.UtcNow;
+        var owner = await desktop.StartedClientAsync();
+        var (page, backgroundId) = await CreatePageAsync(owner);
+        for (var i = 0; i < 3; i++)
+            await owner.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 2, quick: false));
+        Assert.StartsWith("/Video/Status/", (await owner.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 1))).Headers.Location?.OriginalString);
+
+        var creator = await server.SignedInClientAsync();
+        (page, backgroundId) = await CreatePageAsync(creator, server);
+        try
         {
-            SurahNumber = 112, AyahNumber = 1, BackgroundAssetId = backgroundId, UserId = userId, UpdatedAt = DateTime.UtcNow,
-            Status = i < active ? VideoStatus.Processing : VideoStatus.Completed, CreatedAt = DateTime.UtcNow.AddHours(i < active ? -2 : 0),
+            for (var i = 0; i < 3; i++)
+                await creator.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 2, quick: false));
+            var refused = await creator.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 1));
+            Assert.Equal("/Video/MyVideos", refused.Headers.Location?.OriginalString);
+            Assert.Contains("Ke 3 video aktive në radhë.", WebUtility.HtmlDecode(await creator.GetStringAsync("/Video/MyVideos")));
+        }
+        finally
+        {
+            using var scope = server.Services.CreateScope();
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().VideoRequests.Where(v => v.CreatedAt >= started).ExecuteDeleteAsync();
+        }
+    }
+
+    [Fact]
+    public async Task Creator_is_refused_at_the_hourly_limit()
+    {
+        var client = await server.SignedInClientAsync();
+        var (page, backgroundId) = await CreatePageAsync(client, server);
+        using var scope = server.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var userId = await db.Users.Where(u => u.Email == ServerAppFactory.Email).Select(u => u.Id).SingleAsync();
+        var seeded = Enumerable.Range(0, 10).Select(_ => new VideoRequest
+        {
+            SurahNumber = 112, AyahNumber = 1, BackgroundAssetId = backgroundId, UserId = userId, Status = VideoStatus.Completed,
+            CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow,
         }).ToList();
         db.VideoRequests.AddRange(seeded);
         await db.SaveChangesAsync();
@@ -112,7 +136,7 @@ public class MediaJobTests(DesktopAppFactory desktop)
         {
             var post = await client.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 4));
             Assert.Equal("/Video/MyVideos", post.Headers.Location?.OriginalString);
-            Assert.Contains(message, WebUtility.HtmlDecode(await client.GetStringAsync("/Video/MyVideos")));
+            Assert.Contains("Ke arritur limitin prej 10 video/orë.", WebUtility.HtmlDecode(await client.GetStringAsync("/Video/MyVideos")));
         }
         finally
         {
@@ -173,13 +197,16 @@ public class MediaJobTests(DesktopAppFactory desktop)
 
     private string WebPath(string path) => Path.Combine(desktop.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath, path.TrimStart('/'));
 
-    /// <summary>The Create page, which seeds the built-in backgrounds, and one of them.</summary>
-    private async Task<(string Page, int BackgroundId)> CreatePageAsync(HttpClient client)
+    /// <summary>
+    /// The Create page, which seeds the built-in backgrounds, and one of them (the organisation's own
+    /// on the desktop, a shared one on the server).
+    /// </summary>
+    private async Task<(string Page, int BackgroundId)> CreatePageAsync(HttpClient client, Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Program>? server = null)
     {
         var page = await client.GetStringAsync("/Video/Create");
-        using var scope = desktop.Services.CreateScope();
+        using var scope = (server ?? desktop).Services.CreateScope();
         return (page, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().BackgroundAssets
-            .FirstAsync(b => b.FileName == "bg_night_blue.mp4" && b.OrganizationId != null)).Id);
+            .FirstAsync(b => b.FileName == "bg_night_blue.mp4" && (server != null || b.OrganizationId != null))).Id);
     }
 
     /// <summary>Reloads the row until its job has left the waiting states, for up to two minutes.</summary>

@@ -3,6 +3,8 @@ using System.Text.RegularExpressions;
 using Cyredex.Domain.Entities;
 using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Persistence;
+using Cyredex.Web.Desktop;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -48,5 +50,58 @@ public class VideoPagesTests(DesktopAppFactory desktop)
 
         Assert.Contains("Surja 93.", await client.GetStringAsync(post.Headers.Location));
         Assert.Contains($"/Video/Status/{request.Id}", await client.GetStringAsync("/Video/MyVideos"));
+    }
+
+    [Fact]
+    public async Task Queued_request_is_shown_waiting_and_polled_not_as_cancelled()
+    {
+        var client = await desktop.StartedClientAsync();
+        var id = await AddRequestAsync(VideoStatus.Queued);
+
+        var status = WebUtility.HtmlDecode(await client.GetStringAsync($"/Video/Status/{id}"));
+        Assert.Contains("Statusi: Në radhë", status);
+        Assert.Contains($"fetch('/api/status/{id}')", status);
+        Assert.DoesNotContain("Videoja është anuluar.", status);
+        Assert.Matches($"Status/{id}\">{id}</a></td>(?:(?!</tr>)[\\s\\S])*<td>Në radhë</td>", WebUtility.HtmlDecode(await client.GetStringAsync("/Video/MyVideos")));
+    }
+
+    [Fact]
+    public async Task Delete_removes_the_finished_video_file_with_the_row()
+    {
+        var client = await desktop.StartedClientAsync();
+        var webRoot = desktop.Services.GetRequiredService<IWebHostEnvironment>().WebRootPath;
+        var name = $"delete_test_{Guid.NewGuid():N}.mp4";
+        Directory.CreateDirectory(Path.Combine(webRoot, "generated"));
+        File.WriteAllBytes(Path.Combine(webRoot, "generated", name), [0]);
+        var id = await AddRequestAsync(VideoStatus.Completed, $"/generated/{name}");
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/generated/{name}")).StatusCode);
+
+        var page = await client.GetStringAsync($"/Video/Status/{id}");
+        var delete = await client.PostAsync($"/Video/Delete/{id}", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
+        }));
+
+        Assert.Equal("/Video/MyVideos", delete.Headers.Location?.OriginalString);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/generated/{name}")).StatusCode);
+        Assert.False(File.Exists(Path.Combine(webRoot, "generated", name)));
+    }
+
+    /// <summary>A request of the local user in their organisation, as a job leaves it.</summary>
+    private async Task<int> AddRequestAsync(VideoStatus status, string? outputFilePath = null)
+    {
+        using var scope = desktop.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var userId = await db.Users.Where(u => u.UserName == DesktopSetup.LocalUserName).Select(u => u.Id).SingleAsync();
+        var request = new VideoRequest
+        {
+            SurahNumber = 112, AyahNumber = 1, Status = status, OutputFilePath = outputFilePath, UserId = userId,
+            OrganizationId = await db.OrganizationMembers.Where(m => m.UserId == userId).Select(m => m.OrganizationId).FirstAsync(),
+            BackgroundAsset = new BackgroundAsset { FileName = "bg.mp4", DisplayName = "Sfond" },
+            CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow,
+        };
+        db.VideoRequests.Add(request);
+        await db.SaveChangesAsync();
+        return request.Id;
     }
 }

@@ -8,7 +8,7 @@ public static class ClaimsPrincipalExtensions
     /// Claim whose value is the id of an organization the user is super admin of; the user may hold
     /// several.
     /// </summary>
-    private const string OrgSuperAdminClaimType = "org_super_admin";
+    internal const string OrgSuperAdminClaimType = "org_super_admin";
 
     public static string? GetUserId(this ClaimsPrincipal user)
         => user.FindFirstValue(ClaimTypes.NameIdentifier);

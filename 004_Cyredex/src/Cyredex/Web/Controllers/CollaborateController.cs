@@ -245,6 +245,7 @@ public class CollaborateController : Controller
             EndScreenAssetId = null,
             Status = VideoStatus.Pending,
             UserId = collaboratorId,
+            OrganizationId = source.OrganizationId,
             FontFamily = source.FontFamily,
             VideoStylePreset = source.VideoStylePreset,
             TextSizePreset = source.TextSizePreset,

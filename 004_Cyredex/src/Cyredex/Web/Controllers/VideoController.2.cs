@@ -339,7 +339,7 @@ public partial class VideoController : Controller
             return NotFound();
 
         // Delete the output file if it exists
-        DeleteFileIfExists(request.OutputFilePath);
+        DeleteFileIfExists(ResolveWebRootPath(request.OutputFilePath) ?? string.Empty);
 
         // Delete the thumbnail if it exists
         var thumbPath = Path.Combine(_env.WebRootPath, "generated", $"thumb_{id}.jpg");

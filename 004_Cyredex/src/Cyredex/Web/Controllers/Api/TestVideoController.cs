@@ -66,6 +66,7 @@ public class TestVideoController : ControllerBase
 
         var renderOptions = new RenderOptions
         {
+            SurahNumber       = surah,
             ArabicFontPath    = Path.Combine(_env.WebRootPath, "fonts", "UthmanicHafs-Regular.otf"),
             AlbanianFontPath  = Path.Combine(_env.WebRootPath, "fonts", "Poppins-Medium.ttf")
         };

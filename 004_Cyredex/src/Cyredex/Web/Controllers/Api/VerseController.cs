@@ -68,6 +68,7 @@ public class VerseController : ControllerBase
 
         var renderOptions = new RenderOptions
         {
+            SurahNumber = surah,
             ArabicFontPath = Path.Combine(fontsDir, "UthmanicHafs-Regular.otf"),
             AlbanianFontPath = Path.Combine(fontsDir, "Poppins-Medium.ttf")
         };
