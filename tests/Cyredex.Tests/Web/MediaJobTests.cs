@@ -101,7 +101,7 @@ public class MediaJobTests(DesktopAppFactory desktop, ServerAppFactory server)
         Assert.StartsWith("/Video/Status/", (await owner.PostAsync("/Video/Create", QuickForm(page, backgroundId, 112, 1, 1))).Headers.Location?.OriginalString);
 
         var creator = await server.SignedInClientAsync();
-        (page, backgroundId) = await CreatePageAsync(creator, server);
+        (page, backgroundId) = await CreatePageAsync(creator, onServer: true);
         try
         {
             for (var i = 0; i < 3; i++)
@@ -121,7 +121,7 @@ public class MediaJobTests(DesktopAppFactory desktop, ServerAppFactory server)
     public async Task Creator_is_refused_at_the_hourly_limit()
     {
         var client = await server.SignedInClientAsync();
-        var (page, backgroundId) = await CreatePageAsync(client, server);
+        var (page, backgroundId) = await CreatePageAsync(client, onServer: true);
         using var scope = server.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
         var userId = await db.Users.Where(u => u.Email == ServerAppFactory.Email).Select(u => u.Id).SingleAsync();
@@ -201,12 +201,12 @@ public class MediaJobTests(DesktopAppFactory desktop, ServerAppFactory server)
     /// The Create page, which seeds the built-in backgrounds, and one of them (the organisation's own
     /// on the desktop, a shared one on the server).
     /// </summary>
-    private async Task<(string Page, int BackgroundId)> CreatePageAsync(HttpClient client, Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Program>? server = null)
+    private async Task<(string Page, int BackgroundId)> CreatePageAsync(HttpClient client, bool onServer = false)
     {
         var page = await client.GetStringAsync("/Video/Create");
-        using var scope = (server ?? desktop).Services.CreateScope();
+        using var scope = onServer ? server.Services.CreateScope() : desktop.Services.CreateScope();
         return (page, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().BackgroundAssets
-            .FirstAsync(b => b.FileName == "bg_night_blue.mp4" && (server != null || b.OrganizationId != null))).Id);
+            .FirstAsync(b => b.FileName == "bg_night_blue.mp4" && (onServer || b.OrganizationId != null))).Id);
     }
 
     /// <summary>Reloads the row until its job has left the waiting states, for up to two minutes.</summary>
