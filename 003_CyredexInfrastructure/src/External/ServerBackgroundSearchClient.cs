@@ -47,6 +47,7 @@ public sealed class ServerBackgroundSearchClient : IBackgroundSearchClient
         }
         catch (Exception ex) when (ex is HttpRequestException
             or InvalidOperationException
+            or System.Text.Json.JsonException
             or TaskCanceledException && !ct.IsCancellationRequested)
         {
             _logger.LogWarning(ex, "Background search via server failed (offline?)");
