@@ -76,7 +76,7 @@ public class YouTubeUploadService : IYouTubeService
         // tokens are not persisted.
         var userCredential = new UserCredential(flow, userId, tokenResponse);
 
-        var youtubeService = new YouTubeService(new BaseClientService.Initializer
+        using var youtubeService = new YouTubeService(new BaseClientService.Initializer
         {
             HttpClientInitializer = userCredential,
             BaseUri = _configuration["YouTube:ApiBaseUrl"],
