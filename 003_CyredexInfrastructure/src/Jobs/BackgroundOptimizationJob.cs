@@ -59,7 +59,7 @@ public class BackgroundOptimizationJob
                 // bytes becomes 50MB and a 3145728-byte output becomes 3072KB.
                 var newSize = new FileInfo(tempPath).Length / 1024;
                 // Delete then Move is not atomic. A failure between the two leaves only the ".new"
-                // file, and the catch below removes it.
+                // file, and the catch below keeps it.
                 File.Delete(file.FullName);
                 File.Move(tempPath, file.FullName);
 
@@ -71,7 +71,7 @@ public class BackgroundOptimizationJob
                 _logger.LogError(ex, "Failed to compress {File}", file.Name);
                 // Discards partial encoder output so a failed file leaves no leftovers. The loop
                 // then continues with the next file.
-                if (File.Exists(tempPath)) File.Delete(tempPath);
+                if (File.Exists(tempPath) && File.Exists(file.FullName)) File.Delete(tempPath);
                 failed++;
             }
         }
