@@ -296,8 +296,8 @@ public partial class PostGenerationJob
         int srcH = videoInfo.Height;
 
         int targetW, targetH;
-        // Without padding, the filter below never scales the video, so these evened sizes
-        // (1079×1920 → 1080×1920) only tell the subtitle builder the frame it lays text out on.
+        // Without padding, the filter below scales the video to these evened sizes
+        // (1079×1920 → 1080×1920), which also tell the subtitle builder the frame it lays text out on.
         if (!post.BlurredPad)
         {
             // Keep the video's own aspect ratio (only evened for the encoder).
@@ -352,7 +352,7 @@ public partial class PostGenerationJob
 
         string outVideo = Path.Combine(generatedDir, $"post_{postId}.mp4");
 
-        // 4) Compose: blurred pad behind the centered video, or the source as is,
+        // 4) Compose: blurred pad behind the centered video, or the source at even size,
         //    then burn in the subtitles.
         string filter = post.BlurredPad
             ? $"[0:v]split[a][b];" +
@@ -360,7 +360,7 @@ public partial class PostGenerationJob
               $"[a]scale={targetW}:{targetH}:force_original_aspect_ratio=decrease[fg];" +
               $"[bg][fg]overlay=(W-w)/2:(H-h)/2[v];" +
               $"[v]ass=sub.ass:fontsdir=subfonts,format=yuv420p[vout]"
-            : $"[0:v]ass=sub.ass:fontsdir=subfonts,format=yuv420p[vout]";
+            : $"[0:v]scale={targetW}:{targetH},setsar=1,ass=sub.ass:fontsdir=subfonts,format=yuv420p[vout]";
 
         // The relative sub.ass and subfonts in the filter resolve only because ffmpeg runs with
         // tempRoot as its working directory. With padding, a 1920×1080 source into 720×1280 gets a
