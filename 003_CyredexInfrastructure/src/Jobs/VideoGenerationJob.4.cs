@@ -83,7 +83,7 @@ public partial class VideoGenerationJob
         foreach (var byAyah in alignedChunks.GroupBy(c => c.AyahNumber).OrderBy(g => g.Key))
         {
             var ayah = byAyah.Key;
-            var arabicWords = arabicByAyah[ayah].Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var arabicWords = arabicByAyah[ayah].Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (arabicWords.Length == 0) continue;
 
             var albanian = albanianByAyah.GetValueOrDefault(ayah, string.Empty);
@@ -145,7 +145,7 @@ public partial class VideoGenerationJob
             // Merging happens per ayah, so a chunk is never joined with one from another ayah.
             var chunks = MergeTinyWhisperChunks(byAyah.ToList());
             var ayahWordCount = arabicByAyah[byAyah.Key]
-                .Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                .Split(' ', StringSplitOptions.RemoveEmptyEntries)
                 .Length;
             var albanianPhrases = SplitTranslationByArabicSpans(
                 albanianByAyah[byAyah.Key], chunks, ayahWordCount);
