@@ -445,7 +445,12 @@ namespace Cyredex.Infrastructure.Jobs
             // return.
             var stderrTask = proc.StandardError.ReadToEndAsync(ct);
             var stdoutTask = proc.StandardOutput.ReadToEndAsync(ct);
-            await proc.WaitForExitAsync(ct);
+            try { await proc.WaitForExitAsync(ct); }
+            catch (OperationCanceledException)
+            {
+                try { proc.Kill(entireProcessTree: true); } catch (Exception) { }
+                throw;
+            }
             await Task.WhenAll(stderrTask, stdoutTask);
 
             // A zero exit code alone is not trusted; the output file must also exist before it
