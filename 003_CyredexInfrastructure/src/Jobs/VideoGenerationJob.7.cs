@@ -233,6 +233,7 @@ public partial class VideoGenerationJob
             FileFingerprint(backgroundPath),
             FileFingerprint(background2Path),
             (int)request.BackgroundAsset.LoopStyle,
+            (int)request.BackgroundAsset.PhotoMotion,
             FileFingerprint(watermarkPath),
             (int)request.WatermarkPosition,
             request.EndScreenAssetId?.ToString() ?? "-",
