@@ -268,7 +268,7 @@ internal static class Page1441Analysis
 
         var first = 0;
         var start = float.NaN;
-        if (prevMarker >= 0)
+        if (prevMarker >= 0 && p.Markers[prevMarker].Row >= 0)
         {
             var prev = p.Markers[prevMarker];
             first = prev.Row;
