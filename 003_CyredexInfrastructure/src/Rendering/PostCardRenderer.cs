@@ -200,10 +200,10 @@ public class PostCardRenderer : IPostCardRenderer
         if (hasAttribution)
         {
             // The rule sits dividerH below the last line slot, and the attribution starts
-            // attribBlockGap below the rule.
+            // dividerGap + attribBlockGap below the rule.
             float dividerY = y + bodyBlock + dividerH;
             DrawAttributionDivider(canvas, width, dividerY, s, accentColor, leftAlign, sideMargin);
-            float current = dividerY + attribBlockGap;
+            float current = dividerY + dividerGap + attribBlockGap;
 
             if (!string.IsNullOrWhiteSpace(opts.Attribution))
             {
