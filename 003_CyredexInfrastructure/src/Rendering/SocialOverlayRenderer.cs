@@ -217,8 +217,9 @@ public static class SocialOverlayRenderer
             using var fallback = new SKPaint { Color = glyphColor, IsAntialias = true };
             // A baseline at 0.65 of the box with a 0.3-size font roughly centers the letters
             // vertically.
+            using var fallbackFont = new SKFont(SKTypeface.Default, size * 0.3f);
             canvas.DrawText(platform, centerX, y + size * 0.65f, SKTextAlign.Center,
-                new SKFont(SKTypeface.Default, size * 0.3f), fallback);
+                fallbackFont, fallback);
             return;
         }
 
@@ -251,8 +252,9 @@ public static class SocialOverlayRenderer
         canvas.DrawRoundRect(x, y, s, s, s * 0.22f, s * 0.22f, bg);
 
         using var txt = new SKPaint { Color = SKColors.White, IsAntialias = true };
+        using var txtFont = new SKFont(SKTypeface.Default, s * 0.3f);
         canvas.DrawText(platform, x + s / 2f, y + s * 0.65f, SKTextAlign.Center,
-            new SKFont(SKTypeface.Default, s * 0.3f), txt);
+            txtFont, txt);
     }
 
     private static SKColor? ParseHexColor(string? hex)
