@@ -266,10 +266,17 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         if (!ws) return;
         ws.setTime(from + activeTrimStart);
         ws.play();
+        var stopRange = function() {
+            ws.un('timeupdate', handler);
+            ws.un('pause', stopRange);
+            ws.un('interaction', stopRange);
+        };
         var handler = function() {
-            if (ws.getCurrentTime() >= to + activeTrimStart) { ws.pause(); ws.un('timeupdate', handler); }
+            if (ws.getCurrentTime() >= to + activeTrimStart) { ws.pause(); stopRange(); }
         };
         ws.on('timeupdate', handler);
+        ws.on('pause', stopRange);
+        ws.on('interaction', stopRange);
     }
 
     // Refresh card inputs, waveform region and its label after a timing change.
@@ -1193,6 +1200,8 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
                 var renderDur = Math.max(realAudioDuration, chunksMaxEnd());
                 buildWs({ peaks: [data.peaks], duration: renderDur });
             } else {
+                realAudioDuration = 0;
+                _lastPeaksForRender = null;
                 buildWs({ url: url });
             }
         });
@@ -2339,6 +2348,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
                 draftPollTimer = setTimeout(function() { pollDraft(id, startedAt); }, 1200);
             })
             .catch(function() {
+                if (Date.now() - startedAt > 120000) { draftFail('Drafti po zgjat shumë — provo përsëri.'); return; }
                 draftPollTimer = setTimeout(function() { pollDraft(id, startedAt); }, 2500);
             });
     }
@@ -2496,6 +2506,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
                 autoSyncTimer = setTimeout(function() { pollAutoSync(startedAt); }, 2000);
             })
             .catch(function() {
+                if (Date.now() - startedAt > 900000) { autoSyncFail('Auto-sync po zgjat shumë — provo përsëri.'); return; }
                 autoSyncTimer = setTimeout(function() { pollAutoSync(startedAt); }, 4000);
             });
     }
@@ -2885,9 +2896,13 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
                 fetch('/StylePresets/Delete/' + encodeURIComponent(id), {
                     method: 'POST',
                     headers: { 'X-CSRF-TOKEN': getCsrfToken() }
-                }).catch(function() {});
-                presetList = presetList.filter(function(x) { return x.id !== id; });
-                renderPresetCards();
+                })
+                .then(function(r) {
+                    if (!r.ok) throw new Error('http ' + r.status);
+                    presetList = presetList.filter(function(x) { return x.id !== id; });
+                    renderPresetCards();
+                })
+                .catch(function() { alert('Gabim — preseti nuk u fshi.'); });
             });
         });
         var addBtn = document.getElementById('presetAddBtn');
@@ -3065,12 +3080,17 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         if (!pmEditingId) return;
         var p = getPresets().find(function(x){return x.id===pmEditingId;});
         if (!confirm('Fshi ""' + (p?p.name:'') + '""?')) return;
-        fetch('/StylePresets/Delete/' + encodeURIComponent(pmEditingId), {
+        var delId = pmEditingId;
+        fetch('/StylePresets/Delete/' + encodeURIComponent(delId), {
             method: 'POST',
             headers: { 'X-CSRF-TOKEN': getCsrfToken() }
-        }).catch(function() {});
-        presetList = presetList.filter(function(x){return x.id!==pmEditingId;});
-        renderPresetCards(); if (bsPresetModal) bsPresetModal.hide();
+        })
+        .then(function(r) {
+            if (!r.ok) throw new Error('http ' + r.status);
+            presetList = presetList.filter(function(x){return x.id!==delId;});
+            renderPresetCards(); if (bsPresetModal) bsPresetModal.hide();
+        })
+        .catch(function() { alert('Gabim — preseti nuk u fshi.'); });
     });
 
     // Init presets (async — loads from server, migrates localStorage on first run)
@@ -3297,6 +3317,11 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             return;
         }
 
+        // Kept so a failed server cut can put the editor back as it was
+        var prevChunks = snapshotChunks();
+        var prevTrimStartVal = trimStartHidden.value, prevTrimEndVal = trimEndHidden.value;
+        var prevTrimApplied = trimApplied;
+
         // Snapshot original chunks once so Reset can restore them
         if (!trimApplied) {
             originalChunks = chunks.map(function(c) {
@@ -3356,6 +3381,13 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             trimStatus.style.color = '#34d399';
         })
         .catch(function() {
+            chunks.length = 0;
+            prevChunks.forEach(function(c) { chunks.push(Object.assign({}, c)); });
+            trimStartHidden.value = prevTrimStartVal;
+            trimEndHidden.value   = prevTrimEndVal;
+            trimApplied = prevTrimApplied;
+            trimResetBtn.style.display = prevTrimApplied ? '' : 'none';
+            renderCards();
             trimStatus.textContent = 'Gabim gjatë prerjes — provo përsëri.';
             trimStatus.style.color = '#f87171';
         })
@@ -3416,7 +3448,7 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             return;
         }
         if (e.key.toLowerCase() === 's') {
-            if (activeChunk) { e.preventDefault(); splitChunk(activeChunk); }
+            if (activeChunk && !activeChunk.isTitle) { e.preventDefault(); splitChunk(activeChunk); }
             return;
         }
         if (e.key.toLowerCase() === 'l') {
@@ -3648,7 +3680,8 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
             lpAlbanian.textContent = display.albanian ? '“' + display.albanian + '”' : '';
             lpSep.style.display    = (display.arabic || display.albanian) ? '' : 'none';
             if (lpRef) {
-                var surahName = SURAH_NAMES[rpSurahNumber] || ('Sure ' + rpSurahNumber);
+                var refSurah = parseInt((document.getElementById('ReviewSurahNumber') || {}).value, 10) || rpSurahNumber;
+                var surahName = SURAH_NAMES[refSurah] || ('Sure ' + refSurah);
                 lpRef.textContent = surahName.toUpperCase() + '  ·  ' + (display.ayah || '');
                 lpRef.style.display = '';
             }
