@@ -1085,7 +1085,7 @@ namespace AspNetCoreGeneratedDocument
         });
         if (panelId) {
             headerBtns.forEach(function (btn) {
-                if (btn._wasCollapsed === undefined) btn._wasCollapsed = btn.classList.contains('collapsed');
+                if (btn._wasCollapsed === undefined) btn._wasCollapsed = !btn.classList.contains('open');
                 if (btn.style.display === 'none') return;
                 btn.classList.add('open');
                 var target = document.getElementById(btn.getAttribute('data-collapse-target'));
