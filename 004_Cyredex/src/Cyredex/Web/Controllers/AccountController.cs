@@ -43,8 +43,8 @@ public class AccountController : Controller
         if (!ModelState.IsValid)
             return View(model);
 
-        // lockoutOnFailure is false, so failed attempts never count toward account lockout.
-        var result = await _signInManager.PasswordSignInAsync(model.Email, model.Password, model.RememberMe, lockoutOnFailure: false);
+        // lockoutOnFailure is true, so failed attempts count toward account lockout.
+        var result = await _signInManager.PasswordSignInAsync(model.Email, model.Password, model.RememberMe, lockoutOnFailure: true);
         if (result.Succeeded)
         {
             // Only a local returnUrl is followed. Any other value falls through to the role-based
