@@ -165,13 +165,23 @@ public partial class MobileVideosController : ControllerBase
         // saved as "audio_42.mp3".
         var savedPath = Path.Combine(targetDir, $"audio_{request.Id}{ext.ToLowerInvariant()}");
 
-        await using (var fs = System.IO.File.Create(savedPath))
-            await model.UploadedAudio.CopyToAsync(fs, ct);
+        try
+        {
+            await using (var fs = System.IO.File.Create(savedPath))
+                await model.UploadedAudio.CopyToAsync(fs, ct);
 
-        request.UploadedAudioPath = savedPath;
-        // A second save records the file path only after the copy has finished, so the job queued
-        // below always sees a complete file.
-        await _db.SaveChangesAsync(ct);
+            request.UploadedAudioPath = savedPath;
+            // A second save records the file path only after the copy has finished, so the job queued
+            // below always sees a complete file.
+            await _db.SaveChangesAsync(ct);
+        }
+        catch
+        {
+            DeleteFileIfExists(savedPath);
+            _db.VideoRequests.Remove(request);
+            await _db.SaveChangesAsync(CancellationToken.None);
+            throw;
+        }
 
         BackgroundJob.Enqueue<VideoGenerationJob>(HangfireQueues.Local, j => j.ExecuteAsync(request.Id));
 
@@ -241,8 +251,9 @@ public partial class MobileVideosController : ControllerBase
             // The row was saved before the download so its Id could name the file; removing it on
             // failure keeps a request without audio from counting against the user's active and
             // hourly limits.
+            DeleteFileIfExists(savedPath);
             _db.VideoRequests.Remove(request);
-            await _db.SaveChangesAsync(ct);
+            await _db.SaveChangesAsync(CancellationToken.None);
 
             var userMsg = ex is YoutubeExplode.Exceptions.VideoUnavailableException
                 ? "Shkarkimi nga YouTube dështoi — YouTube po bllokon përkohësisht kërkesat nga serveri (jo problem i linkut). Provo përsëri pas pak minutash."
