@@ -5,6 +5,7 @@ using Cyredex.Domain.Enums;
 using Cyredex.Infrastructure.Jobs;
 using Cyredex.Infrastructure.Persistence;
 using Hangfire;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 
@@ -16,6 +17,7 @@ namespace Cyredex.Web.Controllers.Api;
 /// the FFmpeg pipeline end-to-end.
 /// </summary>
 [ApiController]
+[Authorize]
 [Route("api/test-video")]
 public class TestVideoController : ControllerBase
 {
