@@ -771,7 +771,7 @@ public partial class BackgroundsController : Controller
         if (asset is null) return NotFound();
 
         // This is a soft delete. The row and the file stay, so the owned checks in Browse and the
-        // APIs still report the item as owned, and Download will not insert a new row for it.
+        // APIs still report the item as owned, and Download makes the row active again.
         asset.IsActive = false;
         await _dbContext.SaveChangesAsync(ct);
         TempData["Success"] = $"'{asset.DisplayName}' u hoq nga bibliotheka.";
@@ -904,10 +904,10 @@ public partial class BackgroundsController : Controller
         CancellationToken ct)
     {
         // Avoid duplicates by filename per tenant
-        var exists = await _dbContext.BackgroundAssets
-            .AnyAsync(b => b.FileName == fileName && b.OrganizationId == organizationId, ct);
+        var existing = await _dbContext.BackgroundAssets
+            .FirstOrDefaultAsync(b => b.FileName == fileName && b.OrganizationId == organizationId, ct);
 
-        if (!exists)
+        if (existing is null)
         {
             _dbContext.BackgroundAssets.Add(new BackgroundAsset
             {
@@ -919,6 +919,11 @@ public partial class BackgroundsController : Controller
                 OrganizationId = organizationId,
                 Tag = NormalizeTag(tag)
             });
+            await _dbContext.SaveChangesAsync(ct);
+        }
+        else if (!existing.IsActive)
+        {
+            existing.IsActive = true;
             await _dbContext.SaveChangesAsync(ct);
         }
     }
