@@ -314,6 +314,9 @@ public partial class VideoController : Controller
             TitleAudioDurationSec = original.TitleAudioDurationSec,
             TitleChunkSilence = original.TitleChunkSilence,
             EndSilence = original.EndSilence,
+            WordHighlight = original.WordHighlight,
+            HighlightColor = original.HighlightColor,
+            OutputHeight = original.OutputHeight,
             CreatedAt = DateTime.UtcNow,
             UpdatedAt = DateTime.UtcNow
         };
