@@ -365,14 +365,14 @@ public partial class VideoController : Controller
                 };
             }
 
-            // Keep chunk starts in order, at least 0.2s apart and inside the ayah.
+            // Keep chunk starts in order, at least 0.2s apart and inside the ayah where it is long enough.
             var rel = new double[ordered.Count];
             var wordOffset = 0;
             for (int i = 0; i < ordered.Count; i++)
             {
                 rel[i] = i == 0
                     ? 0
-                    : Math.Clamp(chunkStart(wordOffset), rel[i - 1] + 0.2, seg.Duration - 0.2);
+                    : Math.Max(rel[i - 1] + 0.2, Math.Min(chunkStart(wordOffset), seg.Duration - 0.2));
                 wordOffset += weights[i];
             }
             for (int i = 0; i < ordered.Count; i++)
