@@ -101,23 +101,31 @@ public partial class VideoController : Controller
             // clashing.
             var tempFile = System.IO.Path.Combine(tempAac, $"yt_{Guid.NewGuid():N}.m4a");
 
-            await yt.Videos.Streams.DownloadAsync(audioStreamInfo, tempFile);
+            try
+            {
+                await yt.Videos.Streams.DownloadAsync(audioStreamInfo, tempFile);
 
-            // Konverto në MP3 nëse kërkohet
-            if (outputPath.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase))
-            {
-                await FFMpegArguments
-                    .FromFileInput(tempFile)
-                    .OutputToFile(outputPath, true)
-                    .ProcessAsynchronously();
-                // The temp file is deleted only after a successful conversion or copy. If an
-                // exception is thrown first, the file stays in the temp folder.
-                System.IO.File.Delete(tempFile);
+                // Konverto në MP3 nëse kërkohet
+                if (outputPath.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase))
+                {
+                    await FFMpegArguments
+                        .FromFileInput(tempFile)
+                        .OutputToFile(outputPath, true)
+                        .ProcessAsynchronously();
+                    // The temp file is deleted after the conversion or copy. If an exception is
+                    // thrown first, the finally block removes it.
+                    System.IO.File.Delete(tempFile);
+                }
+                else
+                {
+                    System.IO.File.Copy(tempFile, outputPath, true);
+                    System.IO.File.Delete(tempFile);
+                }
             }
-            else
+            finally
             {
-                System.IO.File.Copy(tempFile, outputPath, true);
-                System.IO.File.Delete(tempFile);
+                if (System.IO.File.Exists(tempFile))
+                    System.IO.File.Delete(tempFile);
             }
 
             return outputPath;
