@@ -137,15 +137,18 @@ public partial class VideoController : Controller
             if (model.SurahNumber < 1 || model.SurahNumber > 114)
                 ModelState.AddModelError(nameof(model.SurahNumber), "Numri i sures duhet të jetë mes 1 dhe 114.");
 
-            // 286 is the largest verse number in any surah. This check does not compare against
-            // the length of the chosen surah.
-            if (model.AyahNumber < 1 || model.AyahNumber > 286)
-                ModelState.AddModelError(nameof(model.AyahNumber), "Numri i ajetit duhet të jetë mes 1 dhe 286.");
+            // 286 is the largest verse number in any surah. For a valid surah the check compares
+            // against the length of the chosen surah.
+            var maxAyah = model.SurahNumber is >= 1 and <= 114 ? Helpers.QuranSurahs.VerseCount(model.SurahNumber) : 286;
+            if (model.AyahNumber < 1 || model.AyahNumber > maxAyah)
+                ModelState.AddModelError(nameof(model.AyahNumber), $"Numri i ajetit duhet të jetë mes 1 dhe {maxAyah}.");
 
             if (model.AyahNumberEnd.HasValue)
             {
                 if (model.AyahNumberEnd.Value < model.AyahNumber)
                     ModelState.AddModelError(nameof(model.AyahNumberEnd), "Ajeti i fundit nuk mund të jetë më i vogël se ajeti i parë.");
+                else if (model.AyahNumberEnd.Value > maxAyah)
+                    ModelState.AddModelError(nameof(model.AyahNumberEnd), $"Ajeti i fundit nuk mund të jetë më i madh se {maxAyah}.");
                 else if (model.AyahNumberEnd.Value - model.AyahNumber + 1 > 20)
                     ModelState.AddModelError(nameof(model.AyahNumberEnd), "Maksimumi i lejuar është 20 ajete në një video.");
             }
