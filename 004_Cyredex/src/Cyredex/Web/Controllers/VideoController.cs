@@ -204,7 +204,7 @@ public partial class VideoController : Controller
             var quranSelectionChanged =
                 (model.SurahNumber is >= 1 and <= 114 && model.SurahNumber != request.SurahNumber) ||
                 (model.AyahNumber is >= 1 and <= 286 && model.AyahNumber != request.AyahNumber) ||
-                model.AyahNumberEnd != request.AyahNumberEnd ||
+                (model.AyahNumberEnd is > 0 ? model.AyahNumberEnd : null) != request.AyahNumberEnd ||
                 (request.AudioSource == AudioSourceType.EveryAyah && model.ReciterId != request.ReciterId);
 
             if (model.SurahNumber is >= 1 and <= 114)
