@@ -356,7 +356,7 @@ public class YouTubeController(
 
             // A missing "items" or field, or a non-JSON error body, throws and ends in the catch.
             // Channel info is optional, so the link is still saved with nulls.
-            var doc = System.Text.Json.JsonDocument.Parse(body);
+            using var doc = System.Text.Json.JsonDocument.Parse(body);
             var items = doc.RootElement.GetProperty("items");
             if (items.GetArrayLength() == 0)
             {
