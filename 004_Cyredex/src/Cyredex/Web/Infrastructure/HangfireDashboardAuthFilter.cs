@@ -27,6 +27,11 @@ public class HangfireDashboardAuthFilter : IDashboardAuthorizationFilter
         {
             string returnUrl = Uri.EscapeDataString("/hangfire");
             http.Response.Redirect("/Account/Login?ReturnUrl=" + returnUrl);
+            http.Response.OnStarting(() =>
+            {
+                http.Response.StatusCode = StatusCodes.Status302Found;
+                return Task.CompletedTask;
+            });
             return false;
         }
 
