@@ -614,7 +614,12 @@ public partial class MushafVideoJob
             }
         }, ct);
 
-        await proc.WaitForExitAsync(ct);
+        try { await proc.WaitForExitAsync(ct); }
+        catch (OperationCanceledException)
+        {
+            try { proc.Kill(entireProcessTree: true); } catch (Exception) { }
+            throw;
+        }
         // Await the readers after exit so the stderr tail is complete before it is put into the
         // error message.
         await Task.WhenAll(stderrTask, stdoutTask);
