@@ -407,7 +407,7 @@ public class InstagramController : Controller
 
             // Only access_token is read. If it is absent, the result is null and Callback reports
             // a failed exchange.
-            var doc = JsonDocument.Parse(body);
+            using var doc = JsonDocument.Parse(body);
             return doc.RootElement.TryGetProperty("access_token", out var tokenEl)
                 ? tokenEl.GetString()
                 : null;
@@ -467,7 +467,7 @@ public class InstagramController : Controller
                 return default;
             }
 
-            var doc = JsonDocument.Parse(body);
+            using var doc = JsonDocument.Parse(body);
             var id = doc.RootElement.TryGetProperty("id", out var idEl) ? idEl.GetString() : null;
             var username = doc.RootElement.TryGetProperty("username", out var unEl) ? unEl.GetString() : null;
             return (id, username);
