@@ -463,7 +463,15 @@ public class MobileCatalogController(
     {
         var existing = await dbContext.BackgroundAssets
             .FirstOrDefaultAsync(b => b.FileName == fileName && b.OrganizationId == organizationId, ct);
-        if (existing != null) return existing;
+        if (existing != null)
+        {
+            if (!existing.IsActive)
+            {
+                existing.IsActive = true;
+                await dbContext.SaveChangesAsync(ct);
+            }
+            return existing;
+        }
 
         var asset = new BackgroundAsset
         {
