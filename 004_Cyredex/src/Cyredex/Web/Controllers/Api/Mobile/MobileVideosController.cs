@@ -336,14 +336,16 @@ public partial class MobileVideosController : ControllerBase
 
     private async Task<string?> ValidateCommonAsync(int surah, int ayah, int? ayahEnd, int backgroundAssetId, int organizationId, CancellationToken ct)
     {
-        // These are fixed outer bounds only; an ayah number beyond the chosen surah's length
-        // passes here.
+        // Ayah numbers are bounded by the chosen surah's length.
         if (surah is < 1 or > 114) return "Numri i sures nuk është i vlefshëm.";
-        if (ayah is < 1 or > 286) return "Numri i ajetit nuk është i vlefshëm.";
+        var maxAyah = Helpers.QuranSurahs.VerseCount(surah);
+        if (ayah < 1 || ayah > maxAyah) return "Numri i ajetit nuk është i vlefshëm.";
         if (ayahEnd is not null)
         {
             if (ayahEnd.Value < ayah)
                 return "Ajeti i fundit nuk mund të jetë më i vogël se ajeti i parë.";
+            if (ayahEnd.Value > maxAyah)
+                return $"Ajeti i fundit nuk mund të jetë më i madh se {maxAyah}.";
             // The range is inclusive: ayahs 5 to 24 count as 20 and pass, 5 to 25 count as 21 and
             // are rejected.
             if ((ayahEnd.Value - ayah + 1) > MaxAyahRange)
