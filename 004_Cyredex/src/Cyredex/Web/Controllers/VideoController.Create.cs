@@ -301,11 +301,21 @@ public partial class VideoController : Controller
             // SaveChangesAsync has assigned the key. The extension is lowercased, so "Clip.MP3" is
             // stored as "audio_42.mp3".
             savedPath = Path.Combine(userFolder, $"audio_{request.Id}{ext}");
-            await using (var fs = System.IO.File.Create(savedPath))
-                await model.UploadedAudio.CopyToAsync(fs);
+            try
+            {
+                await using (var fs = System.IO.File.Create(savedPath))
+                    await model.UploadedAudio.CopyToAsync(fs);
 
-            request.UploadedAudioPath = savedPath;
-            await _context.SaveChangesAsync();
+                request.UploadedAudioPath = savedPath;
+                await _context.SaveChangesAsync();
+            }
+            catch
+            {
+                DeleteFileIfExists(savedPath);
+                _context.VideoRequests.Remove(request);
+                await _context.SaveChangesAsync();
+                throw;
+            }
         }
 
         if (model.AudioSource == AudioSourceType.YouTube && !string.IsNullOrWhiteSpace(model.YoutubeUrl))
@@ -328,6 +338,7 @@ public partial class VideoController : Controller
             catch (Exception ex)
             {
                 // Roll back the request so the user can retry with a different URL
+                DeleteFileIfExists(outputPath);
                 _context.VideoRequests.Remove(request);
                 await _context.SaveChangesAsync();
 
