@@ -87,6 +87,53 @@ public class VideoPagesTests(DesktopAppFactory desktop)
         Assert.False(File.Exists(Path.Combine(webRoot, "generated", name)));
     }
 
+    [Fact]
+    public async Task Create_refuses_ayahs_past_the_end_of_the_chosen_surah()
+    {
+        var client = await desktop.StartedClientAsync();
+        var page = await client.GetStringAsync("/Video/Create");
+        var post = await client.PostAsync("/Video/Create", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
+            ["ContentType"] = "Quran",
+            ["AudioSource"] = "EveryAyah",
+            ["SurahNumber"] = "108",
+            ["AyahNumber"] = "2",
+            ["AyahNumberEnd"] = "5",
+            ["ReciterId"] = ((int)ReciterId.Husary).ToString(),
+        }));
+
+        Assert.Equal(HttpStatusCode.OK, post.StatusCode);
+        Assert.Contains("Ajeti i fundit nuk mund të jetë më i madh se 3.", WebUtility.HtmlDecode(await post.Content.ReadAsStringAsync()));
+        using var scope = desktop.Services.CreateScope();
+        Assert.False(await scope.ServiceProvider.GetRequiredService<AppDbContext>().VideoRequests.AnyAsync(v => v.SurahNumber == 108));
+    }
+
+    [Fact]
+    public async Task Duplicate_keeps_the_word_highlight_and_output_height()
+    {
+        var client = await desktop.StartedClientAsync();
+        var id = await AddRequestAsync(VideoStatus.Completed);
+        using (var scope = desktop.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var request = await db.VideoRequests.SingleAsync(v => v.Id == id);
+            (request.WordHighlight, request.HighlightColor, request.OutputHeight) = (true, "#FF0000", 1920);
+            await db.SaveChangesAsync();
+        }
+
+        var page = await client.GetStringAsync($"/Video/Status/{id}");
+        var duplicate = await client.PostAsync($"/Video/Duplicate/{id}", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__RequestVerificationToken"] = DesktopAppFactory.FormToken(page),
+        }));
+
+        var copyId = int.Parse(Regex.Match(duplicate.Headers.Location!.OriginalString, @"/Video/Review/(\d+)").Groups[1].Value);
+        using var check = desktop.Services.CreateScope();
+        var copy = await check.ServiceProvider.GetRequiredService<AppDbContext>().VideoRequests.SingleAsync(v => v.Id == copyId);
+        Assert.Equal((true, "#FF0000", 1920), (copy.WordHighlight, copy.HighlightColor, copy.OutputHeight));
+    }
+
     /// <summary>A request of the local user in their organisation, as a job leaves it.</summary>
     private async Task<int> AddRequestAsync(VideoStatus status, string? outputFilePath = null)
     {
