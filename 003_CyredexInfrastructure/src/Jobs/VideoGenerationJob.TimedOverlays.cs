@@ -237,7 +237,7 @@ public partial class VideoGenerationJob
     private async Task<List<TimedOverlay>> BuildKaraokeWordOverlaysAsync(
         int requestId,
         int ayahStart,
-        IReadOnlyList<(double StartSec, double EndSec)> ayahSegments,
+        IReadOnlyList<(double StartSec, double DurationSec)> ayahSegments,
         IReadOnlyDictionary<int, QuranAyahTiming> knownTimings,
         IReadOnlyDictionary<int, string> arabicByAyah,
         IReadOnlyDictionary<int, string> albanianByAyah,
@@ -359,7 +359,7 @@ public partial class VideoGenerationJob
     private async Task<List<TimedOverlay>> BuildKnownWordTimingOverlaysAsync(
         int requestId,
         int ayahStart,
-        IReadOnlyList<(double StartSec, double EndSec)> ayahSegments,
+        IReadOnlyList<(double StartSec, double DurationSec)> ayahSegments,
         IReadOnlyDictionary<int, QuranAyahTiming> knownTimings,
         IReadOnlyDictionary<int, string> arabicByAyah,
         IReadOnlyDictionary<int, string> albanianByAyah,

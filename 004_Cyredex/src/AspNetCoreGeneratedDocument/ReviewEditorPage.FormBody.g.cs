@@ -8,7 +8,7 @@ namespace AspNetCoreGeneratedDocument
     using global::Cyredex.Domain.Enums;
 
     // Review and Studio are the same editor in two layouts: they share the tag-helper field block,
-    // the [RazorInject] properties, the form body and the page script (Review.cshtml.2.g.cs).
+    // the [RazorInject] properties, the form body and the page script (ReviewEditorPage.Scripts.g.cs).
     internal abstract partial class ReviewEditorPage : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Cyredex.Web.ViewModels.VideoReviewViewModel>
     {
         protected static readonly global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperAttribute __tagHelperAttribute_6 = new global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperAttribute("asp-controller", "Backgrounds", global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);

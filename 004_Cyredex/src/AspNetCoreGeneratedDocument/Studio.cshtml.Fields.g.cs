@@ -2,7 +2,7 @@
 
 namespace AspNetCoreGeneratedDocument
 {
-    // The rest of the field block is shared with Review in ReviewEditorPage (Review.cshtml.3.g.cs).
+    // The rest of the field block is shared with Review in ReviewEditorPage (ReviewEditorPage.FormBody.g.cs).
     internal sealed partial class Views_Video_Studio
     {
         private static readonly global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperAttribute __tagHelperAttribute_0 = new global::Microsoft.AspNetCore.Razor.TagHelpers.TagHelperAttribute("class", new global::Microsoft.AspNetCore.Html.HtmlString("btn btn-sm btn-outline-secondary studio-topbar-back fa-solid fa-arrow-left"), global::Microsoft.AspNetCore.Razor.TagHelpers.HtmlAttributeValueStyle.DoubleQuotes);
