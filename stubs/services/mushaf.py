@@ -24,7 +24,7 @@ HERE = os.path.dirname(os.path.abspath(__file__))
 with open(os.path.join(HERE, "data.json"), encoding="utf-8") as f:
     SURAHS = json.load(f)["surahs"]
 MEDIA = os.path.join(tempfile.gettempdir(), "cyredex-stubs", "mushaf")
-FONT = os.path.join(HERE, "..", "..", "004_Cyredex", "src", "Cyredex.Web", "wwwroot", "fonts", "Amiri-Regular.ttf")
+FONT = os.path.join(HERE, "..", "..", "Cyredex.Web", "src", "Cyredex.Web", "wwwroot", "fonts", "Amiri-Regular.ttf")
 WIDTH, HEIGHT, PITCH, GAP = 1260, 2038, 128, 20
 _lock = threading.Lock()
 

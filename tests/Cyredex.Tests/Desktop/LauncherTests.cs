@@ -110,7 +110,7 @@ public sealed class LauncherTests : IDisposable
         while (!File.Exists(Path.Combine(root.FullName, "Cyredex.sln")))
             root = root.Parent ?? throw new InvalidOperationException("Cyredex.sln not found above " + AppContext.BaseDirectory);
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var arg in new[] { "publish", Path.Combine(root.FullName, "004_Cyredex", "src", "Cyredex.Web", "Cyredex.Web.csproj"),
+        foreach (var arg in new[] { "publish", Path.Combine(root.FullName, "Cyredex.Web", "src", "Cyredex.Web", "Cyredex.Web.csproj"),
                      "-c", "Release", "-o", AppDir, "--nologo" })
             info.ArgumentList.Add(arg);
 
