@@ -95,11 +95,11 @@ public partial class VideoController : Controller
                 return null;
             }
 
-            var tempAac = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "youtube");
-            System.IO.Directory.CreateDirectory(tempAac);
+            var youtubeTempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "youtube");
+            System.IO.Directory.CreateDirectory(youtubeTempDir);
             // The GUID name lets parallel downloads share the youtube temp folder without
             // clashing.
-            var tempFile = System.IO.Path.Combine(tempAac, $"yt_{Guid.NewGuid():N}.m4a");
+            var tempFile = System.IO.Path.Combine(youtubeTempDir, $"yt_{Guid.NewGuid():N}.m4a");
 
             try
             {

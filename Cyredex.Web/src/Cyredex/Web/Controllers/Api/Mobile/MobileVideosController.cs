@@ -64,8 +64,8 @@ public partial class MobileVideosController : ControllerBase
         var membership = await _orgContext.GetMembershipAsync(ct);
         var organizationId = membership.OrganizationId;
 
-        var val1 = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
-        if (val1 is not null) return BadRequest(new { message = val1 });
+        var validationError = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
+        if (validationError is not null) return BadRequest(new { message = validationError });
 
         if (!await WatermarkBelongsToOrganizationAsync(model.WatermarkAssetId, organizationId, ct))
             return BadRequest(new { message = "Watermark-u i zgjedhur nuk u gjet." });
@@ -111,8 +111,8 @@ public partial class MobileVideosController : ControllerBase
         var membership = await _orgContext.GetMembershipAsync(ct);
         var organizationId = membership.OrganizationId;
 
-        var val1 = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
-        if (val1 is not null) return BadRequest(new { message = val1 });
+        var validationError = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
+        if (validationError is not null) return BadRequest(new { message = validationError });
 
         if (!await WatermarkBelongsToOrganizationAsync(model.WatermarkAssetId, organizationId, ct))
             return BadRequest(new { message = "Watermark-u i zgjedhur nuk u gjet." });
@@ -195,8 +195,8 @@ public partial class MobileVideosController : ControllerBase
         var membership = await _orgContext.GetMembershipAsync(ct);
         var organizationId = membership.OrganizationId;
 
-        var val1 = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
-        if (val1 is not null) return BadRequest(new { message = val1 });
+        var validationError = await ValidateCommonAsync(model.SurahNumber, model.AyahNumber, model.AyahNumberEnd, model.BackgroundAssetId, organizationId, ct);
+        if (validationError is not null) return BadRequest(new { message = validationError });
 
         if (!await WatermarkBelongsToOrganizationAsync(model.WatermarkAssetId, organizationId, ct))
             return BadRequest(new { message = "Watermark-u i zgjedhur nuk u gjet." });
