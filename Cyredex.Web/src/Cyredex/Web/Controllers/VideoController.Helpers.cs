@@ -112,18 +112,15 @@ public partial class VideoController : Controller
                         .FromFileInput(tempFile)
                         .OutputToFile(outputPath, true)
                         .ProcessAsynchronously();
-                    // The temp file is deleted after the conversion or copy. If an exception is
-                    // thrown first, the finally block removes it.
-                    System.IO.File.Delete(tempFile);
                 }
                 else
                 {
                     System.IO.File.Copy(tempFile, outputPath, true);
-                    System.IO.File.Delete(tempFile);
                 }
             }
             finally
             {
+                // The temp file is removed after the conversion or copy, and also when either throws.
                 if (System.IO.File.Exists(tempFile))
                     System.IO.File.Delete(tempFile);
             }
