@@ -74,6 +74,22 @@ public class MediaJobTests(DesktopAppFactory desktop, ServerAppFactory server)
     }
 
     [Fact]
+    public async Task Mobile_pexels_downloads_fetch_the_id_from_pexels_and_never_the_posted_url()
+    {
+        await server.EnsureCreatorAsync();
+        var client = server.CreateClient();
+        var login = await client.PostAsJsonAsync("/api/auth/login", new { email = ServerAppFactory.Email, password = ServerAppFactory.Password });
+        client.DefaultRequestHeaders.Authorization = new("Bearer", (await login.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("accessToken").GetString());
+        // The server has no Pexels key, so Pexels knows no id; the posted link is another item's.
+        var url = desktop.StandIns.BaseUrl + "/pexels/media/video/1.mp4";
+
+        var video = await client.PostAsJsonAsync("/api/mobile/catalog/pexels/download", new { videoId = 424242, videoUrl = url, authorName = "A", query = "sea" });
+        var photo = await client.PostAsJsonAsync("/api/mobile/catalog/pexels/download-photo", new { photoId = 424242, photoUrl = url, authorName = "A", query = "sea" });
+
+        Assert.Equal((HttpStatusCode.BadRequest, HttpStatusCode.BadRequest), (video.StatusCode, photo.StatusCode));
+    }
+
+    [Fact]
     public async Task Overlay_preview_returns_a_frame_sized_png_and_refuses_blank_arabic()
     {
         var client = await desktop.StartedClientAsync();

@@ -215,7 +215,12 @@ public class MobileCatalogController(
             var rawPath = destPath + ".raw";
             try
             {
-                await DownloadRawFileAsync(model.VideoUrl, rawPath, ct);
+                // Resolve the download link from Pexels by id rather than using the posted URL.
+                var video = await searchClient.GetVideoByIdAsync(model.VideoId, ct);
+                var sourceUrl = video is null ? null : PickBestFile(video.VideoFiles)?.Link;
+                if (string.IsNullOrEmpty(sourceUrl))
+                    return BadRequest(new { message = $"Nuk u gjet video me id {model.VideoId} në Pexels." });
+                await DownloadRawFileAsync(sourceUrl, rawPath, ct);
                 await videoComposer.OptimizeBackgroundAsync(rawPath, destPath, ct);
             }
             catch (Exception ex)
@@ -266,7 +271,11 @@ public class MobileCatalogController(
             var rawPath = destPath + ".raw";
             try
             {
-                await DownloadRawFileAsync(model.PhotoUrl, rawPath, ct);
+                // Resolve the download link from Pexels by id rather than using the posted URL.
+                var photo = await searchClient.GetPhotoByIdAsync(model.PhotoId, ct);
+                if (string.IsNullOrEmpty(photo?.Src.Original))
+                    return BadRequest(new { message = $"Nuk u gjet foto me id {model.PhotoId} në Pexels." });
+                await DownloadRawFileAsync(photo.Src.Original, rawPath, ct);
                 await videoComposer.OptimizeBackgroundPhotoAsync(rawPath, destPath, ct);
             }
             catch (Exception ex)
