@@ -25,10 +25,12 @@ public class AccountController : Controller
 
     [HttpGet]
     [AllowAnonymous]
-    public IActionResult Login(string? returnUrl = null)
+    public async Task<IActionResult> Login(string? returnUrl = null)
     {
-        // A signed-in user skips the form.
-        if (User.Identity?.IsAuthenticated == true)
+        // A signed-in user skips the form. Without an organization the membership filter sends
+        // Video back here, so that user gets the form instead.
+        if (User.Identity?.IsAuthenticated == true &&
+            await _db.OrganizationMembers.AnyAsync(m => m.UserId == _userManager.GetUserId(User)))
             return RedirectToAction("Create", "Video");
 
         ViewBag.ReturnUrl = returnUrl;
