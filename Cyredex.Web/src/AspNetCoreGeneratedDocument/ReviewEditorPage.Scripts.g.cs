@@ -3333,7 +3333,8 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
 
         var maxEnd = totalDuration - tEnd;
         var kept = [];
-        originalChunks.forEach(function(oc) {
+        // The selection is drawn on the track as shown, so the chunks as shown are cut with it.
+        prevChunks.forEach(function(oc) {
             var newStart = Math.max(0, oc.start - tStart);
             var absEnd   = oc.start + oc.duration - tStart;
             if (absEnd <= 0) return;
@@ -3350,6 +3351,10 @@ document.querySelectorAll('.rp-bg-video').forEach(function(video) {
         chunks.length = 0;
         kept.forEach(function(c) { chunks.push(c); });
 
+        // After a first trim the track shown is already shorter: the cuts made before are added,
+        // so the server cuts the original audio.
+        tStart += +prevTrimStartVal || 0;
+        tEnd   += +prevTrimEndVal || 0;
         trimStartHidden.value = tStart.toFixed(3);
         trimEndHidden.value   = tEnd.toFixed(3);
         trimApplied = true;

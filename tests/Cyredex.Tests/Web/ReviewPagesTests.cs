@@ -126,4 +126,30 @@ public class ReviewPagesTests(DesktopAppFactory desktop)
         Assert.Contains("Veprat sipas qellimeve", queued.ReviewChunksJson);
         Reads(await JsonOf(client.GetAsync($"/api/status/{id}")), "status", "videoFilePath", "percent");
     }
+
+    [Fact]
+    public async Task A_second_trim_is_counted_from_the_original_audio()
+    {
+        var client = await desktop.StartedClientAsync();
+        var page = await client.GetStringAsync($"/Video/Review/{await AddRequestAsync()}");
+        var applyTrim = Regex.Match(page, @"function applyTrim\(\) \{.*?\n    \}\n", RegexOptions.Singleline).Value;
+        // The page after a first cut of 1 s and 0.5 s off the 5 s track and a move of the second chunk:
+        // the user keeps 1 s to 3 s of the 3.5 s left.
+        var script = """
+            var minDuration = 0.2, hasSelection = true, trimApplied = true, totalDuration = 3.5, trimStart = 1, trimEnd = 0.5, sent;
+            var originalChunks = [{ start: 0, duration: 2.5 }, { start: 2.5, duration: 2 }], chunks = [{ start: 0, duration: 1.5 }, { start: 1.6, duration: 1.9 }];
+            var trimStartHidden = { value: '1.000' }, trimEndHidden = { value: '0.500' }, trimResetBtn = { style: {} }, trimApplyBtn = {}, trimStatus = { style: {} };
+            var activeTrimStart, activeTrimEnd;
+            function snapshotChunks() { return chunks.slice(); } function clearUndoHistory() {} function renderCards() {} function getCsrfToken() { return ''; }
+            function fetch(url, init) { sent = JSON.parse(init.body); return new Promise(function() {}); }
+            """ + applyTrim + """
+            applyTrim();
+            console.log(JSON.stringify({ sent: sent, kept: chunks.map(function(c) { return [c.start, c.duration]; }), saved: [trimStartHidden.value, trimEndHidden.value] }));
+            """;
+        using var node = Process.Start(new ProcessStartInfo("node") { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+        await node.StandardInput.WriteAsync(script);
+        node.StandardInput.Close();
+
+        Assert.Equal("""{"sent":{"start":2,"end":1},"kept":[[0,0.5],[0.6,1.4]],"saved":["2.000","1.000"]}""", (await node.StandardOutput.ReadToEndAsync()).Trim());
+    }
 }
